@@ -1,0 +1,15 @@
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Connection
+{
+    [TestClass]
+    public class ConnectionTests
+    {
+        [TestMethod]
+        public void FindWebcamTest()
+        {
+            var x = new WebcamDiscovery();
+            x.DetectWebcam();
+        }
+    }
+}

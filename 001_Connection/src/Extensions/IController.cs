@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using Connection.Controls.Extensions;
+using Connection.Structures;
+
+namespace Connection.Extensions
+{
+    public enum eLoadStatus
+    {
+        NotLoaded,
+        Loaded,
+        Loading,
+        ProblemLoading
+    }
+
+    public interface IController
+    {
+        eLoadStatus LoadState { get; set; }
+
+        Exception Error { get; }
+
+        void LoadAsync(int profileIdx);
+
+        bool Load(int profileIdx);
+
+        bool Save(int profileIdx);
+
+        event EventHandler<LoadEventArgs> LoadStatusChangedEvent;
+
+        List<SettingsDeffinition> GetDefinitions();
+
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace Connection
+{
+    public enum eCameraType
+    {
+        Network,
+        USB,
+        Undefined = 3
+    }
+}

@@ -1,0 +1,8 @@
+namespace Core.Analysis
+{
+    public class AnalyzerParams
+    {
+        double ThresholdInPerc { get; set; }
+        double MaxDiffInPerc { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Core.Capture
+{
+    public class AnalyzerErrorArgs : EventArgs
+    {
+        public AnalyzerErrorArgs( string errorStr)
+        {
+            ErrorStr = errorStr;
+        }
+
+        public string ErrorStr { get; set; }
+    }
+
+
+
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Core.Capture
+{
+    public class VideoWriterErrorArgs : EventArgs
+    {
+        public VideoWriterErrorArgs( string errorStr)
+        {
+            ErrorStr = errorStr;
+        }
+
+        public string ErrorStr { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Core.Capture
+{
+    public enum eRecordingMode
+    {
+        MovementOnly,
+        All
+    }
+}

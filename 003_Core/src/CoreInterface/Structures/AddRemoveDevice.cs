@@ -1,0 +1,6 @@
+namespace Core.CoreInterface.Structures
+{
+    class AddRemoveDevice
+    {
+    }
+}

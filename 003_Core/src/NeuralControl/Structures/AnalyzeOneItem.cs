@@ -1,0 +1,11 @@
+using Core.Image;
+using DataBase.Structures;
+
+namespace Core.NeuralControl.Structures
+{
+    public class AnalyzeOneItem : NeuralProcessorInputItem
+    {
+        public CVImage Image { get; set; }
+        public HistoryData Data { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Core.NeuralControl.Structures
+{
+    public class DatasAnalyzedEventArgs : EventArgs
+    {
+
+    }
+}

@@ -1,0 +1,21 @@
+using Core.Storage.Structures;
+using DataBase.Structures;
+using System.Collections.Generic;
+
+
+namespace Core.Processes.Structures
+{
+    public class RequestedDataSets : RequestedItem
+    {
+        public HistoryData HistoryInfo { get; set; }
+        public List<StoredImageDatas> ImageDatas { get; set; }
+        public void Dispose()
+        {
+            foreach (var set in ImageDatas)
+            {
+                set.BackgFile.UnmanagedImage.Dispose();
+                set.MainFile.UnmanagedImage.Dispose();
+            }
+        }
+    }
+}

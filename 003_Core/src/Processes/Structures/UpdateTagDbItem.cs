@@ -1,0 +1,16 @@
+namespace Core.Processes.Structures
+{
+    using Lib.Buffers;
+    using System;
+
+    public class UpdateTagDbItem : Item
+    {
+        public DateTime CaptureDateTime { get; set; }
+        public String Contours { get; set; }
+        public bool BlockDispose{ get; set; }
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Core.Processes.Structures
+{
+    public enum eCaptureStatus
+    {
+        Connected,
+        NotConnected,
+        Connecting,
+        CaptureError,
+        OpenError,
+        StoppedByUser
+    }
+
+    public enum eDataStates
+    {
+        ClosedFile,
+        UnfinishedFile,
+        Memory
+    };
+}

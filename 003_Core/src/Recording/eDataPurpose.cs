@@ -1,0 +1,9 @@
+namespace Core.Recording
+{
+    public enum eDataPurpose
+    {
+        Display,
+        ForTraining,
+        Analysis
+    }
+}

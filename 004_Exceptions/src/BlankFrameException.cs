@@ -1,0 +1,11 @@
+using System;
+
+namespace Exceptions
+{
+    public class BlankFrameException : Exception
+    {
+        public BlankFrameException() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Exceptions
+{
+    public class CameraOpenException : Exception
+    {
+        public CameraOpenException() : base() { }
+    }
+}

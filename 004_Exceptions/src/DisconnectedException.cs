@@ -1,0 +1,12 @@
+using System;
+
+namespace Exceptions
+{
+    public class DisconnectedException : Exception
+    {
+        public DisconnectedException()
+            : base()
+        {
+        }
+    }
+}

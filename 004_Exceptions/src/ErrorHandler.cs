@@ -1,0 +1,18 @@
+using Logger;
+using System;
+
+namespace Exceptions
+{
+    public class ErrorHandler
+    {
+        public static event EventHandler<Exception> ExceptionRaisedEvent;
+
+        public static void Handle(Exception ex, bool isShow = false)
+        {
+            Logging.Log(ex);
+            if (ExceptionRaisedEvent == null || !isShow)
+                return;
+            ExceptionRaisedEvent.Invoke((object) null, ex);
+        }
+    }
+}

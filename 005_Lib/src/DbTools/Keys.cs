@@ -1,0 +1,53 @@
+namespace DbTools {
+	public enum Keys {
+		Id,
+		Ip,
+		DeviceName,
+		UserName,
+		Passw,
+		OnvifPort,
+		Rtsp,
+		RtspPort,
+		HistoryDbPath,
+		IsAutostart,
+		CameraType,
+		DetectionTresholdPerc,
+		DetectionDifferencePerc,
+		IsSaveActive,
+		IsDetectionActive,
+		SelectedProfileIndex,
+		ProfileToken,
+		StreamType,
+		TransportProtocol,
+		ImageRotation,
+		MacAddress,
+		Extension,
+		MemoryBudderSize,
+		Fps,
+		IsMemoryBufferEnabled,
+		ProfileIdx,
+		MediaClient,
+		IsFaceDetectionActive,
+		IsShowActive,
+		IsCaptureRunning,
+		IsHistoryActive,
+		IsCaptureStarted,
+		IsLiveActive,
+		RecordingMode,
+		CaptureStatus,
+		Elapsed,
+		IsTaggingEnabled,
+		MinTagConfidence,
+		IsScanPastData,
+		ResetBeforeDate,
+		UsedCpuThreads,
+		OtherCategoriesPresence,
+		MinFilterTagConfidence
+	}
+
+	public enum Values {
+		True,
+		False,
+		NA
+	}
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using System.Windows.Media.Effects;
+using System.Windows.Ink;
+
+
+using Window = System.Windows.Window;
+
+using System.Drawing.Imaging;
+
+namespace Lib.ImageProcessing {
+	public enum eRotateFlags {
+		ROTATE_NONE = -1,
+		ROTATE_90_CLOCKWISE,
+		ROTATE_180,
+		ROTATE_90_COUNTERCLOCKWISE
+	};
+}

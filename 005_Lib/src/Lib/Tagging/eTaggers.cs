@@ -1,0 +1,8 @@
+namespace Lib.Tagging {
+	public enum eTaggers {
+		NoTagger,
+		User,
+		AI,
+		System,
+	}
+}

@@ -1,0 +1,10 @@
+namespace MainView.Controls.Display
+{
+    public enum UpdateStatus
+    {
+        Ready,
+        Pending,
+        Empty,
+        Reseted
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MainView.Controls.Live.Structures
+{
+    public enum eLiveMode
+    {
+        MultiSplit, Single, Automatic, Combined
+    }
+}

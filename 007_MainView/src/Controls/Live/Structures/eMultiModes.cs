@@ -1,0 +1,7 @@
+namespace MainView.Controls.Live.Structures
+{
+    public enum eMultiModes
+    {
+        ShowAll, ShowActive
+    }
+}

@@ -1,0 +1,7 @@
+namespace MainView.Controls.MenuControl
+{
+    public enum MenuSelections
+    {
+        Back, History, Live, Fullscreen, Settings, Main
+    }
+}

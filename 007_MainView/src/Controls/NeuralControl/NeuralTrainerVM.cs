@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+using Core.NeuralControl;
+using Lib.Command;
+using Lib.DbTools;
+using Lib.ImageProcessing;
+using Lib.StringConverters;
+using Lib.SystemComponentModel;
+using MainView.Controls.ReportControl;
+using MainView.Helper;
+
+namespace MainView.Controls.NeuralControl
+{
+    public class NeuralTrainerVM : InotifyBase
+    {
+        NeuralControlModul _neuralControlModel = null;
+        List<TaggedRoi> _taggedRois = null;
+        public NeuralTrainerVM()
+        {
+            _taggedRois= new List<TaggedRoi>();
+            SaveCategoryCommand = new RelayCommand(SaveCategory);
+            CategoryChangedCommand = new RelayCommand(CategoryChanged);
+            TrainNetworkCommand= new RelayCommand(TrainNetwork);
+            AnalyzeCommand= new RelayCommand(Analyze);
+            StopCommand = new RelayCommand(Stop);
+
+            _neuralControlModel = new NeuralControlModul();
+
+            foreach (var item in _neuralControlModel.GetCategories())
+            {
+                Categories.Add(item);
+            }
+        }
+
+        public ObservableCollection<CategoryTag> Categories { get; set; } = new ObservableCollection<CategoryTag>();
+        public ObservableCollection<System.Drawing.Rectangle> Rectangles { get; set; } = new ObservableCollection<System.Drawing.Rectangle>();
+
+
+        Visibility _visibility = Visibility.Collapsed;
+        public Visibility CtlVisibility
+        {
+            get
+            {
+                return _visibility;
+            }
+            set
+            {
+                _visibility = value;
+                NotifyPropertyChanged("CtlVisibility");
+            }
+        }
+
+
+        int _selectedCatgeoryIndex = 0;
+        public int SelectedCatgeoryIndex
+        {
+            get
+            {
+                return _selectedCatgeoryIndex;
+            }
+            set
+            {
+                _selectedCatgeoryIndex = value;
+                OnCategorySelected(value);
+                NotifyPropertyChanged("SelectedCatgeoryIndex");
+            }
+        }
+
+        private void OnCategorySelected(int categIdx)
+        {
+            if(categIdx>=0)
+            {
+                Categories[categIdx].Probability = 100;
+            }
+        }
+
+        void SetTag(CategoryTag value, int selectedRoiIndex)
+        {
+            if (SelectedHistoryData == null)
+            {
+                return;
+            }
+
+            if (_taggedRois.Any(n => n.RoiIndex == selectedRoiIndex))
+            {
+                TaggedRoi tr = _taggedRois.First(n => n.RoiIndex == selectedRoiIndex);
+                tr.Tags.Clear();
+                tr.Tags.Add(value);
+            }
+            else
+            {
+                List<CategoryTag> tags = new List<CategoryTag> { value };
+                _taggedRois.Add(new TaggedRoi(selectedRoiIndex, tags));
+
+            }
+
+
+        }
+
+        int _selectedRoiIndex = -1;
+        public int SelectedRoiIndex
+        {
+            get
+            {
+                return _selectedRoiIndex;
+            }
+            set
+            {
+                _selectedRoiIndex = value;
+                UpdateCategriesDisplay(value);
+                NotifyPropertyChanged("SelectedRoiIndex");
+            }
+        }
+
+        DataBase.Structures.HistoryData _selectedHistoryData;
+        public DataBase.Structures.HistoryData SelectedHistoryData
+        {
+            get
+            {
+                return _selectedHistoryData;
+            }
+            set
+            {
+                _selectedHistoryData = value;
+                OnSelectedDataChanged(value);
+                NotifyPropertyChanged("SelectedHistoryData");
+            }
+        }
+
+        private void OnSelectedDataChanged(DataBase.Structures.HistoryData value)
+        {
+            var mi = MetaInfoConverter.StringToMetaInfo(value.MetaInfoSerialized);
+
+            Rectangles.Clear();
+            foreach (var item in mi.Contours)
+            {
+                System.Drawing.Rectangle? rect = Core.Wrapper.Statistics.GetBoundingRect(item.ContourPoints.ToArray());
+                Rectangles.Add(rect.Value);
+            }
+
+            UpdateCategriesDisplay(this.SelectedRoiIndex);
+        }
+
+        private void ResetCategories()
+        {
+            foreach (var item in Categories)
+            {
+                item.Probability = 0;
+            }
+            SelectedCatgeoryIndex = -1;
+        }
+
+        private void UpdateCategriesDisplay(int selectedRoiIndex)
+        {
+            ResetCategories();
+            foreach (var item in _taggedRois)
+            {
+                if (item.RoiIndex == selectedRoiIndex)
+                {
+                    foreach (var tag in item.Tags)
+                    {
+                        if (tag.CategoryIndex < Categories.Count)
+                        {
+                            Categories[tag.CategoryIndex].Probability = tag.Probability;
+                        }
+                    }
+
+                    var maxProb = item.Tags.Max(n => n.Probability);
+                    var maxTag = item.Tags.First(n => n.Probability == maxProb);
+                }
+            }
+        }
+
+        BitmapSource _mainImage = null;
+        public BitmapSource MainImage
+        {
+            get
+            {
+                return _mainImage;
+            }
+            set
+            {
+                _mainImage = value;
+                NotifyPropertyChanged(nameof(MainImage));
+            }
+        }
+
+
+        public ICommand AddNewCategoryCommand { get; set; }
+        public void AddNewCategory(object parameters)
+        {
+        }
+
+        public ICommand RemoveCategoryCommand { get; set; }
+        public void RemoveCategory(object parameters)
+        {
+        }
+
+        public ICommand SaveCategoryCommand { get; set; }
+        public void SaveCategory(object parameters)
+        {
+        }
+
+        double _trainQuality;
+        public double TrainQuality
+        {
+            get
+            {
+                return _trainQuality;
+            }
+            set
+            {
+                _trainQuality = value;
+                NotifyPropertyChanged("TrainQuality");
+            }
+        }
+
+        #region Commands
+
+        public ICommand CategoryChangedCommand { get; set; }
+
+        public void CategoryChanged(object parameters)
+        {
+            try
+            {
+                if(parameters is int)
+                {
+                    int paramValue = (int)parameters;
+                    SetTag(Categories[paramValue], this.SelectedRoiIndex);
+                }
+            }
+            catch(Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+        }
+
+
+        public ICommand TrainNetworkCommand { get; set; }
+
+        public void TrainNetwork(object parameters)
+        {
+            try
+            {
+                _neuralControlModel.StartTrain();
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+        }
+        public ICommand AnalyzeCommand { get; set; }
+        public void Analyze(object parameters)
+        {
+            try
+            {
+                _neuralControlModel.StartAnalysis();
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+        }
+
+        public ICommand StopCommand { get; set; }
+
+
+        public void Stop(object parameters)
+        {
+            try
+            {
+                _neuralControlModel.StopAnalysis();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+        }
+
+        #endregion Commands
+    }
+}

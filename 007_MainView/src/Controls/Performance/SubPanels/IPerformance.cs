@@ -1,0 +1,7 @@
+namespace MainView.Controls.Performance.SubPanels
+{
+    interface IPerformance
+    {
+        void Update();
+    }
+}

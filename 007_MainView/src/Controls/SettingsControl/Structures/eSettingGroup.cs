@@ -1,0 +1,7 @@
+namespace MainView.Controls.SettingsControl.Structures
+{
+    public enum eSettingGroup
+    {
+        AddRemoveDevices, DeviceSettings,SoftwareSettings, About
+    }
+}

@@ -1,0 +1,7 @@
+namespace MainView.Extensions
+{
+    public class LoggingArgs
+    {
+        public string LoggingString { get; set; }
+    }
+}

@@ -1,0 +1,75 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media;
+
+namespace UIControls.ProgressBars
+{
+    /// <summary>
+    /// Interaction logic for ConnectedProgressBar.xaml
+    /// </summary>
+    public partial class ConnectedProgressBar : UserControl
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("TextVal", typeof(string), typeof(ConnectedProgressBar), new PropertyMetadata("", TextChanged));
+
+        public static readonly DependencyProperty PercentProperty = DependencyProperty.Register("ValInPerc", typeof(double), typeof(ConnectedProgressBar), new PropertyMetadata(20.0D, PercentChanged));
+
+        public ConnectedProgressBar()
+        {
+            InitializeComponent();
+        }
+
+        //Event handler for Dependency Property change.
+        private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var _p = d as ConnectedProgressBar;
+            _p.textLabel.Content = e.NewValue.ToString();
+        }
+
+        public string TextVal
+        {
+            get
+            {
+                return (string)GetValue(TextProperty);
+            }
+            set
+            {
+                SetValue(TextProperty, value);
+            }
+        }
+
+        public double ValInPerc
+        {
+            get
+            {
+                return (double)GetValue(PercentProperty);
+            }
+            set
+            {
+                SetValue(PercentProperty, value);
+            }
+        }
+
+        private static void PercentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            double _percent = (double)e.NewValue;
+            double per = (_percent < 0.1) ? 0.1 : _percent;
+            per = ( _percent > 99.9) ? 99.9 : per;
+            double ang = per * 360.0 / 100;
+
+            Point center = new Point(50, 50);
+            var mtrx = new RotateTransform(ang, center.X, center.Y).Value;
+            var pie = sender as ConnectedProgressBar;
+
+            
+            
+            Point _point = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
+  
+            pie.label1.Content = per.ToString("F0") + " %";
+            pie.arcSegment.IsLargeArc = per > 50;
+            pie.arcSegment.Point = _point;
+
+        }
+    }
+
+}

@@ -1,0 +1,69 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media;
+
+namespace UIControls.ProgressBars
+{
+    /// <summary>
+    /// Interaction logic for DashedProgressBar.xaml
+    /// </summary>
+    public partial class DashedProgressBar : UserControl
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("TextVal", typeof(string), typeof(DashedProgressBar), new PropertyMetadata("", TextChanged));
+
+        public static readonly DependencyProperty PercentProperty = DependencyProperty.Register("ValInPerc", typeof(double), typeof(DashedProgressBar), new PropertyMetadata(40.0D, PercentChanged));
+
+        public DashedProgressBar()
+        {
+            InitializeComponent();
+        }
+
+        public string TextVal
+        {
+            get
+            {
+                return (string)GetValue(TextProperty);
+            }
+            set
+            {
+                SetValue(TextProperty, value);
+            }
+        }
+
+        //Event handler for Dependency Property change.
+        private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var _p = d as DashedProgressBar;
+            _p.textLabel.Content = e.NewValue.ToString();
+        }
+
+        public double ValInPerc
+        {
+            get { return (double)GetValue(PercentProperty); }
+            set { SetValue(PercentProperty, value); }
+        }
+
+        private static void PercentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            double _percent = (double)e.NewValue;
+            double per = (_percent < 0.1) ? 0.1 : _percent;
+            per = (_percent > 99.9) ? 99.9 : per;
+            double ang = per * 360.0 / 100;
+
+            Point center = new Point(0, 0);
+            var mtrx = new RotateTransform(ang, center.X, center.Y).Value;
+            var pie = sender as DashedProgressBar;
+
+
+
+            Point _point = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
+
+            pie.label1.Content = per.ToString("F0") + " %";
+            pie.arcSegment.IsLargeArc = per > 50;
+            pie.arcSegment.Point = _point;
+
+        }
+    }
+
+}

@@ -1,0 +1,65 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media;
+
+namespace UIControls.ProgressBars
+{
+    /// <summary>
+    /// Interaction logic for PieProgressBar.xaml
+    /// </summary>
+    public partial class PieProgressBar : UserControl
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("TextVal", typeof(string), typeof(PieProgressBar), new PropertyMetadata("", TextChanged));
+
+        public static readonly DependencyProperty PercentProperty = DependencyProperty.Register("ValInPerc", typeof(double), typeof(PieProgressBar), new PropertyMetadata(20.0D, PercentChanged));
+        public PieProgressBar()
+        {
+            InitializeComponent();
+        }
+
+        private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var _p = d as PieProgressBar;
+            _p.textLabel.Content = e.NewValue.ToString();
+        }
+
+        public string TextVal
+        {
+            get
+            {
+                return (string)GetValue(TextProperty);
+            }
+            set
+            {
+                SetValue(TextProperty, value);
+            }
+        }
+
+        public double ValInPerc
+        {
+            get { return (double)GetValue(PercentProperty); }
+            set { SetValue(PercentProperty, value); }
+        }
+
+        private static void PercentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            double _percent = (double)e.NewValue;
+            double per = (_percent < 0.1) ? 0.1 : _percent;
+            per = (_percent > 99.9) ? 99.9 : per;
+            double ang = per * 360.0 / 100;
+
+            Point center = new Point(50, 50);
+            var mtrx = new RotateTransform(ang, center.X, center.Y).Value;
+            var pie = sender as PieProgressBar;
+
+            Point _point = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
+
+            pie.label1.Content = per.ToString("F0") + " %";
+            pie.arcSegment.IsLargeArc = per > 50;
+            pie.arcSegment.Point = _point;
+
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace UIControls.Selection
+{
+    public class SelectionItem
+    {
+        public string Name { get; set; }
+
+        public bool IsActive { get; set; }
+    }
+}
