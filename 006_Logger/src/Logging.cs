@@ -26,7 +26,7 @@ namespace Logger
         {
             _logFolder = logFolder;
             _logDataStorage = logDataStorage;
-            _logItemBuffer = new ItemBuffer(size: 200, "LogitemBuffer",true);
+            _logItemBuffer = new ItemBuffer(maxLimit: 200, "LogitemBuffer",true);
             _logProcessor = new LogProcessor(_logItemBuffer, logDataStorage);
         }
 
@@ -52,7 +52,7 @@ namespace Logger
             _logItemBuffer.AddToEnd(logEventItem);
         }
 
-        public static void Log(string msg, eLogLevels logLevel, string deviceId=null, string tag=null)
+        public static void Log(string msg, eLogLevels logLevel = eLogLevels.Info, string deviceId=null, string tag=null)
         {
             var entry = new LogEntry 
             { 
@@ -94,7 +94,10 @@ namespace Logger
             {
                 StoreDb(logEventItem);
 
-                StoreFile(logEventItem);
+                if (logEventItem.EventType != eLogEventType.DateSelection)
+                {
+                    StoreFile(logEventItem);
+                }
 
                 if (NewLogEvent != null) 
                 { 

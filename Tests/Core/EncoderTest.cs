@@ -17,6 +17,7 @@ namespace Core.Image
         }
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void EncodeImageTest()
         {
             CVImage e = new CVImage("e:\\img.JPG");

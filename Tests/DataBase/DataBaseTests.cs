@@ -1,6 +1,5 @@
 using DataBase;
 using Lib.ImageProcessing;
-using Lib.MotionDetection;
 using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -13,6 +12,7 @@ namespace DataBase
     public class DataBaseTests
     {
         [TestMethod]
+        [TestCategory("Windows")]
         public void create()
         {
             System.Data.SQLite.SQLiteConnection.CreateFile(@"e:\sdsdf");
@@ -20,6 +20,7 @@ namespace DataBase
 
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void ConnectDBTest()
         {
             bool x64 = Environment.Is64BitProcess;
@@ -51,6 +52,7 @@ namespace DataBase
 
 
         [TestMethod]
+        [TestCategory("Windows")]
         public void SelectTest()
         {
             bool x64 = Environment.Is64BitProcess;

@@ -52,7 +52,7 @@ namespace DataBase.Tables
             string startDateTimeStr = startDate.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             string endDateTimeStr = endDate.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
-            string command = @"SELECT * FROM history WHERE dateTime BETWEEN '" + startDateTimeStr + "' AND '" + endDateTimeStr + "' AND tagUser IS NOT NULL OR tagUser != '' ;";
+            string command = @"SELECT * FROM history WHERE dateTime BETWEEN '" + startDateTimeStr + "' AND '" + endDateTimeStr + "' AND tags IS NOT NULL AND tags != '' ;";
             return OutPutCommand(command, SelectMore);
         }
 

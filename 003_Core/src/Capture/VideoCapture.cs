@@ -50,7 +50,7 @@ namespace Core.Capture
             return VideoCaptureWrapper.CameraIsOpened(_camera);
         }
 
-        public Image.CVImage ReadCameraImage(ref bool IsOk, eRotateFlags rotation = eRotateFlags.NONE)
+        public Image.CVImage ReadCameraImage(ref bool IsOk, eRotateFlags rotation = eRotateFlags.ROTATE_NONE)
         {
             int height = 0;
             int width = 0;

@@ -5,7 +5,6 @@ using Core.Processes;
 using Core.Settings;
 using Core.Storage.Settings;
 using Lib.Processors;
-using Core.WaveRecognition;
 using Logger;
 using Lib.Logging;
 using System;
@@ -13,9 +12,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Lib.TrackProperties;
-using Core.SavingFiles;
-using Core.TransferDataInterface;
 using Core.Tagging;
 
 namespace Core.CoreInterface
@@ -28,6 +24,7 @@ namespace Core.CoreInterface
         private static Structures.Settings Settings { get; set; }
         public static Core.Settings.SoftwareSettings SoftwareSettings { get; set; }
         public static DataTagger Tagger { get; set; }
+        public static string SettingsFolder { get; private set; }
 
         public static event EventHandler<EventArgs> FileCompletedEvent;
         public static event EventHandler<SelectedProcessingEngEventArgs> SelectedEngineChangedEvent;
@@ -38,6 +35,7 @@ namespace Core.CoreInterface
         static CoreStatic()
         {
             string settingsFile = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ), "Orbital Works", "OW Surveillance");
+            SettingsFolder = settingsFile;
             Settings = new Structures.Settings(settingsFile);
             SoftwareSettings = new Core.Settings.SoftwareSettings(new Storage.Settings.SoftwareDbStorage(Settings.SoftwareSettings));
             Logging.Init(Settings.DeviceSettings.GetLogStorage(), settingsFile);

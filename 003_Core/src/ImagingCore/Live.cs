@@ -120,7 +120,7 @@ namespace Core.ImagingCore
         {
             if (!_startTime.HasValue)
                 return null;
-            if (_engineSettings.CaptureStatus.Value != Processes.Structures.eCaptureStatus.Capturing)
+            if (_engineSettings.CaptureStatus.Value != Processes.Structures.eCaptureStatus.Connected)
                 return null;
 
             return DateTime.Now - _startTime;
@@ -168,6 +168,6 @@ namespace Core.ImagingCore
         private EngineSettings _engineSettings;
 
         private void OnCaptureStatusChanged(object sender, SettingsChangedArgs<Processes.Structures.eCaptureStatus> captureStatus) =>
-            _startTime = (captureStatus.NewValue == Processes.Structures.eCaptureStatus.Capturing) ? new DateTime?(DateTime.Now) : null;
+            _startTime = (captureStatus.NewValue == Processes.Structures.eCaptureStatus.Connected) ? new DateTime?(DateTime.Now) : null;
     }
 }

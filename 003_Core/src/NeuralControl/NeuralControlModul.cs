@@ -165,7 +165,7 @@ namespace Core.NeuralControl
             {
                 //Falls mehr als eine Engine muss hier eine Synchronisierung eingebaut werden
                 //Im Moment hat eine Engine genau eine Kamera. 
-                int resultMoreEngines = engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.ForTraining);
+                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.ForTraining);
             }
         }
 
@@ -182,7 +182,7 @@ namespace Core.NeuralControl
             {
                 //Falls mehr als eine Engine muss hier eine Synchronisierung eingebaut werden
                 //Im Moment hat eine Engine genau eine Kamera. 
-                int resultMoreEngines = engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.Analysis);
+                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.Analysis);
             }
 
         }

@@ -2,9 +2,7 @@ namespace Core.Processes
 {
     using Core.Recording;
     using Lib.Buffers;
-    using Lib.Messaging;
     using Lib.Processes;
-    using DataBase.DataManager;
     using DataBase.Structures;
     using Logger;
     using System;

@@ -36,7 +36,7 @@ namespace Core.Processes
                 caption: "Device Id:",
                 defaultValue: "None",
                 group: eSettingsGroups.Software,
-                dataBaseKey: Keys.DeviceId);
+                dataBaseKey: Keys.Id);
 
             IsAutostart = new SettingsItem<bool>(parentDb: db,
                 caption: "Autostart:",
@@ -52,20 +52,20 @@ namespace Core.Processes
             
             Rotation = new SettingsItem<eRotateFlags>(parentDb: db,
                 caption: "Image Rotation",
-                defaultValue: eRotateFlags.None,
+                defaultValue: eRotateFlags.ROTATE_NONE,
                 dataBaseKey: Keys.ImageRotation,
                 group: eSettingsGroups.Image);
 
             Extension = new SettingsItem<string>(parentDb: db,
                 caption: "",
                 defaultValue: ".avi",
-                dataBaseKey: Keys.HistoryExtension,
+                dataBaseKey: Keys.Extension,
                 group: eSettingsGroups.Save);
 
             Fps = new SettingsItem<double>(parentDb: db,
                 caption: "",
                 defaultValue: 4.0,
-                dataBaseKey: Keys.HistoryFps,
+                dataBaseKey: Keys.Fps,
                 group: eSettingsGroups.Save);
 
             HistoryDbPath = new SettingsItem<string>(parentDb: db,
@@ -78,44 +78,44 @@ namespace Core.Processes
             IsSaveActive = new SettingsItem<bool>(parentDb: db,
                 caption: "Movement recording:",
                 defaultValue: false,
-                dataBaseKey: Keys.SaveActive,
+                dataBaseKey: Keys.IsSaveActive,
                 group: eSettingsGroups.Save,
                 dependingSettingsItem: HistoryDbPath);
 
             IsMemoryBufferEnabled = new SettingsItem<bool>(parentDb: db,
                 caption: "",
                 defaultValue: false,
-                dataBaseKey: Keys.MemoryBufferEnabled,
+                dataBaseKey: Keys.IsMemoryBufferEnabled,
                 group: eSettingsGroups.Misc);
 
             CameraType = new SettingsItem<eCameraType>(parentDb: db,
                 caption: "Camera Type",
-                defaultValue: eCameraType.RTSP,
+                defaultValue: eCameraType.Network,
                 dataBaseKey: Keys.CameraType,
                 group: eSettingsGroups.Image);
 
             IsFaceDetectionEnabled = new SettingsItem<bool>(parentDb: db,
                 caption: "Enable face detection",
                 defaultValue: false,
-                dataBaseKey: Keys.FaceDetectionAlg,
+                dataBaseKey: Keys.IsFaceDetectionActive,
                 group: eSettingsGroups.Save);
 
             MinDifferencePerc = new SettingsItem<double>(parentDb: db,
                 caption: "Minimal object size",
                 defaultValue: 1,
-                dataBaseKey: Keys.MinDifferencePerc,
+                dataBaseKey: Keys.DetectionDifferencePerc,
                 group: eSettingsGroups.Save);
 
             ThresholdPerc = new SettingsItem<double>(parentDb: db,
                 caption: "Sensitivity",
                 defaultValue: 15,
-                dataBaseKey: Keys.ThresholdInPerc,
+                dataBaseKey: Keys.DetectionTresholdPerc,
                 group: eSettingsGroups.Save);
 
             IsShowActive = new SettingsItem<bool>(parentDb: db,
                 caption: "",
                 defaultValue: false,
-                dataBaseKey: Keys.ShowActive,
+                dataBaseKey: Keys.IsShowActive,
                 group: eSettingsGroups.Full);
 
             CaptureStatus = new SettingsItem<Processes.Structures.eCaptureStatus>(parentDb: db,
@@ -127,7 +127,7 @@ namespace Core.Processes
             IsHistoryActive = new SettingsItem<bool>(parentDb: db,
                 caption: "",
                 defaultValue: false,
-                dataBaseKey: Keys.HistoryActive,
+                dataBaseKey: Keys.IsHistoryActive,
                 group: eSettingsGroups.Misc);
 
             InfoStatus = new SettingsItem<string>(parentDb: db,

@@ -2,10 +2,8 @@ namespace Core.Processes
 {
     using Core.Processes.Structures;
     using Core.Storage.Structures;
-    using DataBase.DataManager;
     using DataBase.Structures;
     using Lib.Buffers;
-    using Lib.Messaging;
     using Lib.Processes;
     using Logger;
     using System;

@@ -5,7 +5,6 @@ namespace Core.Processes
     using Core.Image;
     using Core.Processes.Structures;
     using Core.Recording;
-    using DataBase.DataManager;
     using DataBase.Structures;
     using Exceptions;
     using Lib;
@@ -268,7 +267,7 @@ namespace Core.Processes
 
         private bool Initialize(string rtsp)
         {
-            if (_settings.CameraType.Value == Connection.eCameraType.Rtsp)
+            if (_settings.CameraType.Value == Connection.eCameraType.Network)
             {
                 _cameraProcess.CameraString = rtsp;
                 return true;

@@ -69,7 +69,7 @@ namespace Core.Processes
             this._settings.CaptureStatus.Value = status;
             if (status == eCaptureStatus.CaptureError)
             {
-                Logging.Log(_remoteSettings.DeviceName.Value + " Connection lost", eLogLevels.Warn, _settings.DeviceId.Value);
+                Logging.Log(_remoteSettings.DeviceName.Value + " Connection lost", eLogLevels.Warning, _settings.DeviceId.Value);
             }
             else if (status == eCaptureStatus.Connected)
             {

@@ -20,7 +20,7 @@ namespace Core.Processes
     /// </summary>
     public class VideoSaveProcess : Lib.Processes.ProcessingBaseExt
     {
-        VideoWriter.VideoWriter _videoWriter;
+        Core.VideoWriter.VideoWriter _videoWriter;
         EngineSettings _settings;
         private Size _lastImageSize;
         private DateTime _lastSavedImageDate;
@@ -43,7 +43,7 @@ namespace Core.Processes
         {
             _settings = settings;
             _name = "VIDEOSAVE";
-            _videoWriter = new VideoWriter.VideoWriter();
+            _videoWriter = new Core.VideoWriter.VideoWriter();
             _videoWriter.VideoWriterErrorEvent += OnVideoWriterError;
             _lastClosedFileDate = DateTime.Now;
         }

@@ -4,6 +4,7 @@ namespace Core.Recording
     {
         Display,
         ForTraining,
-        Analysis
+        Analysis,
+        History
     }
 }

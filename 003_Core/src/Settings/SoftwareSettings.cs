@@ -20,29 +20,29 @@ namespace Core.Settings
         public void CreateSettings(ISettingsDbStorage db)
         {
             IsTaggingEnabled = new SettingsItem<bool>(parentDb: db, caption: "Enable tagging", defaultValue: false,
-                dataBaseKey: Keys.TaggingEnabled,
+                dataBaseKey: Keys.IsTaggingEnabled,
                 group: Lib.SettingsTools.eSettingsGroups.Tag);
 
             MinTagConfidencePerc = new SettingsItem<double>(parentDb: db, caption: "Min tag confidence:",
                 defaultValue: 15.0,
-                dataBaseKey: Keys.TaggingConfidence,
+                dataBaseKey: Keys.MinTagConfidence,
                 group: Lib.SettingsTools.eSettingsGroups.Tag);
 
             MinFilterTagConfidencePerc = new SettingsItem<double>
-                (parentDb: db, caption: string.Empty, defaultValue: 75.0, dataBaseKey: Keys.TaggingFilterConfidence,
+                (parentDb: db, caption: string.Empty, defaultValue: 75.0, dataBaseKey: Keys.MinFilterTagConfidence,
                 group: Lib.SettingsTools.eSettingsGroups.Tag);
 
             IsScanPastData = new SettingsItem<bool>(parentDb: db, caption: "Scan past days:",
                 defaultValue: false,
-                dataBaseKey: Keys.RescanPastData,
+                dataBaseKey: Keys.IsScanPastData,
                 group: Lib.SettingsTools.eSettingsGroups.Tag);
 
             TaggingCpuThreads = new SettingsItem<int>
-                (parentDb: db, caption: "Used CPU threads:", defaultValue: 4, dataBaseKey: Keys.TaggingCpuThreads,
+                (parentDb: db, caption: "Used CPU threads:", defaultValue: 4, dataBaseKey: Keys.UsedCpuThreads,
                 group: Lib.SettingsTools.eSettingsGroups.Tag);
 
             RescanBeforDate = new SettingsItem<DateTime>
-                (parentDb: db, caption: "Reset tagged files:", defaultValue: DateTime.MaxValue, dataBaseKey: Keys.RescanBeforDate,
+                (parentDb: db, caption: "Reset tagged files:", defaultValue: DateTime.MaxValue, dataBaseKey: Keys.ResetBeforeDate,
                 group: Lib.SettingsTools.eSettingsGroups.Tag);
         }
 

@@ -86,7 +86,7 @@ namespace Core.Tagging
 
         public void Start()
         {
-            Lib.UI.DispatcherService.Invoke(() =>
+            MainView.Helper.DispatcherService.Invoke(() =>
             {
                 if (_isRunning == false && _settings.IsTaggingEnabled.Value)
                 {
@@ -254,7 +254,7 @@ namespace Core.Tagging
                                         var result = _deepNet.Predict(image, rect.Value);
                                         contour.Tags = TagMapping.ConvertResponse(_settings.MinTagConfidencePerc.Value, result, _deepNet.Categories);
                                         contour.Updated = DateTime.Now;
-                                        contour.Tagger = eTaggers.Network;
+                                        contour.Tagger = eTaggers.AI;
                                     }
 
                                     if (_isRunning == false)
@@ -264,7 +264,7 @@ namespace Core.Tagging
                                 }
 
                                 var metaInfoS = MetaInfoConverter.Metainfo2String(metaInfo);
-                                _dataStorage.UpdateTagInfo(historyData.CreationTime, metaInfoS, string.Empty, eTaggers.Network);
+                                _dataStorage.UpdateTagInfo(historyData.CreationTime, metaInfoS, string.Empty, eTaggers.AI);
                             }
                         }
                     }

@@ -1,4 +1,5 @@
 using Core.Capture;
+using Core.Image;
 using Core.Wrapper;
 
 namespace Core.VideoWriter

@@ -42,7 +42,28 @@ namespace DbTools {
 		ResetBeforeDate,
 		UsedCpuThreads,
 		OtherCategoriesPresence,
-		MinFilterTagConfidence
+		MinFilterTagConfidence,
+		InfoStatus,
+		ModelsDir,
+		Owner,
+		DetectionMaximumSize,
+		DetectionFilteringSensitivity,
+		EnableTrailing,
+		TrailsColoring,
+		FilterNoise,
+		Description,
+		ReactedRTSPPort,
+		ReactedPassword,
+		ReactedIPAddress,
+		ReactedType,
+		ReactedName,
+		ReactedLogin,
+		NeuralEnhancement,
+		EnableCallibration,
+		MapRadius,
+		MinimumDetections,
+		ResetZoomButton,
+		TrailsJumpingDistance
 	}
 
 	public enum Values {

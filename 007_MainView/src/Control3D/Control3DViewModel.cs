@@ -11,12 +11,8 @@ using System.Windows.Media.Animation;
 using MainView.Control3D.Childs;
 using System.Windows.Controls;
 using System.Windows;
-using Lib.ViewModel.Implementation;
 using System.Windows.Controls.Primitives;
-using Lib.ViewModel.BaseClasses;
 using MainView.Controls.Display;
-using ComponentView;
-using Ctrl3Dv2;
 using Logger;
 using MainView.Helper;
 using MainView.Control3D.Structures;
@@ -208,6 +204,7 @@ namespace MainView.Control3D
                         }
                     }
                 });
+                MouseDoubleClickEvent?.Invoke(this, new MouseActionArgs());
             }
             catch (Exception ex)
             {

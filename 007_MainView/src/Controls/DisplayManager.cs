@@ -77,7 +77,7 @@ namespace MainView.Controls
             {
                 if (_selectedDevice != null)
                 {
-                    var itemList = _ctrl3DViewModel.GetViewPortAndVM(eDisplayTypes.History);
+                    var itemList = _ctrl3DViewModel.GetViewPortAndVM(_displayType);
                     _displaylProcessor.AddItem(new ClickItem { Displays = itemList }, false);
                 }
             }
@@ -269,6 +269,7 @@ namespace MainView.Controls
                 DisplayCount = totalDisplay;
                 DisplayTop = 0;
                 DisplayBottom = totalDisplay;
+                HideDisplays();
             });
 
             return true;

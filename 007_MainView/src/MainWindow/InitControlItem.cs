@@ -1,7 +1,5 @@
 using System;
-using Connection.CapturedContent;
 using Lib.Buffers;
-using Lib.Devices;
 
 namespace MainView.MainWindow
 {

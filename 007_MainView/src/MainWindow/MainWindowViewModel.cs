@@ -186,6 +186,7 @@ namespace MainView.MainWindow
             var devicesDashVM = new DevicesDashVM();
             DevicesViewModel = new DevicesVM();
             var devView=ConnectViewModel(new DevicesView(), DevicesViewModel);
+            this.ContentPanels.DeviceManagerCP.Content = devView;
             devicesDashVM.DevicesViewModel = DevicesViewModel;
             
             this.ContentPanels.DevicesViewCP.Content = 
@@ -295,6 +296,7 @@ namespace MainView.MainWindow
                     this.ContentPanels.RightDashCP.Content = null;
                 });
                 System.Threading.Thread.Sleep(1000);
+                StopEnginesCommand(null);
                 foreach (var engine in engines)
                 {
                     DispatcherService.Invoke(() =>
@@ -379,6 +381,7 @@ namespace MainView.MainWindow
         public ICommand StopEngines { get; set; }
         public void StopEnginesCommand(object parameters)
         {
+            CoreStatic.StopEngines();
         }
         #endregion
 

@@ -1,10 +1,8 @@
 using System.Windows;
 using Lib.Buffers;
 using Lib.Processes;
-using Lib.ProcessingInterface;
 using System.Windows.Threading;
 using MainView.Helper;
-using MainView.Output;
 using Core.CoreInterface;
 
 namespace MainView.MainWindow
@@ -36,7 +34,7 @@ namespace MainView.MainWindow
                     {
                         initItem.MainVM.InitRightDashboard();
                     }
-                    if (initItem.ControlName == eControlName.TrackerPanel)
+                    if (initItem.ControlName == eControlName.Devices)
                     {
                         initItem.MainVM.InitDevicesControl();
                     }

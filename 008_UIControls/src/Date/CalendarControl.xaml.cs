@@ -182,8 +182,8 @@ namespace UIControls.Date
         }
         private void ctl_Loaded(object sender, RoutedEventArgs e)
         {
-            
-            InitCtl();
+            if (_controls.Count == 0)
+                InitCtl();
             InitMonth();
         }
 

@@ -40,7 +40,7 @@ namespace UIControls.FrameworkHost
 
         public static readonly DependencyProperty FrameworksProperty =
             DependencyProperty.Register("Frameworks", typeof(ObservableCollection<FrameworkElement>),
-                typeof(FrameworkHost2D), new PropertyMetadata(new ObservableCollection<FrameworkElement>(), SourceChanged));
+                typeof(FrameworkHost2D), new PropertyMetadata(null, SourceChanged));
 
         private static void SourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -55,6 +55,7 @@ namespace UIControls.FrameworkHost
             {
                 item.Frameworks.CollectionChanged -= item.CollectionChanged;
                 item.Frameworks.CollectionChanged += item.CollectionChanged;
+                item.CollectionChanged(item.Frameworks, null);
             }
         }
 
@@ -82,6 +83,7 @@ namespace UIControls.FrameworkHost
         public FrameworkHost2D()
         {
             InitializeComponent();
+            Frameworks = new ObservableCollection<FrameworkElement>();
             MainGrid.DataContext = this;
         }
 
@@ -94,7 +96,7 @@ namespace UIControls.FrameworkHost
             }
             else
             {
-                if (Frameworks.Count > 0)
+                if (Frameworks != null && Frameworks.Count > 0)
                     Selected = Frameworks[0];
             }
         }

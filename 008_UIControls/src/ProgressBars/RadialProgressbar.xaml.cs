@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
 
 namespace UIControls.ProgressBars
@@ -21,9 +20,9 @@ namespace UIControls.ProgressBars
         //Event handler for Dependency Property change.
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var _p = d as PieProgressBar;
+            var _p = d as RadialProgressbar;
             if (_p != null)
-                _p.textLabel.Content = e.NewValue.ToString();
+                _p.textLabel.Content = e.NewValue?.ToString();
         }
 
         public string TextVal

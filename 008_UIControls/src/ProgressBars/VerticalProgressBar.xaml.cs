@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 
 namespace UIControls.ProgressBars
 {
@@ -22,7 +21,7 @@ namespace UIControls.ProgressBars
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var _p = d as VerticalProgressBar;
-            string edit = e.NewValue.ToString();
+            string edit = e.NewValue?.ToString();
             _p.textLabel.Text = edit;
         }
 

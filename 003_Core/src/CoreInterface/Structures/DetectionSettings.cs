@@ -29,9 +29,9 @@ namespace Core.CoreInterface.Structures
         {
             try
             {
-                ThresholdPerc = _dbStorage.Load(DbTools.Keys.DETECTION_THRESHOLD, 10.0);
-                MinDifferencePerc = _dbStorage.Load(DbTools.Keys.DETECTION_MIN_DIFFERENCE, 10.0);
-                IsDetectionActive = _dbStorage.Load(DbTools.Keys.IS_DETECTION_ACTIVE, false);
+                ThresholdPerc = _dbStorage.Load(DbTools.Keys.DetectionTresholdPerc, 10.0);
+                MinDifferencePerc = _dbStorage.Load(DbTools.Keys.DetectionDifferencePerc, 10.0);
+                IsDetectionActive = _dbStorage.Load(DbTools.Keys.IsDetectionActive, false);
             }
             catch( Exception e )
             {
@@ -40,9 +40,9 @@ namespace Core.CoreInterface.Structures
         }
         public void Save()
         {
-            _dbStorage.Save(DbTools.Keys.DETECTION_THRESHOLD,ThresholdPerc);
-            _dbStorage.Save(DbTools.Keys.DETECTION_MIN_DIFFERENCE, MinDifferencePerc );
-            _dbStorage.Save(DbTools.Keys.IS_DETECTION_ACTIVE, IsDetectionActive );
+            _dbStorage.Save(DbTools.Keys.DetectionTresholdPerc,ThresholdPerc);
+            _dbStorage.Save(DbTools.Keys.DetectionDifferencePerc, MinDifferencePerc );
+            _dbStorage.Save(DbTools.Keys.IsDetectionActive, IsDetectionActive );
         }
 
 

@@ -7,7 +7,12 @@ namespace Core.Processes.Structures
         Connecting,
         CaptureError,
         OpenError,
-        StoppedByUser
+        StoppedByUser,
+        GpsOnly,
+        Show,
+        Selected,
+        Offline,
+        Error
     }
 
     public enum eDataStates

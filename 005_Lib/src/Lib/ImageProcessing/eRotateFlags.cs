@@ -1,12 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-
-using System.Windows.Media.Effects;
-using System.Windows.Ink;
-
-
-using Window = System.Windows.Window;
-
 using System.Drawing.Imaging;
 
 namespace Lib.ImageProcessing {

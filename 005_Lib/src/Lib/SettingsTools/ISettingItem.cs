@@ -31,6 +31,13 @@ namespace Lib.SettingsTools {
 		DeviceInfo,
 		Recording,
 		System,
-		Neural
+		Neural,
+		Save,
+		Tag,
+		Misc,
+		Image,
+		Full,
+		Software,
+		Stream
 	}
 }

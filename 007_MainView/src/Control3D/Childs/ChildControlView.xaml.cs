@@ -3,9 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ComponentView.Control3D;
-using CT3D.Control3D;
-using Lib.ViewModel.Implementation;
 
 namespace MainView.Control3D.Childs
 {
@@ -18,6 +15,7 @@ namespace MainView.Control3D.Childs
         public ChildControlView()
         {
             InitializeComponent();
+            DataContext = new ChildControlViewModel();
             mainGrid.IsVisibleChanged += OnVisibleChanged;
         }
 
@@ -45,8 +43,17 @@ namespace MainView.Control3D.Childs
             }
 
             // Get the element's bounding rectangle relative to the container's
-            Rect bounds = element.TransformToAncestor(container) 
+            Rect bounds;
+            try
+            {
+                bounds = element.TransformToAncestor(container)
                               .TransformBounds(new Rect(0.0, 0.0, element.ActualWidth, element.ActualHeight));
+            }
+            catch (InvalidOperationException)
+            {
+                // inside a Viewport2DVisual3D the window is no 2D ancestor
+                return false;
+            }
             Rect rect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
 
             // Check if the element is within the container's bounds
@@ -96,6 +103,21 @@ namespace MainView.Control3D.Childs
         {
             FrameworkElement ctrl = sender as FrameworkElement;
             _mouseDownPoint = e.GetPosition(ctrl);
+        }
+
+        private void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as ChildControlViewModel)?.MouseDoubleClick.Execute(null);
+        }
+
+        private void OnMouseEnter(object sender, MouseEventArgs e)
+        {
+            (DataContext as ChildControlViewModel)?.MouseEnter.Execute(null);
+        }
+
+        private void OnMouseLeave(object sender, MouseEventArgs e)
+        {
+            (DataContext as ChildControlViewModel)?.MouseLeave.Execute(null);
         }
 
         private void child_MouseWheel(object sender, MouseWheelEventArgs e)

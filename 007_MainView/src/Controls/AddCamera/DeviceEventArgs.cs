@@ -1,4 +1,3 @@
-using Core.Logging;
 using Core.Processes;
 using MainView.Control3D.Structures;
 using System;

@@ -10,5 +10,10 @@ namespace MainView.Controls.CentralPanel
         {
             InitializeComponent();
         }
+
+        private void gridLeft_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            (DataContext as CentralPanelVM)?.GridWidthChangedCommand.Execute(e.NewSize.Width);
+        }
     }
 }

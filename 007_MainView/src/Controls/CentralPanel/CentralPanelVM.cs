@@ -56,7 +56,7 @@ namespace MainView.Controls.CentralPanel
         private void OnMenuSelected(object sender, eSettingGroup settingsGroup)
         {
             //add remove components should only be modifiable when adding a new engine
-            DevicesVM.AddRemoveVisibility = settingsGroup == eSettingGroup.Devices ? Visibility.Visible : Visibility.Hidden;
+            DevicesVM.AddRemoveVisibility = settingsGroup == eSettingGroup.AddRemoveDevices ? Visibility.Visible : Visibility.Hidden;
         }
 
         private void OnExitPressed(object sender, EventArgs e)
@@ -87,7 +87,7 @@ namespace MainView.Controls.CentralPanel
         {
             if (IsSettingsChecked)
             {
-                DevicesVM.AddRemoveVisibility = MainSettingsVM.SelectedSettings.EnumType == eSettingGroup.Devices ?
+                DevicesVM.AddRemoveVisibility = MainSettingsVM.SelectedSettings.EnumType == eSettingGroup.AddRemoveDevices ?
                     Visibility.Visible : Visibility.Hidden;
 
                 SettingsPanelVisibility = Visibility.Visible;

@@ -54,7 +54,7 @@ namespace MainView.Controls.DevicesControl
             foreach (var engine in CoreStatic.GetAllEngines())
             {
                 var s = engine.Live.GetUptime();
-                if (engine.Settings.CaptureStatus.Value == eCaptureStatus.Started
+                if (engine.Settings.CaptureStatus.Value == eCaptureStatus.Connected
                     && s.HasValue)
                 {
                     engine.Settings.InfoStatus.Value = s.Value.ToString("dd\\.hh\\:mm\\:ss");
@@ -63,7 +63,7 @@ namespace MainView.Controls.DevicesControl
                 {
                     engine.Settings.InfoStatus.Value = "Connecting...";
                 }
-                else if (engine.Settings.CaptureStatus.Value == eCaptureStatus.Error)
+                else if (engine.Settings.CaptureStatus.Value == eCaptureStatus.CaptureError || engine.Settings.CaptureStatus.Value == eCaptureStatus.OpenError)
                 {
                     engine.Settings.InfoStatus.Value = "No connection";
                 }
@@ -163,6 +163,7 @@ namespace MainView.Controls.DevicesControl
                 }
 
                 engine.Settings.IsSaveActive.Value = !engine.Settings.IsSaveActive.Value;
+                engine.Settings.IsSaveActive.Save();
             }
             catch (Exception e)
             {

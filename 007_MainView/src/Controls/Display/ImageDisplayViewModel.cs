@@ -1,4 +1,3 @@
-using Connection.Hmi.FromServer;
 using Core.Capture;
 using Core.Image;
 using Core.Processes.Structures;
@@ -13,7 +12,6 @@ using Lib.SystemComponentModel;
 using Lib.ViewModel.Interfaces;
 using MainView.Controls.Display.VideoPlayer;
 using MainView.Helper;
-using Media;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -207,6 +205,7 @@ namespace MainView.Controls.Display
 
         private void OnFullscreenChanged(bool isFullscreen)
         {
+            if (_requestedData == null) return;
             if (isFullscreen)
             {
                 _requestedData!.BitmapImage = this.ImageSource;

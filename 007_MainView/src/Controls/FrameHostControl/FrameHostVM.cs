@@ -14,7 +14,7 @@ namespace MainView.Controls.FrameHostControl
     {
         private FrameworkElement _selected;
         public ObservableCollection<FrameworkElement> Frames { get; set; } = new ObservableCollection<FrameworkElement>();
-        private Visibility _visibProp;
+        private Visibility _visibProp = Visibility.Collapsed;
 
         public event EventHandler<EventArgs> DoubleClickEvent;
         public ICommand MouseDoubleClickCommand { get; set; }

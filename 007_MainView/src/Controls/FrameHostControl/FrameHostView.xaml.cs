@@ -10,5 +10,10 @@ namespace MainView.Controls.FrameHostControl
         {
             InitializeComponent();
         }
+
+        private void OnMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            (DataContext as FrameHostVM)?.MouseDoubleClickCommand.Execute(null);
+        }
     }
 }

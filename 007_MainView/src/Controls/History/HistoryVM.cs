@@ -44,10 +44,12 @@ namespace MainView.Controls.History
             CoreStatic.SelectedEngineChangedEvent += OnDeviceSelected;
             ContentFilterVM = new ContentFilterViewModel();
             ContentFilterVM.TagSelectedEvent += OnTagSelected;
+            SelectedAreas = new ObservableCollection<SelectedRect>();
         }
         private void Init()
         {
             _SelectedDate = DateTime.Now;
+            _selectedDevideId = CoreStatic.GetSelectedId();
             NotifyPropertyChanged("SelectedDate");
         }
         private void OnTagSelected(object sender, SelectedTagArgs e)
@@ -61,7 +63,7 @@ namespace MainView.Controls.History
         {
             _selectedDevideId = e.GetDeviceId();
             SelectedImage = null;
-            SelectedAreas = null;
+            SelectedAreas = new ObservableCollection<SelectedRect>();
             OnFilterChanged();
         }
 
@@ -197,7 +199,7 @@ namespace MainView.Controls.History
                 _historyModel.UpdateFilter(filter);
             }
         }
-        private Visibility _visibProp;
+        private Visibility _visibProp = Visibility.Collapsed;
         public Visibility VisibProp
         {
             get { return _visibProp; }

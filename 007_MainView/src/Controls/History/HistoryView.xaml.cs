@@ -3,7 +3,6 @@ using Core.Tools;
 using MainView.Controls.Display;
 using MainView.Controls.History.Processors;
 using MainView.Helper;
-using OpenCvSharp.WpfExtensions;
 using System.Windows;
 using System.Windows.Controls;
 using UIControls.AreaSelector;

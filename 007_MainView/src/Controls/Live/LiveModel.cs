@@ -8,7 +8,6 @@ using MainView.Helper;
 using MainView.Positioning;
 using Core.CoreInterface;
 using Core.Processes;
-using MediaLists;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,6 +23,7 @@ namespace MainView.Controls.Live
         private AutoViewMode _autoViewMode;
         private SplitViewMode _splitViewMode;
         private SingleViewMode _singleViewMode;
+        private CombinedViewMode _combinedViewMode;
 
         public event EventHandler<ModeChangedEventArgs> ModeChangedEvent;
 
@@ -35,6 +35,7 @@ namespace MainView.Controls.Live
             _autoViewMode = new AutoViewMode(_control3D);
             _splitViewMode = new SplitViewMode(_frameHostVM, isShowAll);
             _singleViewMode = new SingleViewMode(_frameHostVM);
+            _combinedViewMode = new CombinedViewMode(_control3D);
         } 
 
         private void OnHostDoubleClick(object sender, EventArgs e)
@@ -52,19 +53,20 @@ namespace MainView.Controls.Live
 
         private void ChangeMode(eLiveMode mode)
         {
-            if (_viewMode != null) _viewMode.ReleaseAsync();
+            if (_viewMode != null) _viewMode.ReleaseAsync(CoreStatic.GetSelectedId());
 
             if (mode == eLiveMode.Automatic) _viewMode = _autoViewMode;
             else if (mode == eLiveMode.MultiSplit) _viewMode = _splitViewMode;
             else if (mode == eLiveMode.Single) _viewMode = _singleViewMode;
+            else if (mode == eLiveMode.Combined) _viewMode = _combinedViewMode;
 
-            _viewMode.CreateAsync();
+            _viewMode.CreateAsync(CoreStatic.GetSelectedId());
             ModeChangedEvent?.Invoke(this, new ModeChangedEventArgs() { NewMode = mode });
         }
 
         internal void DeviceSelected(eLiveMode mode)
         {
-            if (mode == eLiveMode.Single) ChangeMode(mode);
+            if (mode == eLiveMode.Single || mode == eLiveMode.Combined) ChangeMode(mode);
         }
 
         internal void Init(eLiveMode mode)
@@ -79,12 +81,12 @@ namespace MainView.Controls.Live
 
         internal void Release()
         {
-            if (_viewMode != null) _viewMode.ReleaseAsync();
+            if (_viewMode != null) _viewMode.ReleaseAsync(CoreStatic.GetSelectedId());
         } 
 
         internal void ShowAll(bool isShowAll)
         {
-            if (_viewMode.Mode == eLiveMode.MultiSplit)
+            if (_viewMode != null && _viewMode.Mode == eLiveMode.MultiSplit)
             {
                 _splitViewMode.SetShowAll(isShowAll);
                 ChangeMode(eLiveMode.MultiSplit);

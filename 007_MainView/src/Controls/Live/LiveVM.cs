@@ -71,6 +71,7 @@ namespace MainView.Controls.Live
             modes.Add(eLiveMode.MultiSplit);
             modes.Add(eLiveMode.Single);
             modes.Add(eLiveMode.Automatic);
+            modes.Add(eLiveMode.Combined);
             SelectedMode = modes.First();
             return modes;
         }
@@ -113,7 +114,7 @@ namespace MainView.Controls.Live
         {
             if (Visibility == Visibility.Visible)
             {
-                if (value == eLiveMode.Automatic) _frameHostVM.Visibility = Visibility.Collapsed;
+                if (value == eLiveMode.Automatic || value == eLiveMode.Combined) _frameHostVM.Visibility = Visibility.Collapsed;
                 else _frameHostVM.Visibility = Visibility.Visible;
                 _model.SetMode(value);
             }
@@ -140,6 +141,7 @@ namespace MainView.Controls.Live
             }
             set
             {
+                if (_visibProp == value) return;
                 _visibProp = value;
                 OnVisibleChanged(value == Visibility.Visible);
                 NotifyPropertyChanged("Visibility");
@@ -151,7 +153,7 @@ namespace MainView.Controls.Live
             if (active)
             {
                 _model.Init(SelectedMode);
-                if (SelectedMode != eLiveMode.Automatic)
+                if (SelectedMode != eLiveMode.Automatic && SelectedMode != eLiveMode.Combined)
                 {
                     _frameHostVM.Visibility = Visibility.Visible;
                 }
@@ -193,7 +195,7 @@ namespace MainView.Controls.Live
             foreach (ProcessingEngine engine in CoreStatic.GetAllEngines())
             {
                 engine.Settings.IsSaveActive.Save();
-                if (engine.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.Capture || engine.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.GpsOnly)
+                if (engine.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.Connected || engine.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.GpsOnly)
                 {
                     engine.Settings.IsAutostart.Value = true;
                 }

@@ -1,6 +1,5 @@
 using Lib.SystemComponentModel;
 using MainView.Control3D;
-using MainView.Controls.Controller;
 using MainView.Controls.Live.AutoMode;
 using MainView.Controls.Live.Structures;
 using MainView.Controls.Live.ViewModes;

@@ -112,7 +112,10 @@ namespace MainView.Controls.Live
 
         private void AddMoreIfNeed(int count)
         {
-            AddLayerDisplays(-30, 10);
+            for (int added = 0; added < count; added += 8)
+            {
+                AddLayerDisplays(-30 - added, 10);
+            }
         }
     }
 }

@@ -25,7 +25,7 @@ namespace MainView.Controls.LoggingControl
         {
 
             LogFilterCriteria filter = new LogFilterCriteria { StartDate = DateTime.Today, EndDate = DateTime.Now };
-            LogEventItem itm = new LogEventItem { EventType = eLogEventType.SEND_LOG_REQUEST, Filter = filter };
+            LogEventItem itm = new LogEventItem { EventType = eLogEventType.DateSelection, Filter = filter };
 
             Logging.LogProcessor.AddItem(itm, false);
 

@@ -2,6 +2,6 @@ namespace MainView.Controls.MenuControl
 {
     public enum MenuSelections
     {
-        Back, History, Live, Fullscreen, Settings, Main
+        Back, History, Live, Fullscreen, Settings, Main, Information
     }
 }

@@ -1,6 +1,5 @@
 using Core.CoreInterface;
 using Core.Settings;
-using Core.WindowsNative.NativeMethods;
 using Lib.Command;
 using Lib.Processes;
 using Lib.SystemComponentModel;
@@ -57,7 +56,7 @@ namespace MainView.Controls.Performance
             ViewUnloaded = new RelayCommand(ViewUnloadedCommand);
 
             _diskVMs = new List<Tuple<FrameworkElement, DiscViewModel>>();
-            this.AddDisk("System", @"C:\");
+            this.AddDisk("System", Path.GetPathRoot(Environment.SystemDirectory));
         }
         #endregion
 

@@ -6,7 +6,6 @@ using MainView.Controls.Tagging;
 using Logger;
 using System.Windows;
 using UIControls;
-using UIControls.Messaging;
 
 namespace MainView.Controls.RightDashboard
 {

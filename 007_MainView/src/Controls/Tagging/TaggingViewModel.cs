@@ -15,7 +15,7 @@ namespace MainView.Controls.Tagging
     public class TaggingViewModel : InotifyBase
     {
         #region Private Members
-        private SoftwareSettings _sofftwareSettings;
+        private Core.Settings.SoftwareSettings _sofftwareSettings;
         private DataTagger _tagger;
 
         private string _info;
@@ -50,7 +50,7 @@ namespace MainView.Controls.Tagging
         private void OnStatusChanged(object sender, TaggingStatusEventArgs e)
         {
             string infoString = e.RecordingDate == null ? "" : "DATE : " + e.RecordingDate.Value.Date.ToString("yyyy MM dd");
-            Lib.UI.DispatcherService.Invoke(() =>
+            MainView.Helper.DispatcherService.Invoke(() =>
             {
                 Info = IsActive || e.TotalCount == 0 ? infoString : "Stopped";
                 StatusInfo = e.StatusInfo;

@@ -13,7 +13,7 @@ namespace MainView.Controls.Version
         #endregion
         public VersionVM()
         {
-            Version version = Assembly.GetExecutingAssembly().GetName().Version;
+            System.Version version = Assembly.GetExecutingAssembly().GetName().Version;
             VersionText = $"{version}";
         }
         public string VersionText

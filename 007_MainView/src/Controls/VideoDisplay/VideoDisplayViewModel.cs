@@ -99,7 +99,7 @@ namespace MainView.Controls.VideoDisplay
 				//change ui is also done by the real display viewmodels
 				DispatcherService.Invoke(() =>
 				{
-                    if (_processingEngine.Settings.CaptureStatus.Value == eCaptureStatus.Standby)
+                    if (_processingEngine.Settings.CaptureStatus.Value == eCaptureStatus.NotConnected)
                     {
                         _processingEngine.Live.StartAsync();
                     }
@@ -192,7 +192,7 @@ namespace MainView.Controls.VideoDisplay
                             Status = null;
                             break;
                     }
-                    if (status == eCaptureStatus.Standby)
+                    if (status == eCaptureStatus.NotConnected)
                     {
                         PlayVisibility = Visibility.Visible;
                     }
@@ -240,14 +240,14 @@ namespace MainView.Controls.VideoDisplay
         
         private void UpdateResults(Core.Analysis.AnalysisResult results)
 		{
-			List<Contour> contours = results?.MetaInfo.Contours;
+			List<Contour> contours = results?.MetaInfo?.Contours;
             Rectangles.Clear();
             if (contours != null)
 			{
                 foreach (Contour contour in contours)
                 {
                     var rect = Core.Wrapper.Statistics.GetBoundingRect(contour.ContourPoints.ToArray());
-                    Rectangles.Add(rect.Value);
+                    if (rect.HasValue) Rectangles.Add(rect.Value);
                 }
             }
         }

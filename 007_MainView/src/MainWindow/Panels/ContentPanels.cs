@@ -65,7 +65,7 @@ namespace MainView.MainWindow.Panels
             set
             {
                 _leftViewCP= value;
-                NotifyPropertyChanged("LeftViewCP");
+                NotifyPropertyChanged();
             }
         }
         public ContentPresenter RightDashCP

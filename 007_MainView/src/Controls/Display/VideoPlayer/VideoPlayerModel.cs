@@ -1,4 +1,3 @@
-using Connection.Hmi.FromServer;
 using Core.Capture;
 using Core.Image;
 using DataBase.Structures;
@@ -6,9 +5,7 @@ using Lib.Image.Extensions;
 using Lib.Processes;
 using Lib.StringConverters;
 using Lib.SystemComponentModel;
-using Lib.TimeConverters;
 using Logger;
-using Media.Structures;
 using System;
 using System.Diagnostics;
 using System.Threading;

@@ -182,7 +182,7 @@ namespace MainView.Controls.Display.VideoPlayer
                 long sceneNr = _requestedData!.Request!.HistoryInfo.SceneNr;
 
                 _sceneStatisticsData = _statisticsData.Where(n => n.SceneNr == sceneNr).ToList();
-                StartDate = _sceneStatisticsData.First().CreationTime;
+                StartDate = _sceneStatisticsData.FirstOrDefault()?.CreationTime ?? _requestedData.Request.HistoryInfo.CreationTime;
                 EndDate = StartDate.AddMilliseconds(_videoPlayer.GetDurationMs());
                 IndexCount = _videoPlayer.GetFrameCount();
             }
@@ -204,8 +204,8 @@ namespace MainView.Controls.Display.VideoPlayer
 
                     long index = requestedData.Request!.HistoryInfo.MainFile.Index;
 
-                    _videoPlayer.Init(pathName, index);
                     _videoPlayer.ImageIsReady += OnImageIsReady;
+                    _videoPlayer.Init(pathName, index);
                     GetSceneStaistics();
 
                     Visibility = Visibility.Visible;

@@ -3,7 +3,6 @@ using Core.Processes.Structures;
 using Core.Tagging;
 using Core.Tools;
 using DataBase.Structures;
-using Exceptions.Exceptions;
 using Lib.Buffers;
 using Lib.Ip;
 using Lib.Processes;
@@ -22,13 +21,14 @@ namespace MainView.Controls.History.Processors
     class UpdateProcessor : ProcessingBaseExt
     {
         public ObservableCollection<HistoryData> _statisticsData;
+        private ObservableCollection<HistoryData> _unfilteredData;
         public event EventHandler<FilterStatisticResultsArgs> FilteredStatisticsReady;
         public event EventHandler<FilterStatisticResultArgs> FilteredDetectionEventt;
          
         public UpdateProcessor(int bufferSize) :
             base(bufferSize, true)
         {
-            _name = "ReportControlUpdateProcessor";
+            _name = "HistoryUpdateProcessor";
         }
         private List<HistoryData> ContentFilter(List<HistoryData> historyDatas, HistoryFilter filter)
         {
@@ -48,7 +48,7 @@ namespace MainView.Controls.History.Processors
                         {
                             foreach (Lib.Tagging.Tag t in contour.Tags)
                             {
-                                if (t.ID == filter.TagId && t.Confidence > filter.Confidence)
+                                if (t.ID == filter.TagId && t.Confidence > filter.Confidence && !filteredStatistics.Contains(stat))
                                 {
                                     filteredStatistics.Add(stat);
                                 }
@@ -69,8 +69,8 @@ namespace MainView.Controls.History.Processors
                 if (displayVM != null && 
                     displayVM.ContentId == requestedData.Request.RequestId)
                 {
-                    displayVM.Update(requestedData, _statisticsData);
-                    updateItem.Filter.UpdateAreaSelector(displayVM.ImageSource);
+                    displayVM.Update(requestedData, _unfilteredData);
+                    updateItem.Filter?.UpdateAreaSelector(displayVM.ImageSource);
                 }
                 if (requestedData.Image != null)
                 {
@@ -79,6 +79,7 @@ namespace MainView.Controls.History.Processors
             }
             else if (updateItem.RequestedItem is RequestedStatistics)
             {
+                _unfilteredData = new ObservableCollection<HistoryData>((updateItem.RequestedItem as RequestedStatistics).Statistics);
                 List<HistoryData> historyDatas = DataManager.SceneFilter((updateItem.RequestedItem as RequestedStatistics).Statistics);
                 List<HistoryData> filteredContent = ContentFilter(historyDatas, updateItem.Filter);
                 _statisticsData = new ObservableCollection<HistoryData>();
@@ -98,11 +99,11 @@ namespace MainView.Controls.History.Processors
             {
                 DetectionEventArgs args = updateItem.RequestedItem as DetectionEventArgs;
                 HistoryData data = args.DetectedHistoryData;
-                if (updateItem.Filter.TagId == null)
+                if (ContentFilter(new List<HistoryData>() { data }, updateItem.Filter).Count > 0)
                 {
                     if (DataFilter.IsIntersected(MetaInfoConverter.StringToMetaInfo(data.MetaInfoSerialized).Contours, updateItem.Filter.SelectedAreas))
                     {
-                        FilteredDetectionEventt.Invoke(this, new FilterStatisticResultArgs() { FilteredData = data });
+                        FilteredDetectionEventt?.Invoke(this, new FilterStatisticResultArgs() { FilteredData = data });
                     }
                 }
 

@@ -67,7 +67,7 @@ namespace MainView.Controls.Live.AutoMode
             foreach (var engine in CoreStatic.Engines)
             {
                 ProcessingEngine item = engine.Value;
-                if (item.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.Capture)
+                if (item.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.Connected)
                 {
                     if (item.Live.DifferenceInPerc >= diffPerc)
                     {

@@ -1,6 +1,5 @@
 using MainView.Controls.FrameHostControl;
 using MainView.Controls.Live.ViewModes;
-using MainView.Controls.Live.ViewModes.Structures;
 using System;
 using System.Globalization;
 using System.Windows;
@@ -23,7 +22,9 @@ namespace MainView.Controls.Live.Structures
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException();
+            if ((bool)value)
+                return Enum.ToObject(targetType, System.Convert.ToInt32(parameter));
+            return Binding.DoNothing;
         }
     }
 

@@ -11,23 +11,51 @@ using System.Linq;
 using System.Windows.Controls;
 using MainView.Control3D;
 using MainView.Control3D.Structures;
+using MainView.Controls.Live.Structures;
+using MainView.Helper;
+using Core.CoreInterface;
 
 namespace MainView.Controls.Live.ViewModes
 {
-    class CombinedViewMode
+    class CombinedViewMode : ViewModeBase, IViewMode
     {
         List<HistoryData> _historyStatistics;
         DisplayManager _displayManager;
         UpdateProcessor _updater;
         ProcessingEngine _selectedDevice;
+        Control3DViewModel _control3d;
+
+        public eLiveMode Mode { get; set; } = eLiveMode.Combined;
         
-        private CombinedViewMode(Control3DViewModel control3d)
+        public CombinedViewMode(Control3DViewModel control3d)
         {
+            _control3d = control3d;
             _updater = new UpdateProcessor(10);
             _historyStatistics = new List<HistoryData>();
             _displayManager = new DisplayManager(control3d, eDisplayTypes.Display);
             _displayManager.RequestDisplayDataEvent += OnRequestDisplayData;
             _displayManager.Autoscroll = true;
+            _displayManager.CreateDisplaysAsync(7, 5);
+        }
+
+        protected override bool Create(string id)
+        {
+            SelectEngine(CoreStatic.GetEngine(id));
+            _displayManager.ShowDisplaysAsync();
+            if (_selectedDevice != null)
+            {
+                _selectedDevice.History.RequestManager.RequestForHistoryStatistics(DateTime.Today, DateTime.Today.AddHours(24), eDataPurpose.Display);
+            }
+            return true;
+        }
+
+        protected override bool Release(string id)
+        {
+            SelectEngine(null);
+            _control3d.ExitFullScreen();
+            _displayManager.Init(0, null, null, false);
+            DispatcherService.Invoke(() => _displayManager.HideDisplays());
+            return true;
         }
 
         private void OnRequestDisplayData(object sender, DisplayScrolledArgs e)
@@ -35,7 +63,7 @@ namespace MainView.Controls.Live.ViewModes
             if (_historyStatistics != null)
             {
                 HistoryData history = _historyStatistics.ToArray()[e.SourcePosition];
-                DataRequest dataRequest = new DataRequest() { DataPourpose = eDataPurpose.DisplayData, HistoryInfo = history, RequestId = e.DisplayId, SourcePosition = e.SourcePosition, DisplayVM = e.DisplayVM };
+                DataRequest dataRequest = new DataRequest() { DataPourpose = eDataPurpose.Display, HistoryInfo = history, RequestId = e.DisplayId, SourcePosition = e.SourcePosition, DisplayVM = e.DisplayVM };
                 _selectedDevice.History.RequestManager.RequestForHistoryData(dataRequest);
             }
         }
@@ -47,6 +75,7 @@ namespace MainView.Controls.Live.ViewModes
                 _selectedDevice.Live.DifferenceDetectedEvent -= OnDifferenceDetected;
                 _selectedDevice.History.RequestManager.RequestedStatisticsIsReadyEvent -= OnHistoryStatisticsIsReadyEvent;
                 _selectedDevice.History.RequestManager.RequestedDataIsReadyEvent -= OnHistoryDataIsReadyEvent;
+                _selectedDevice.Settings.IsHistoryActive.Value = false;
             }
 
             _selectedDevice = selectedEngine;
@@ -55,11 +84,13 @@ namespace MainView.Controls.Live.ViewModes
                 _selectedDevice.Live.DifferenceDetectedEvent += OnDifferenceDetected;
                 _selectedDevice.History.RequestManager.RequestedStatisticsIsReadyEvent += OnHistoryStatisticsIsReadyEvent;
                 _selectedDevice.History.RequestManager.RequestedDataIsReadyEvent += OnHistoryDataIsReadyEvent;
+                _selectedDevice.Settings.IsHistoryActive.Value = true;
             }
         }
 
         private void OnHistoryStatisticsIsReadyEvent(object sender, RequestedStatistics e)
         {
+            if (e.Statistics == null || e.Request?.DataPourpose != eDataPurpose.Display) return;
             _historyStatistics = e.Statistics;
             _displayManager.Init(_historyStatistics.Count, _selectedDevice, null, true);
         }

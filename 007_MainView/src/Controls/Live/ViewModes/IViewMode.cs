@@ -1,5 +1,4 @@
 using MainView.Controls.Live.Structures;
-using Lib.Connections;
 
 namespace MainView.Controls.Live.ViewModes
 {

@@ -4,7 +4,10 @@ using MainView.Helper;
 using MainView.Positioning;
 using Core.CoreInterface;
 using Core.Processes;
+using Core.Processes.Structures;
+using System;
 using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
 using MainView.Controls.Live.Structures;
 
@@ -21,11 +24,46 @@ namespace MainView.Controls.Live.ViewModes
 		{
             _frameHostVM = frameHostVM;
             _isShowAll = isShowAll;
+            _frameHostVM.SelectedChangedEvent += OnSelectedChanged;
+            CoreStatic.SelectedEngineChangedEvent += OnSelectedEngineChanged;
         }
 
         public void SetShowAll(bool isShowAll)
         {
             _isShowAll = isShowAll;
+        }
+
+        private void OnSelectedEngineChanged(object sender, SelectedProcessingEngEventArgs e)
+        {
+            if (_frameHostVM.Frames.Count > 0 )
+            {
+                SetSelection(e.GetDeviceId());
+            }
+            
+        }
+
+        private void OnSelectedChanged(object sender, SelectedItemArgs e)
+        {
+            var vm = (e.Selected as VideoDisplayView)?.DataContext as VideoDisplayViewModel;
+            if (vm != null)
+            {
+                CoreStatic.SelectEngine(vm.ContentId);
+            }
+        }
+
+        private void SetSelection(String deviceId)
+        {
+            DispatcherService.Invoke(() => {
+                foreach (FrameworkElement frameUid in _frameHostVM.Frames)
+                {
+                    var vidioDisplayVm = frameUid.DataContext as VideoDisplayViewModel;
+                    if (vidioDisplayVm != null)
+                    {
+                        vidioDisplayVm.IsSelected = deviceId == vidioDisplayVm.ContentId;
+                    }
+                }
+                
+            });
         }
 
         protected override bool Create(string id)
@@ -43,9 +81,16 @@ namespace MainView.Controls.Live.ViewModes
                 _frameHostVM.Frames.Clear();
                 foreach (var engine in engines)
                 {
-                    VideoDisplayView display = new VideoDisplayView();
-                    display.DataContext = new VideoDisplayViewModel(engine);
-                    _frameHostVM.Frames.Add(display);
+                    if ((_isShowAll) ||
+                         (engine.Settings.CaptureStatus.Value == eCaptureStatus.Connected) ||
+                         (engine.Settings.CaptureStatus.Value == eCaptureStatus.Connecting) )
+                    {
+                        VideoDisplayView display = new VideoDisplayView();
+                        var model = new VideoDisplayViewModel(engine);
+                        display.DataContext = model;
+                        model.IsSelected = (engine.DeviceId == CoreStatic.GetSelectedId());
+                        _frameHostVM.Frames.Add(display);
+                    }
                 }
             });
             return true;
@@ -58,6 +103,7 @@ namespace MainView.Controls.Live.ViewModes
                 foreach (var child in _frameHostVM.Frames)
                 {
                     (child.DataContext as VideoDisplayViewModel).UnRegisterEngine();
+                    child.DataContext = null;
                 }
                 _frameHostVM.Frames.Clear();
             });

@@ -1,7 +1,6 @@
 using Core.CoreInterface;
 using Lib.Processors;
 using MainView.Controls.FrameHostControl;
-using MainView.Controls.Live.ViewModes.Structures;
 using MainView.Controls.VideoDisplay;
 using MainView.Helper;
 using System;

@@ -20,9 +20,10 @@ namespace MainView.Controls.SettingsControl.About
 
         private void LoadText()
         {
-            if (File.Exists("About.txt"))
+            string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "About.txt");
+            if (File.Exists(path))
             {
-                Text = File.ReadAllText("About.txt");
+                Text = File.ReadAllText(path);
             }
         }
 

@@ -4,8 +4,6 @@ using System.Linq;
 using Lib.SystemComponentModel;
 using MainView.Controls.SettingsControl.MainSettings;
 using Core.CoreInterface;
-using Core.CoreInterface.ApplicationData;
-using MainView.Controls.SettingsControl.HolderLoader;
 using Core.Processes;
 using Lib.Processors;
 using Logger;
@@ -14,7 +12,6 @@ using MainView.Controls.SettingsControl.SettingItemsPanel;
 using MainView.Controls.SettingsControl.Search;
 using MainView.Controls.AddCamera;
 using Core.Processes.Structures;
-using DataBase.Mac;
 using MainView.Controls.AddCamera.Structures;
 using Lib.IdGenerator;
 using MainView.Controls.LoadControl;
@@ -103,7 +100,7 @@ namespace MainView.Controls.SettingsControl.AddRemoveDevices
                 if (engine != null)
                 {
                     SettingsItemsPanelVM.AddItem(engine.Settings.DeviceId);
-                    foreach (var element in engine.Live.RemoteSettings.GetProperties(Lib.SettingsTools.eSettingsGroups.Local))
+                    foreach (var element in engine.Live.RemoteSettings.GetProperties(Lib.SettingsTools.eSettingsGroups.Connection))
                     {
                         SettingsItemsPanelVM.AddItem(element);
                     }

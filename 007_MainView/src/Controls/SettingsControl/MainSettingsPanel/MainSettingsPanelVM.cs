@@ -10,15 +10,13 @@ using Lib;
 using Lib.Processors;
 using MainView.Controls.SettingsControl.About;
 using MainView.Controls.SettingsControl.AddRemoveDevices;
-using MainView.Controls.SettingsControl.HolderLoader;
 using MainView.Controls.SettingsControl.RemoteSettings;
 using MainView.Controls.SettingsControl.SoftwareSettings;
 using MainView.Controls.SettingsControl.Structures;
 using Core.CoreInterface;
 using Logger;
-using Core.CoreInterface.ApplicationData;
 using Lib.SettingsTools;
-using Lib.SettingsTools.Holders;
+using MainView.Helper;
 
 namespace MainView.Controls.SettingsControl.MainSettingsPanel
 {
@@ -93,10 +91,7 @@ namespace MainView.Controls.SettingsControl.MainSettingsPanel
         {
             try
             {
-                if (CoreStatic.SelectedEngine != null&&CoreStatic.SelectedEngine.DeviceId!=null)
-                {
-                    UIStatic.Processor.AddJob(new JobItem<bool>(SaveData, true), false);
-                }
+                UIStatic.Processor.AddJob(new JobItem<bool>(SaveData, true), false);
             }
             catch (System.Exception ex)
             {

@@ -96,7 +96,7 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
             {
                 int profileIdx = Profiles.ToList().FindIndex(n => n.Name == profileName);
                 _profileControl.SetActiveProfile(profileIdx);
-                if (_selectedEngine.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.Offline)
+                if (_selectedEngine.Settings.CaptureStatus.Value == Core.Processes.Structures.eCaptureStatus.Connected)
                 {
                     _selectedEngine.Live.RestartAsync();
                 }
@@ -184,7 +184,8 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
 
         void UpdateControl()
         {
-            LoaderVM.UpdateControl(_profileControl.ConfigLoadStatus, _profileControl.Error);
+            if (_profileControl != null)
+                LoaderVM.UpdateControl(_profileControl.ConfigLoadStatus, _profileControl.Error);
             DispatcherService.Invoke(() =>
             {
                 SettingItems.Clear();
@@ -307,7 +308,7 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
         }
 
 
-        private List<IController> GetControllers(Live liveMode)
+        private List<IController> GetControllers(Core.ImagingCore.Live liveMode)
         {
             List<IController> retVal = new List<IController>();
             PropertyInfo[] props = liveMode.GetType().GetProperties();
@@ -321,7 +322,7 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
             }
             return retVal;
         }
-        private IController GetController(Live liveMode, Type controllerType)
+        private IController GetController(Core.ImagingCore.Live liveMode, Type controllerType)
         {
             PropertyInfo[] props = liveMode.GetType().GetProperties();
             foreach (PropertyInfo propertyInfo in props)

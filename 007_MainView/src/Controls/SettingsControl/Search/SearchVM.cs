@@ -2,12 +2,11 @@ using Connection;
 using Connection.Extensions;
 using Lib.Command;
 using Lib.SystemComponentModel;
-using MainView.Controls.SettingsControl.AddDevice;
+using MainView.Helper;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace MainView.Controls.SettingsControl.Search
 {
@@ -44,8 +43,8 @@ namespace MainView.Controls.SettingsControl.Search
         {
             var engine = GetIfExists(e.IpAddress);
             string name = engine != null ? engine.Live.RemoteSettings.DeviceName.Value : e.Name;
-            FoundDevice device = new FoundDevice() { Name = name, Onvif = e.OnvifPort, Ip = e.IpAddress, Mac = e.MacAddress };
-            FoundDevices.Add(device);
+            FoundDevice device = new FoundDevice() { Name = name, Onvif = e.OnvifPort, Ip = e.IpAddress, Mac = e.MacAddress, IsNew = engine == null };
+            DispatcherService.Invoke(() => FoundDevices.Add(device));
         }
 
         private Core.Processes.ProcessingEngine GetIfExists(string ip)
@@ -53,7 +52,7 @@ namespace MainView.Controls.SettingsControl.Search
             var engines = Core.CoreInterface.CoreStatic.GetAllEngines();
             foreach (var engine in engines)
             {
-                if (engine.Live.RemoteSettings.Ip.Value.Contains(ip))
+                if (engine.Live.RemoteSettings.Ip.Value == ip)
                 {
                     return engine;
                 }

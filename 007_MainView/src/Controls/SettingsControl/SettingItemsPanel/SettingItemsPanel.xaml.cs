@@ -127,6 +127,49 @@ namespace MainView.Controls.SettingsControl.SettingItemsPanel
                     CreateBinding(new IntSelector(2), settingsItem, true);
                     return;
                 }
+                if (settingsItem.DbKey == DbTools.Keys.Id)
+                {
+                    CreateBinding(new SettingsFieldString(false) { IsEnabled = false }, settingsItem, true);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.UserName || settingsItem.DbKey == DbTools.Keys.Ip || settingsItem.DbKey == DbTools.Keys.RtspPort
+                    || settingsItem.DbKey == DbTools.Keys.OnvifPort || settingsItem.DbKey == DbTools.Keys.MacAddress)
+                {
+                    CreateBinding(new SettingsFieldString(false), settingsItem, true);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.Passw)
+                {
+                    CreateBinding(new PasswordFieldString(false), settingsItem, true);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.HistoryDbPath)
+                {
+                    CreateBinding(new OpenFolderDialog(), settingsItem, true);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.IsAutostart || settingsItem.DbKey == DbTools.Keys.IsSaveActive || settingsItem.DbKey == DbTools.Keys.IsFaceDetectionActive
+                    || settingsItem.DbKey == DbTools.Keys.IsTaggingEnabled || settingsItem.DbKey == DbTools.Keys.IsScanPastData)
+                {
+                    CreateBinding(new SwitchControl(), settingsItem, true);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.DetectionTresholdPerc || settingsItem.DbKey == DbTools.Keys.DetectionDifferencePerc
+                    || settingsItem.DbKey == DbTools.Keys.MinTagConfidence)
+                {
+                    CreateBinding(new RangeSliderVSC(0.0, 100.0, false), settingsItem, false);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.UsedCpuThreads)
+                {
+                    CreateBinding(new IntSelector(1), settingsItem, true);
+                    return;
+                }
+                if (settingsItem.DbKey == DbTools.Keys.ResetBeforeDate)
+                {
+                    CreateBinding(new TagResetButton(), settingsItem, true);
+                    return;
+                }
             }
         }
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using UIControls.Sliders;
-using UIControls.TextFields;
 
 
 namespace MainView.Controls.SettingsControl.SettingsGenerator

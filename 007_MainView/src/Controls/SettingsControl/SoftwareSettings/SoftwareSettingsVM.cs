@@ -54,7 +54,7 @@ namespace MainView.Controls.SettingsControl.SoftwareSettings
         {
             if (_selectedEngine != null)
             {
-                var settingsItems = _selectedEngine.Settings.GetProperties(eSettingsGroups.MovementDetection);
+                var settingsItems = _selectedEngine.Settings.GetProperties(eSettingsGroups.Save);
                 foreach (var item in settingsItems)
                 {
                     SettingsItemsPanelVM.AddItem(item);
@@ -64,9 +64,9 @@ namespace MainView.Controls.SettingsControl.SoftwareSettings
 
         public void LoadNeural()
         {
-            if (_selectedEngine != null)
+            if (CoreStatic.SoftwareSettings != null)
             {
-                var settingsItems = CoreStatic.SoftwareSettings.GetProperties(eSettingsGroups.NeuralEnhancement);
+                var settingsItems = CoreStatic.SoftwareSettings.GetProperties(eSettingsGroups.Tag);
                 foreach (var item in settingsItems)
                 {
                     SettingsItemsPanelVM.AddItem(item);

@@ -2,7 +2,6 @@ using Core.CoreInterface;
 using Core.CoreInterface.Structures;
 using Core.Processes;
 using Core.Recording;
-using Exceptions.Exceptions;
 using Lib.SystemComponentModel;
 using DataBase;
 using DataBase.Structures;
@@ -19,10 +18,8 @@ using MainView.Controls.History.Structures;
 using MainView.Controls.History.Updater;
 using MainView.Controls.Live;
 using MainView.Controls.Live.ViewModes;
-using MainView.Controls.Live.ViewModes.Structures;
 using MainView.Controls.ReportControl.Structures;
 using MainView.Controls.VideoDisplay;
-using MainView.Controls.XRay;
 using MainView.Helper;
 using System;
 using System.Linq;
@@ -42,19 +39,11 @@ using System.Data.Common;
 using System.CodeDom;
 using System.Data.SqlTypes;
 using Core.Tools;
-using MainView.Controls.XRay.Structures;
-using Lib.Utils;
 using Lib.Processes;
-using Lib.Telegram;
 using MainView.Controls.History.Processors;
 using System.Collections.Concurrent;
-using MainView.Controls.XRay.Settings;
-using OpenCvSharp;
 using Exceptions;
-using MainView.Controls.XrayControl.ViewModes;
-using MainView.Controls.XrayControl.ViewModes.Structures;
 using Core.Tagging;
-using Lib.Json.Structures;
 
 namespace MainView.Controls.History
 {
@@ -101,7 +90,7 @@ namespace MainView.Controls.History
 
         private void OnFilteredDetectionEvent(object sender, FilterStatisticResultArgs e)
         {
-            if (_filteredHistoryStatistics.Count(n => n.SceneNr == e.FilteredData.SceneNr) == 0)
+            if (_filteredHistoryStatistics != null && _filteredHistoryStatistics.Count(n => n.SceneNr == e.FilteredData.SceneNr) == 0)
             {
                 if (e.FilteredData.CreationTime.Date == _filter.DateTime.Date)
                 {
@@ -210,7 +199,7 @@ namespace MainView.Controls.History
         private void OnFileCompletedEvent(object sender ,long id)
         {
             DispatcherService.Invoke(() => {                
-                _displayManager.UpdateDisplay(id);
+                _displayManager.UpdateDisplay(id, false);
             });
         }
 
@@ -231,7 +220,7 @@ namespace MainView.Controls.History
 
         private void OnHistoryStatisticsIsReadyEvent(object sender, RequestedStatistics e)
         {
-            if (e.Statistics != null && e.DataPurpose == eDataPurpose.History)
+            if (e.Statistics != null && e.Request?.DataPourpose == eDataPurpose.History)
             {
                 _unfilteredHistoryStatistics = e.Statistics;
 
@@ -241,7 +230,7 @@ namespace MainView.Controls.History
 
         private void OnDifferenceDetected(object sender, DetectionEventArgs e)
         {
-            _unfilteredHistoryStatistics.Add(e.DetectedHistoryData);
+            _unfilteredHistoryStatistics?.Add(e.DetectedHistoryData);
             _updater.AddItem(new UpdateItem() { RequestedItem = e, Filter = _filter });
         }
 
@@ -258,6 +247,8 @@ namespace MainView.Controls.History
         public void Release()
         {
             SelectEngine(null);
+            _control3d.ExitFullScreen();
+            _displayManager.Init(0, null, null, false);
             _displayManager.HideDisplays();
         }
 

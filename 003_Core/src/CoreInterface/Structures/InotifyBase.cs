@@ -1,0 +1,6 @@
+namespace Core.CoreInterface.Structures
+{
+    public class InotifyBase : Lib.SystemComponentModel.InotifyBase
+    {
+    }
+}

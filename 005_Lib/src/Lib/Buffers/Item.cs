@@ -1,0 +1,9 @@
+using System;
+
+namespace Lib.Buffers {
+	public interface Item : IDisposable {
+	}
+
+	public class ItemAddedArgs : EventArgs {
+	}
+}

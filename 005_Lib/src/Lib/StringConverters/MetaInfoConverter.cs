@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using Lib.DbTools;
+using Lib.ImageProcessing;
+
+namespace Lib.StringConverters {
+	/// <summary>MetaInfo to and from the text stored in the history table (JSON).</summary>
+	public static class MetaInfoConverter {
+		public static string Metainfo2String(MetaInfo metaInfo) {
+			return JsonSerializer.Serialize(metaInfo ?? new MetaInfo());
+		}
+
+		/// <summary>Never null: text that is empty or not a MetaInfo gives an empty MetaInfo.</summary>
+		public static MetaInfo StringToMetaInfo(string text) {
+			MetaInfo metaInfo = null;
+			if(!string.IsNullOrWhiteSpace(text)) {
+				try {
+					metaInfo = JsonSerializer.Deserialize<MetaInfo>(text);
+				} catch(JsonException) {
+				}
+			}
+			if(metaInfo == null)
+				metaInfo = new MetaInfo();
+			if(metaInfo.Contours == null)
+				metaInfo.Contours = new List<Lib.Ip.Contour>();
+			return metaInfo;
+		}
+	}
+
+	public static class TagConverter {
+		public static string TaggedRoisToString(List<TaggedRoi> taggedRois) {
+			return JsonSerializer.Serialize(taggedRois ?? new List<TaggedRoi>());
+		}
+	}
+}

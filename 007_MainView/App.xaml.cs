@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MainView
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace MainView.Controls.Autostart
+{
+    public partial class AutostartView : UserControl
+    {
+        public AutostartView()
+        {
+            InitializeComponent();
+        }
+    }
+}
