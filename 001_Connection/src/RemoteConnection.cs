@@ -50,13 +50,14 @@ namespace Connection
                 encoding.MessageVersion = MessageVersion.CreateVersion(System.ServiceModel.EnvelopeVersion.Soap12, AddressingVersion.None);
                 var httpTransport = new HttpTransportBindingElement();
                 httpTransport.AuthenticationScheme = AuthenticationSchemes.Digest;
-                httpTransport.RequestInitializationTimeout = new TimeSpan(0,1, 0);
 
                 var customBinding = new CustomBinding(encoding, httpTransport);
                 var address = new EndpointAddress(GetOnvifAddress(_settings.Ip.Value, _settings.OnvifPort.Value));
                 _mediaClient = new MediaClient(customBinding, address);
                 _mediaClient.ClientCredentials.UserName.UserName = _settings.UserName.Value;
                 _mediaClient.ClientCredentials.UserName.Password = _settings.Password.Value;
+                _mediaClient.ClientCredentials.HttpDigest.ClientCredential.UserName = _settings.UserName.Value;
+                _mediaClient.ClientCredentials.HttpDigest.ClientCredential.Password = _settings.Password.Value;
 
 
             }
@@ -91,7 +92,6 @@ namespace Connection
 
                 probeClient.ClientCredentials.HttpDigest.ClientCredential.UserName = _settings.UserName.Value;
                 probeClient.ClientCredentials.HttpDigest.ClientCredential.Password = _settings.Password.Value;
-                probeClient.ClientCredentials.HttpDigest.AllowedImpersonationLevel = TokenImpersonationLevel.Impersonation;
 
               
                 var profiles = probeClient.GetProfiles(null, null);

@@ -6,6 +6,7 @@ namespace Connection
     public class ConnectionTests
     {
         [TestMethod]
+        [TestCategory("Windows")]
         public void FindWebcamTest()
         {
             var x = new WebcamDiscovery();

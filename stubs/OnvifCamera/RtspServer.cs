@@ -1,6 +1,7 @@
 // Stand-in for an ONVIF IP camera: its RTSP server. Debian's ffmpeg encodes a test pattern (MPEG-4) to RTP on a
-// local UDP port; this server answers OPTIONS/DESCRIBE/SETUP/PLAY/TEARDOWN on 127.0.0.1 for the profiles' paths,
-// without authentication, and relays the RTP packets to each playing client interleaved on its RTSP connection.
+// local UDP port (ffmpeg ends once that port closes, so it never outlives the stand-in). This server answers
+// OPTIONS/DESCRIBE/SETUP/PLAY/TEARDOWN on 127.0.0.1 for the profiles' paths, without authentication, and relays
+// the RTP packets to each playing client interleaved on its RTSP connection.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,6 +23,7 @@ namespace OnvifCamera
         readonly object _sync = new object();
         readonly string _sdpFile = Path.Combine(Path.GetTempPath(), "onvifcamera-" + Guid.NewGuid() + ".sdp");
         UdpClient _rtp;
+        UdpClient _rtcp;
         Process _ffmpeg;
         string _sdp;
         bool _disposed;
@@ -84,10 +86,11 @@ namespace OnvifCamera
                 StopSource();
 
                 _rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-                int rtpPort = ((IPEndPoint)_rtp.Client.LocalEndPoint).Port;
+                _rtcp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                int rtpPort = ((IPEndPoint)_rtp.Client.LocalEndPoint).Port, rtcpPort = ((IPEndPoint)_rtcp.Client.LocalEndPoint).Port;
                 var start = new ProcessStartInfo("ffmpeg") { UseShellExecute = false, RedirectStandardError = true };
                 foreach (string arg in new[] { "-nostdin", "-hide_banner", "-loglevel", "error", "-re", "-f", "lavfi", "-i", "testsrc=size=640x360:rate=15",
-                    "-c:v", "mpeg4", "-g", "15", "-q:v", "6", "-f", "rtp", "-sdp_file", _sdpFile, "rtp://127.0.0.1:" + rtpPort })
+                    "-c:v", "mpeg4", "-g", "15", "-q:v", "6", "-f", "rtp", "-sdp_file", _sdpFile, "rtp://127.0.0.1:" + rtpPort + "?rtcpport=" + rtcpPort + "&connect=1" })
                 {
                     start.ArgumentList.Add(arg);
                 }
@@ -129,6 +132,8 @@ namespace OnvifCamera
             _ffmpeg = null;
             _rtp?.Dispose();
             _rtp = null;
+            _rtcp?.Dispose();
+            _rtcp = null;
             File.Delete(_sdpFile);
         }
 

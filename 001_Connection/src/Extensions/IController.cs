@@ -10,7 +10,11 @@ namespace Connection.Extensions
         NotLoaded,
         Loaded,
         Loading,
-        ProblemLoading
+        ProblemLoading,
+        Idle = NotLoaded,
+        Success = Loaded,
+        FINISHED = Loaded,
+        WORKING = Loading
     }
 
     public interface IController

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Permissions;
 using System.ServiceModel.Channels;
-using System.ServiceModel.Configuration;
 using Connection.Controls.Extensions;
 
 using Connection.Extensions;
@@ -93,8 +92,6 @@ namespace Connection.PTZController
         protected override void LoadInner()
         {
             _PtzClient = new PTZClient(GetBinding(), new System.ServiceModel.EndpointAddress( _mediaClient.Endpoint.Address.ToString()));
-
-            _PtzClient.ClientCredentials.HttpDigest.AllowedImpersonationLevel = System.Security.Principal.TokenImpersonationLevel.Impersonation;
 
             _PtzClient.ClientCredentials.HttpDigest.ClientCredential.UserName = _mediaClient.ClientCredentials.UserName.UserName;
 
@@ -228,7 +225,7 @@ namespace Connection.PTZController
 
                 if (_PtzClient != null)
                 {
-                    _PtzClient.ContinuousMoveAsync(PTZConfig.token, _speed, "PT1S");
+                    _PtzClient.ContinuousMoveAsync(_profile.token, _speed, "PT1S");
                 }
             }
             catch (Exception ex)
@@ -311,7 +308,7 @@ namespace Connection.PTZController
         {
             if (_PtzClient != null)
             {
-                _PtzClient.ContinuousMoveAsync(PTZConfig.token, _stopSpeed, "PT1S");
+                _PtzClient.ContinuousMoveAsync(_profile.token, _stopSpeed, "PT1S");
             }
         }
 

@@ -43,7 +43,6 @@ namespace Connection.VideoSource
         protected override void LoadInner()
         {
             _imgClient = new ImagingPortClient(GetBinding(), _mediaClient.Endpoint.Address);
-            _imgClient.ClientCredentials.HttpDigest.AllowedImpersonationLevel = System.Security.Principal.TokenImpersonationLevel.Impersonation;
             _imgClient.ClientCredentials.HttpDigest.ClientCredential.UserName = _mediaClient.ClientCredentials.UserName.UserName;
             _imgClient.ClientCredentials.HttpDigest.ClientCredential.Password = _mediaClient.ClientCredentials.UserName.Password;
 

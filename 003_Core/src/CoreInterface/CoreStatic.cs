@@ -54,6 +54,7 @@ namespace Core.CoreInterface
         public static ProcessingEngine CreateEngine(string id, Boolean isLoadSettings)
         {
             var settingsSorage = new SettingsDbStorage(id, Settings.DeviceSettings);
+            settingsSorage.CreateDb();
             var settings = new EngineSettings(id, settingsSorage);
             var engine = new ProcessingEngine(settings, isLoadSettings);
             if (Engines.TryAdd(id, engine))
@@ -69,6 +70,7 @@ namespace Core.CoreInterface
             ProcessingEngine engine;
             if (Engines.TryRemove(id, out engine))
             {
+                engine.Release();
                 Settings.DeviceSettings.RemoveDevice(id);
                 EngineCollectionChanged?.Invoke(null, new EngineCollectionChnagedArgs(engine, false));
             }

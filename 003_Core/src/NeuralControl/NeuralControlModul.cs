@@ -4,6 +4,7 @@ using Core.NeuralControl.Structures;
 using Core.Processes;
 using Core.Processes.Structures;
 using Core.Recording;
+using DataBase.SoftwareDataBase;
 using DataBase.Structures;
 using Lib.Buffers;
 using Lib.ImageProcessing;
@@ -30,11 +31,14 @@ namespace Core.NeuralControl
         List<ProcessingEngine> _engines;
 
         Core.Analyzer.DeepNet.DeepNetwork _deepNet;
+        AnnTagsStorage _annTags;
 
         public NeuralControlModul()
         {
+            _annTags = new AnnTagsStorage(new SoftwareDataBase(CoreStatic.SettingsFolder).AnnTagsTable);
             _deepNet = new Core.Analyzer.DeepNet.DeepNetwork();            
             _deepNet.LoadNetwork(1);
+            _categories = _deepNet.GetCategories();
 
             ItemBuffer neuralItemBuffer = new ItemBuffer(5, "NeuralItemBuffer", true);
             _neuralProcessor = new NeuralProcessor(neuralItemBuffer, _deepNet);
@@ -99,7 +103,8 @@ namespace Core.NeuralControl
                 {
                     CategoryCount = _categories.Count,
                     TrainCategoryIndex = data.CategoryIndex,
-                    Image = data.Image
+                    Image = data.Image,
+                    Data = data.Request.HistoryInfo
                 };
                 _neuralProcessor.AddItem(item);
             }
@@ -107,7 +112,8 @@ namespace Core.NeuralControl
             {
                 AnalyzeOneItem item = new AnalyzeOneItem()
                 {
-                    Image = data.Image
+                    Image = data.Image,
+                    Data = data.Request.HistoryInfo
                 };
                 _neuralProcessor.AddItem(item);
             }
@@ -165,7 +171,7 @@ namespace Core.NeuralControl
             {
                 //Falls mehr als eine Engine muss hier eine Synchronisierung eingebaut werden
                 //Im Moment hat eine Engine genau eine Kamera. 
-                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.ForTraining);
+                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.Today, DateTime.Now, eDataPurpose.ForTraining);
             }
         }
 
@@ -182,7 +188,7 @@ namespace Core.NeuralControl
             {
                 //Falls mehr als eine Engine muss hier eine Synchronisierung eingebaut werden
                 //Im Moment hat eine Engine genau eine Kamera. 
-                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.Analysis);
+                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.Today, DateTime.Now, eDataPurpose.Analysis);
             }
 
         }
@@ -190,9 +196,43 @@ namespace Core.NeuralControl
         {
             _neuralControlProcessor.StopProcesssing();
         }
+        /// <summary>
+        /// The tag categories of the annTags table; their indices are the positions of the network's outputs.
+        /// </summary>
         public List<CategoryTag> GetCategories()
         {
-            return new List<CategoryTag>();
+            return _annTags.GetAll().OrderBy(n => n.CategoryIndex).ToList();
+        }
+
+        public void AddNewCategory(string name)
+        {
+            _annTags.AddUpdateEntry(GetCategories().Count, name, string.Empty);
+            ReloadNetwork();
+        }
+
+        public void RemoveCategory(CategoryTag category)
+        {
+            // The following categories move down one index, so the indices stay 0..n-1.
+            List<CategoryTag> categories = GetCategories();
+            categories.RemoveAll(n => n.CategoryIndex == category.CategoryIndex);
+            _annTags.DeleteEntry(categories.Count);
+            for (int i = 0; i < categories.Count; i++)
+            {
+                _annTags.AddUpdateEntry(i, categories[i].Name, categories[i].Description);
+            }
+            ReloadNetwork();
+        }
+
+        public void SaveCategory(CategoryTag category)
+        {
+            _annTags.AddUpdateEntry(category.CategoryIndex, category.Name, category.Description);
+            ReloadNetwork();
+        }
+
+        private void ReloadNetwork()
+        {
+            _deepNet.LoadNetwork(1);
+            _categories = _deepNet.GetCategories();
         }
 
         public void UpdateTag(HistoryData historyData, eTaggers tagger)
@@ -212,6 +252,7 @@ namespace Core.NeuralControl
         {
             String tagStr = Lib.StringConverters.TagConverter.TaggedRoisToString(e.TaggedRois);
             ProcessingEngine engine = CoreStatic.GetEngine(e.HistoryData.DeviceId);
+            UpdateTag(e.HistoryData, eTaggers.AI);
             _neuralControlProcessor.UpdateResult(0);
             Console.WriteLine("AnalyseOne: ");
         }

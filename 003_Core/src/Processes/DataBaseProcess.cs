@@ -44,6 +44,13 @@ namespace Core.Processes
 
                 CaptureItemSavedToDbEvent(this, captureItem);
             }
+            else if (item is Core.Processes.Structures.UpdateTagDbItem)
+            {
+                var tagItem = item as Core.Processes.Structures.UpdateTagDbItem;
+
+                _dataStorage.UpdateTagInfo(tagItem.CaptureDateTime, tagItem.Contours, string.Empty, Lib.Tagging.eTaggers.AI);
+                DbEntryUpdatedEvent?.Invoke(this, tagItem.CaptureDateTime);
+            }
         }
 
         protected override void OnException(Exception e)

@@ -54,7 +54,9 @@ namespace Core.Processes
                     var requested = new RequestedStatistics
                     {
                         Statistics = statistic,
-                        Request = statRequest
+                        Request = statRequest,
+                        DataPurpose = statRequest.DataPourpose,
+                        DeviceId = statRequest.DeviceId
                     };
 
                     StatisticsIsReadyEvent(null, requested);
@@ -91,7 +93,10 @@ namespace Core.Processes
                         BitmapImage = datas != null ? datas.MainFile.ImageToDisplay : null,
                         Image = datas != null ? datas.MainFile.UnmanagedImage : null,
                         Info = info,
-                        IsProcessing = isProcessing
+                        IsProcessing = isProcessing,
+                        DataPurpose = itemRequest.DataPourpose,
+                        DeviceId = itemRequest.DeviceId,
+                        CategoryIndex = itemRequest.CategoryIndex
                     };
                     DataIsReadyEvent(this, item1);
                 }

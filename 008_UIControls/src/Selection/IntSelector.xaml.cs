@@ -13,6 +13,7 @@ namespace UIControls.Selection
         public IntSelector(int increment)
         {
             InitializeComponent();
+            ValueText.Text = Value.ToString();
 
             _increment = increment;
         }

@@ -5,7 +5,9 @@ namespace Connection.Controls.Extensions
         IntRange,
         IntRangeFixed,
         Options,
-        Navigation
+        Navigation,
+        Range = IntRange,
+        Resolution = Options
     }
 
 

@@ -8,11 +8,7 @@ namespace Core.Processes.Structures
         CaptureError,
         OpenError,
         StoppedByUser,
-        GpsOnly,
-        Show,
-        Selected,
-        Offline,
-        Error
+        GpsOnly
     }
 
     public enum eDataStates

@@ -256,7 +256,7 @@ namespace MainView.Controls.ClockStatistics
         {
             Point center = new Point(OuterEllipse.ActualWidth / 2, OuterEllipse.ActualHeight / 2);
 
-            double angle = ClockConverters.GetAngleBetweenPoints(e.GetPosition(this), center);
+            double angle = ClockConverters.GetAngleBetweenPoints(e.GetPosition(OuterEllipse), center);
 
             TimeSpan ts = ClockConverters.AngleToTime(angle + 180 + 90);
             DateTime dateTime = new DateTime(1, 1, 1, ts.Hours, ts.Minutes, ts.Seconds);

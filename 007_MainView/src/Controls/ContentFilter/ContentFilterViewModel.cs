@@ -36,14 +36,16 @@ namespace MainView.Controls.ContentFilter
             try
             {
                 var tagIds = CoreStatic.Tagger.GetTagIds();
+                var tagItems = new List<Tag>();
                
                 var none = new Tag() { ID = null, Name = "Any" };
-                TagItems.Add(none);
+                tagItems.Add(none);
 
                 foreach (var tagId in tagIds)
                 {
-                    TagItems.Add(new Tag() { ID = tagId, Name = TagMapping.GetName(tagId) });
+                    tagItems.Add(new Tag() { ID = tagId, Name = TagMapping.GetName(tagId) });
                 }
+                TagItems = tagItems;
 
                 //Select default value
                 SelectedTag = none;

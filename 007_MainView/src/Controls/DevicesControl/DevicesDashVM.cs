@@ -43,7 +43,6 @@ namespace MainView.Controls.DevicesControl
                 if (engine != null && engine.DeviceId != null)
                 {
                     Core.CoreInterface.CoreStatic.RemoveEngine(engine.DeviceId);
-                    engine.Release();
                 }    
             }
             catch (Exception ex)

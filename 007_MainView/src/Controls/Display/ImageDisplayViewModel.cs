@@ -5,7 +5,6 @@ using Core.Wrapper;
 using DataBase.Structures;
 using Lib;
 using Lib.Command;
-using Lib.Image.Extensions;
 using Lib.Ip;
 using Lib.StringConverters;
 using Lib.SystemComponentModel;

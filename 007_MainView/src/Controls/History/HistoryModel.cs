@@ -18,6 +18,7 @@ using MainView.Controls.History.Structures;
 using MainView.Controls.History.Updater;
 using MainView.Controls.Live;
 using MainView.Controls.Live.ViewModes;
+using MainView.Controls.ReportControl;
 using MainView.Controls.ReportControl.Structures;
 using MainView.Controls.VideoDisplay;
 using MainView.Helper;
@@ -52,6 +53,7 @@ namespace MainView.Controls.History
         DisplayManager _displayManager;
         ProcessingEngine _selectedDevice;
         UpdateProcessor _updater = null;
+        ReportControlUpdateProcessor _reportUpdater = null;
         List<HistoryData> _unfilteredHistoryStatistics;
         List<HistoryData> _filteredHistoryStatistics;
         HistoryVM _vm = null;
@@ -70,6 +72,14 @@ namespace MainView.Controls.History
             _updater = new UpdateProcessor(10);
             _updater.FilteredStatisticsReady += OnFilteredStatisticsReady;
             _updater.FilteredDetectionEventt += OnFilteredDetectionEvent;
+
+            _reportUpdater = new ReportControlUpdateProcessor(new ItemBuffer(10, "Report buffer"));
+            _reportUpdater.FilterResultEvent += OnFilterResult;
+        }
+
+        private void OnFilterResult(object sender, FilterResultArgs e)
+        {
+            _vm.AreaEntriesCount = e.EntriesCount;
         }
         private void OnRequestDisplayData(object sender, DisplayScrolledArgs e)
         {
@@ -225,6 +235,7 @@ namespace MainView.Controls.History
                 _unfilteredHistoryStatistics = e.Statistics;
 
                 _updater.AddItem(new UpdateItem() { RequestedItem = e , Filter = _filter});
+                _reportUpdater.AddItem(new ReportUpdateItem() { RequestedItem = e, SelectedAreas = _filter.SelectedAreas, SelectedEngine = _selectedDevice, SelectedDate = _filter.DateTime });
             }
         }
 

@@ -50,6 +50,7 @@ namespace MainView.Controls.History
         {
             _SelectedDate = DateTime.Now;
             _selectedDevideId = CoreStatic.GetSelectedId();
+            ContentFilterVM.UpdateControl();
             NotifyPropertyChanged("SelectedDate");
         }
         private void OnTagSelected(object sender, SelectedTagArgs e)
@@ -168,6 +169,17 @@ namespace MainView.Controls.History
         private void OnAreasCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             OnFilterChanged();
+        }
+
+        int _areaEntriesCount;
+        public int AreaEntriesCount
+        {
+            get { return _areaEntriesCount; }
+            set
+            {
+                _areaEntriesCount = value;
+                NotifyPropertyChanged("AreaEntriesCount");
+            }
         }
 
         public ObservableCollection<HistoryData> SelectedHistoryDatas

@@ -62,12 +62,13 @@ namespace MainView.Controls.ReportControl
             if (histData != null)
             {
                 ObservableCollection<HistoryData> selectionResult = new ObservableCollection<HistoryData>();
+                List<System.Windows.Rect> areas = _updateItem.SelectedAreas == null ? new List<System.Windows.Rect>() : _updateItem.SelectedAreas.Select(n => n.Rectangle).ToList();
                 foreach (HistoryData item in histData)
                 {
                     MetaInfo mi = MetaInfoConverter.StringToMetaInfo(item.MetaInfoSerialized);
                     if (mi.Contours.Count > 0)
                     {
-                        bool isSelected = PolygonTest.IsIntersect(mi.Contours[0].ContourPoints.ToArray(), _updateItem.SelectedAreas.Select(n => n.Rectangle).ToList());
+                        bool isSelected = mi.Contours.Any(n => PolygonTest.IsIntersect(n.ContourPoints.ToArray(), areas));
                         if (isSelected)
                         {
                             selectionResult.Add(item);

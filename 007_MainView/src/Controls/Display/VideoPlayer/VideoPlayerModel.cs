@@ -1,7 +1,6 @@
 using Core.Capture;
 using Core.Image;
 using DataBase.Structures;
-using Lib.Image.Extensions;
 using Lib.Processes;
 using Lib.StringConverters;
 using Lib.SystemComponentModel;

@@ -3,7 +3,6 @@ using Core.Image;
 using Core.Processes.Structures;
 using DataBase.Structures;
 using Lib.Command;
-using Lib.Image.Extensions;
 using Logger;
 using System;
 using System.Collections.Generic;

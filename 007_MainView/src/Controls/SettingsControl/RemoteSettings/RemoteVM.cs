@@ -184,8 +184,7 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
 
         void UpdateControl()
         {
-            if (_profileControl != null)
-                LoaderVM.UpdateControl(_profileControl.ConfigLoadStatus, _profileControl.Error);
+            LoaderVM.UpdateControl(_profileControl.ConfigLoadStatus, _profileControl.Error);
             DispatcherService.Invoke(() =>
             {
                 SettingItems.Clear();

@@ -165,11 +165,6 @@ namespace MainView.Controls.SettingsControl.SettingItemsPanel
                     CreateBinding(new IntSelector(1), settingsItem, true);
                     return;
                 }
-                if (settingsItem.DbKey == DbTools.Keys.ResetBeforeDate)
-                {
-                    CreateBinding(new TagResetButton(), settingsItem, true);
-                    return;
-                }
             }
         }
 

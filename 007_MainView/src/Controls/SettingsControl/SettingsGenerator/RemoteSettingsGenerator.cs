@@ -37,7 +37,7 @@ namespace MainView.Controls.SettingsControl.SettingsGenerator
 
                     frameworkElements.Add(resolutionSelection);
                 }
-                else if (deffinition.SettingType == eSettingsTypes.Options)
+                else if (deffinition.SettingType == eSettingsTypes.IntRangeFixed)
                 {
                     RangeSliderH2 rangeSlider = new RangeSliderH2() { Label = deffinition.Name };
                     rangeSlider.Min = deffinition.Min;
