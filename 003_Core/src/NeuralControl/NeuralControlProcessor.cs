@@ -141,6 +141,13 @@ namespace Core.NeuralControl
                 {
                     if (_isStopped)
                         break;
+                    foreach (HistoryData historyData in statisticData.StatisticsData.TakeWhile(n => !_isStopped))
+                    {
+                        ProcessingEngine engine = Core.CoreInterface.CoreStatic.GetEngine(historyData.DeviceId);
+                        engine.History.RequestManager.RequestForHistoryData(new DataRequest() { DataPourpose = Recording.eDataPurpose.Analysis, HistoryInfo = historyData });
+                        //After sending the request, wait for the result (NeuralControlModul.OnOneDataAnalysisReady).
+                        _itemProcessed.WaitOne();
+                    }
                 }
             }
             if (!_isStopped)

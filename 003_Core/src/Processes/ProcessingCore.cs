@@ -225,6 +225,10 @@ namespace Core.Processes
                 {
                     _dataBaseProcess.AddItem(captureItem, false);
                 }
+                else
+                {
+                    captureItem.Dispose();
+                }
             }
         }
 

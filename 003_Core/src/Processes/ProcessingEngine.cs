@@ -20,6 +20,7 @@ namespace Core.Processes
             if (isLoadData)
             {
                 Settings.Load();
+                Settings.CaptureStatus.Value = Processes.Structures.eCaptureStatus.NotConnected;
                 Live.RemoteSettings.Load();
             }
             IsInStandby = true;

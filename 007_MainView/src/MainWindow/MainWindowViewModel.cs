@@ -30,6 +30,7 @@ using MainView.Controls.BackMenu;
 using MainView.Controls.Uptime;
 using MainView.Controls.PolyInfoDisplay;
 using MainView.Controls.RightDashboard;
+using MainView.Controls.NeuralControl;
 
 namespace MainView.MainWindow
 {
@@ -215,6 +216,7 @@ namespace MainView.MainWindow
         {
             AnalysisBackgroundViewModel = new AnalysisBackgroundVM();
             this.ContentPanels.AnalysisViewCP.Content = ConnectViewModel(new AnalysisBackgroundView(), AnalysisBackgroundViewModel);
+            this.ContentPanels.NeuralViewCP.Content = ConnectViewModel(new NeuralTrainerView(), new NeuralTrainerVM());
         }
 
         public void InitPolyInfoPanel()

@@ -1,7 +1,10 @@
 using Core.NeuralControl.Structures;
 using DataBase.Structures;
 using Lib.ImageProcessing;
+using Lib.StringConverters;
+using Lib.Tagging;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Core.NeuralControl.Extensions
 {
@@ -20,7 +23,11 @@ namespace Core.NeuralControl.Extensions
                 {
                     foreach (HistoryData histData in statDataForDevice.StatisticsData)
                     {
-
+                        // A detection belongs to the category when the user tagged one of its contours with it.
+                        if (MetaInfoConverter.StringToMetaInfo(histData.MetaInfoSerialized).Contours.Any(n => n.Tagger == eTaggers.User && n.Tags.Any(t => t.ID == cateogry.Name)))
+                        {
+                            hDpCategory.HistoryDatas.Add(histData);
+                        }
                     }
                 }
                 result.Add(hDpCategory);

@@ -24,6 +24,8 @@ namespace MainView.Controls.NeuralControl
         {
             _taggedRois= new List<TaggedRoi>();
             SaveCategoryCommand = new RelayCommand(SaveCategory);
+            AddNewCategoryCommand = new RelayCommand(AddNewCategory);
+            RemoveCategoryCommand = new RelayCommand(RemoveCategory);
             CategoryChangedCommand = new RelayCommand(CategoryChanged);
             TrainNetworkCommand= new RelayCommand(TrainNetwork);
             AnalyzeCommand= new RelayCommand(Analyze);
@@ -194,16 +196,36 @@ namespace MainView.Controls.NeuralControl
         public ICommand AddNewCategoryCommand { get; set; }
         public void AddNewCategory(object parameters)
         {
+            if (parameters is string name && name != string.Empty)
+            {
+                _neuralControlModel.AddNewCategory(name);
+                ReloadCategories();
+            }
         }
 
         public ICommand RemoveCategoryCommand { get; set; }
         public void RemoveCategory(object parameters)
         {
+            if (parameters is CategoryTag category)
+            {
+                _neuralControlModel.RemoveCategory(category);
+                ReloadCategories();
+            }
         }
 
         public ICommand SaveCategoryCommand { get; set; }
         public void SaveCategory(object parameters)
         {
+            if (parameters is CategoryTag category)
+            {
+                _neuralControlModel.SaveCategory(category);
+            }
+        }
+
+        private void ReloadCategories()
+        {
+            Categories.Clear();
+            _neuralControlModel.GetCategories().ForEach(Categories.Add);
         }
 
         double _trainQuality;
