@@ -60,10 +60,22 @@ namespace OnvifCamera
         /// </summary>
         public StandInCamera Start(int onvifPort = 0, int discoveryPort = 0, int rtspPort = 0)
         {
-            OnvifPort = onvifPort != 0 ? onvifPort : FreeTcpPort();
-            _listener = new HttpListener();
-            _listener.Prefixes.Add("http://127.0.0.1:" + OnvifPort + "/");
-            _listener.Start();
+            /* HttpListener cannot take port 0: a free port is probed, and probed again if it was taken meanwhile */
+            for (int attempt = 1; ; attempt++)
+            {
+                OnvifPort = onvifPort != 0 ? onvifPort : FreeTcpPort();
+                _listener = new HttpListener();
+                _listener.Prefixes.Add("http://127.0.0.1:" + OnvifPort + "/");
+                try
+                {
+                    _listener.Start();
+                    break;
+                }
+                catch (HttpListenerException) when (onvifPort == 0 && attempt < 5)
+                {
+                    _listener.Close();
+                }
+            }
             _rtsp = new RtspServer(path => Profiles.Any(p => p.Path == path), rtspPort);
             _discovery = new DiscoveryResponder(this, discoveryPort);
             Task.Run(Serve);
