@@ -71,11 +71,6 @@ IMAGING_API bool IMAGING_CALL AnalyzeImage(Analyzer *analyzer, cv::Mat *image, d
         }
         cv::GaussianBlur(gray, gray, cv::Size(5, 5), 0);
 
-        cv::Scalar mean, stdDev;
-        cv::meanStdDev(gray, mean, stdDev);
-        analyzer->results.MeanIntensity = mean[0];
-        analyzer->results.StdDevIntensity = stdDev[0];
-
         if (analyzer->background.empty() || analyzer->background.size() != gray.size())
         {
             gray.convertTo(analyzer->background, CV_32F);

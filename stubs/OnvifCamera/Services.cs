@@ -35,8 +35,6 @@ namespace OnvifCamera
 
             lock (_sync)
             {
-                Calls.Add(operation + " " + (call.Elements().FirstOrDefault(e => e.Name.LocalName.EndsWith("Token"))?.Value
-                    ?? call.Elements().FirstOrDefault()?.Attribute("token")?.Value));
                 if (service == Trt.NamespaceName)
                 {
                     switch (operation)
@@ -236,14 +234,11 @@ namespace OnvifCamera
         private XElement SetPtzConfiguration(XElement x)
         {
             var config = PtzConfig(Attribute(x, "token"));
-            string timeout = Text(x, "DefaultPTZTimeout");
-            var defaultTimeout = timeout != null ? XmlConvert.ToTimeSpan(timeout) : config.DefaultTimeout;
-            if (Text(x, "NodeToken") != config.NodeToken || defaultTimeout < TimeSpan.FromSeconds(1) || defaultTimeout > TimeSpan.FromSeconds(60))
+            if (Text(x, "NodeToken") != config.NodeToken)
             {
                 throw new SoapFault("InvalidArgVal", "ConfigModify", "The configuration parameters are not possible to set");
             }
             config.Name = Text(x, "Name") ?? config.Name;
-            config.DefaultTimeout = defaultTimeout;
             return new XElement(Tptz + "SetConfigurationResponse");
         }
 

@@ -43,8 +43,6 @@ namespace OnvifCamera
         public ImagingState Imaging { get; } = new ImagingState();
         public Dictionary<string, PtzConfig> PtzConfigs { get; } = new Dictionary<string, PtzConfig>();
         public PtzState Ptz { get; } = new PtzState();
-        /* "Operation token" of every call answered, in order */
-        public List<string> Calls { get; } = new List<string>();
 
         /* when set, every ONVIF call needs HTTP Digest (MD5, qop=auth) with these credentials */
         public string UserName { get; set; }

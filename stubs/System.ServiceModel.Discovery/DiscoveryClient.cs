@@ -22,7 +22,6 @@ namespace System.ServiceModel.Discovery
 
         UdpDiscoveryEndpoint _endpoint;
         CancellationTokenSource _cancel;
-        object _userState;
 
         public event EventHandler<FindProgressChangedEventArgs> FindProgressChanged;
         public event EventHandler<FindCompletedEventArgs> FindCompleted;
@@ -34,7 +33,6 @@ namespace System.ServiceModel.Discovery
 
         public void FindAsync(FindCriteria criteria)
         {
-            _userState = null;
             _cancel = new CancellationTokenSource();
             var context = SynchronizationContext.Current;
             var token = _cancel.Token;
@@ -42,11 +40,11 @@ namespace System.ServiceModel.Discovery
         }
 
         /// <summary>
-        /// Cancels the pending find that was started with this user state
+        /// Cancels the pending find that was started with this user state (FindAsync(criteria) has none)
         /// </summary>
         public void CancelAsync(object userState)
         {
-            if (_cancel != null && Equals(userState, _userState))
+            if (_cancel != null && userState == null)
             {
                 _cancel.Cancel();
             }
@@ -94,7 +92,7 @@ namespace System.ServiceModel.Discovery
             {
                 error = e;
             }
-            Raise(context, () => FindCompleted?.Invoke(this, new FindCompletedEventArgs(error, token.IsCancellationRequested, _userState)));
+            Raise(context, () => FindCompleted?.Invoke(this, new FindCompletedEventArgs(error, token.IsCancellationRequested, null)));
         }
 
         private static void Raise(SynchronizationContext context, Action raise)

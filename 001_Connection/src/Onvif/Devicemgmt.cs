@@ -29,13 +29,7 @@ namespace DevicemgmtWSDL.Devicemgmt
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
     public enum CapabilityCategory
     {
-        All,
-        Analytics,
-        Device,
-        Events,
-        Imaging,
-        Media,
-        PTZ
+        All
     }
 
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]

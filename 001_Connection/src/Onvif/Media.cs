@@ -87,8 +87,6 @@ namespace MediaWSDL.Media
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
     public class VideoSourceConfiguration
     {
-        [XmlAttribute]
-        public string token { get; set; }
         public string SourceToken { get; set; }
     }
 
@@ -213,9 +211,7 @@ namespace MediaWSDL.Media
     public enum StreamType
     {
         [XmlEnum("RTP-Unicast")]
-        RTPUnicast,
-        [XmlEnum("RTP-Multicast")]
-        RTPMulticast
+        RTPUnicast
     }
 
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
@@ -227,10 +223,7 @@ namespace MediaWSDL.Media
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
     public enum TransportProtocol
     {
-        UDP,
-        TCP,
-        RTSP,
-        HTTP
+        UDP
     }
 
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]

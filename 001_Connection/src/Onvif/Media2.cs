@@ -47,8 +47,5 @@ namespace Media2WSDL.Media2
     [XmlType(Namespace = "http://www.onvif.org/ver20/media/wsdl")]
     public class MediaProfile
     {
-        [XmlAttribute]
-        public string token { get; set; }
-        public string Name { get; set; }
     }
 }

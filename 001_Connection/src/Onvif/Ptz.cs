@@ -61,12 +61,6 @@ namespace PtzWSDL.Ptz
         public string Name { get; set; }
         public int UseCount { get; set; }
         public string NodeToken { get; set; }
-        [XmlElement(DataType = "anyURI")]
-        public string DefaultContinuousPanTiltVelocitySpace { get; set; }
-        [XmlElement(DataType = "anyURI")]
-        public string DefaultContinuousZoomVelocitySpace { get; set; }
-        [XmlElement(DataType = "duration")]
-        public string DefaultPTZTimeout { get; set; }
     }
 
     [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]

@@ -22,7 +22,7 @@ namespace UIControls.AreaSelector
 
         public static readonly DependencyProperty SelectedAreasProperty =
             DependencyProperty.Register(nameof(SelectedAreas), typeof(ObservableCollection<SelectedRect>), typeof(AreaSelector),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedAreasChanged));
+                new PropertyMetadata(null, OnSelectedAreasChanged));
 
         private Point _start;
         private bool _isDragging;
@@ -53,11 +53,6 @@ namespace UIControls.AreaSelector
             {
                 selector.AreaGrid.Width = bitmap.PixelWidth;
                 selector.AreaGrid.Height = bitmap.PixelHeight;
-            }
-            else if (source != null)
-            {
-                selector.AreaGrid.Width = source.Width;
-                selector.AreaGrid.Height = source.Height;
             }
             else
             {
@@ -154,17 +149,12 @@ namespace UIControls.AreaSelector
             {
                 return;
             }
-            if (SelectedAreas == null)
-            {
-                // pushed back through the binding, then filled
-                SetCurrentValue(SelectedAreasProperty, new ObservableCollection<SelectedRect>());
-            }
             SelectedAreas.Add(new SelectedRect { Rectangle = rect });
         }
 
         private void AreaCanvas_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.OriginalSource is Rectangle rectangle && rectangle.Tag is SelectedRect area && SelectedAreas != null)
+            if (e.OriginalSource is Rectangle rectangle && rectangle.Tag is SelectedRect area)
             {
                 SelectedAreas.Remove(area);
             }

@@ -55,7 +55,6 @@ namespace UIControls.FrameworkHost
             {
                 item.Frameworks.CollectionChanged -= item.CollectionChanged;
                 item.Frameworks.CollectionChanged += item.CollectionChanged;
-                item.CollectionChanged(item.Frameworks, null);
             }
         }
 
@@ -96,7 +95,7 @@ namespace UIControls.FrameworkHost
             }
             else
             {
-                if (Frameworks != null && Frameworks.Count > 0)
+                if (Frameworks.Count > 0)
                     Selected = Frameworks[0];
             }
         }

@@ -50,11 +50,6 @@ namespace UIControls.Overlay
                 overlay.ImageGrid.Width = bitmap.PixelWidth;
                 overlay.ImageGrid.Height = bitmap.PixelHeight;
             }
-            else if (source != null)
-            {
-                overlay.ImageGrid.Width = source.Width;
-                overlay.ImageGrid.Height = source.Height;
-            }
         }
 
         private static void OnRectanglesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

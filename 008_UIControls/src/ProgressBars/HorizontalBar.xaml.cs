@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -44,7 +43,7 @@ namespace UIControls.ProgressBars
 
         private void SetProgressbar(double percent)
         {
-            IndicatorGrid.Width = (1 * Math.Clamp(percent, 0, 100) * BgGrid.ActualWidth) / 100;
+            IndicatorGrid.Width = (1 * percent * BgGrid.ActualWidth) / 100;
             IndicatorGrid.Background = (Brush)Resources["ActiveBrush"];
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -92,7 +91,7 @@ namespace UIControls.ProgressBars
         private void SetProgressbar(double percent)
         {
             ValueLabel.Text = percent.ToString("F0") + " %";
-            IndicatorGrid.Width = (1 * Math.Clamp(percent, 0, 100) * BgGrid.ActualWidth) / 100;
+            IndicatorGrid.Width = (1 * percent * BgGrid.ActualWidth) / 100;
             IndicatorGrid.Background = percent >= 90 ? (Brush)Resources["WarningBrush"] : (Brush)Resources["ActiveBrush"];
         }
     }

@@ -50,9 +50,7 @@ namespace Connection.Controls.ResolutionSelection
         private static void OnResolutionsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ResolutionSelectionControl control = d as ResolutionSelectionControl;
-            control._isUpdating = true;
             control.ResolutionBox.ItemsSource = e.NewValue as IEnumerable;
-            control._isUpdating = false;
             control.ShowSelected();
         }
 

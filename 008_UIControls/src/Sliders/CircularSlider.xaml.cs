@@ -23,7 +23,7 @@ namespace UIControls.Sliders
         }
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as CircularSlider).textLabel.Content = e.NewValue?.ToString();
+            (d as CircularSlider).textLabel.Content = e.NewValue.ToString();
         }
         public string Label
         {
@@ -53,7 +53,7 @@ namespace UIControls.Sliders
 
                 Point point_1 = Point.Multiply(point_0, value_0);
 
-                label1.Content = $"{num1.ToString("0.0")} %";
+                label1.Content = $"{num1.ToString("#.0")} %";
                 segmentPathInner.StrokeThickness = InnerEllipse.StrokeThickness;
                 pathFigure.StartPoint = point_0;
                 arcSegment.IsLargeArc = num1 > 50;
@@ -65,7 +65,7 @@ namespace UIControls.Sliders
         private void UserControl_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             double value = e.Delta / 500d;
-            Value = Math.Clamp(Value + value, 0, 100);
+            Value += value;
         }
         private void CalcValue(Point pt1)
         {

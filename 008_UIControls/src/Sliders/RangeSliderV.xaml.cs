@@ -134,7 +134,7 @@ namespace UIControls.Sliders
 
         private void UserControl_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            Value = Math.Max(Min, Math.Min(Max, Value + (int)(e.Delta/100d)));
+            Value += (int)(e.Delta/100d);
         }
 
         private void UserControl_MouseEnter(object sender, MouseEventArgs e)

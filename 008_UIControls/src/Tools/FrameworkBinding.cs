@@ -13,7 +13,7 @@ namespace Tools
         /// </summary>
         public static void CreateBinding(object source, string path, DependencyObject target, DependencyProperty dp, BindingMode mode)
         {
-            if (target == null || dp == null)
+            if (dp == null)
             {
                 return;
             }
@@ -31,10 +31,7 @@ namespace Tools
         /// </summary>
         public static void CreateBinding(object source, FrameworkElement target)
         {
-            if (target != null)
-            {
-                target.DataContext = source;
-            }
+            target.DataContext = source;
         }
     }
 }

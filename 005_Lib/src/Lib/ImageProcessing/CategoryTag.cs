@@ -1,9 +1,6 @@
 namespace Lib.ImageProcessing {
 	/// <summary>A category of the neural network, with a description or a probability.</summary>
 	public class CategoryTag {
-		public CategoryTag() {
-		}
-
 		public CategoryTag(int categoryIndex, string name, string description) {
 			CategoryIndex = categoryIndex;
 			Name = name;

@@ -116,7 +116,7 @@ namespace Lib.Processes {
 						HandleException(e);
 					}
 				}
-				while(!_stop && _inputBuffer != null && _inputBuffer.CurrentSize > 0) {
+				while(!_stop && _inputBuffer.CurrentSize > 0) {
 					Item item;
 					try {
 						item = _inputBuffer.GetFirst();

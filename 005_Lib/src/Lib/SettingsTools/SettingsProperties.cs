@@ -16,9 +16,8 @@ namespace Lib.SettingsTools {
 		}
 
 		protected void LoadProperties() {
-			_items.Clear();
 			foreach(PropertyInfo property in _type.GetProperties(BindingFlags.Public | BindingFlags.Instance)) {
-				if(property.GetIndexParameters().Length == 0 && property.GetValue(this) is ISettingItem item)
+				if(property.GetValue(this) is ISettingItem item)
 					_items.Add(item);
 			}
 		}

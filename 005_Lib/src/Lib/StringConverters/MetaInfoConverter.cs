@@ -7,7 +7,7 @@ namespace Lib.StringConverters {
 	/// <summary>MetaInfo to and from the text stored in the history table (JSON).</summary>
 	public static class MetaInfoConverter {
 		public static string Metainfo2String(MetaInfo metaInfo) {
-			return JsonSerializer.Serialize(metaInfo ?? new MetaInfo());
+			return JsonSerializer.Serialize(metaInfo);
 		}
 
 		/// <summary>Never null: text that is empty or not a MetaInfo gives an empty MetaInfo.</summary>
@@ -21,15 +21,13 @@ namespace Lib.StringConverters {
 			}
 			if(metaInfo == null)
 				metaInfo = new MetaInfo();
-			if(metaInfo.Contours == null)
-				metaInfo.Contours = new List<Lib.Ip.Contour>();
 			return metaInfo;
 		}
 	}
 
 	public static class TagConverter {
 		public static string TaggedRoisToString(List<TaggedRoi> taggedRois) {
-			return JsonSerializer.Serialize(taggedRois ?? new List<TaggedRoi>());
+			return JsonSerializer.Serialize(taggedRois);
 		}
 	}
 }

@@ -258,7 +258,6 @@ namespace MainView.Controls.History
         public void Release()
         {
             SelectEngine(null);
-            _control3d.ExitFullScreen();
             _displayManager.Init(0, null, null, false);
             _displayManager.HideDisplays();
         }

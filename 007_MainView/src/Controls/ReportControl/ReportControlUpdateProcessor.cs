@@ -62,7 +62,7 @@ namespace MainView.Controls.ReportControl
             if (histData != null)
             {
                 ObservableCollection<HistoryData> selectionResult = new ObservableCollection<HistoryData>();
-                List<System.Windows.Rect> areas = _updateItem.SelectedAreas == null ? new List<System.Windows.Rect>() : _updateItem.SelectedAreas.Select(n => n.Rectangle).ToList();
+                List<System.Windows.Rect> areas = _updateItem.SelectedAreas.Select(n => n.Rectangle).ToList();
                 foreach (HistoryData item in histData)
                 {
                     MetaInfo mi = MetaInfoConverter.StringToMetaInfo(item.MetaInfoSerialized);

@@ -99,11 +99,11 @@ namespace MainView.Controls.History.Processors
             {
                 DetectionEventArgs args = updateItem.RequestedItem as DetectionEventArgs;
                 HistoryData data = args.DetectedHistoryData;
-                if (ContentFilter(new List<HistoryData>() { data }, updateItem.Filter).Count > 0)
+                if (updateItem.Filter.TagId == null)
                 {
                     if (DataFilter.IsIntersected(MetaInfoConverter.StringToMetaInfo(data.MetaInfoSerialized).Contours, updateItem.Filter.SelectedAreas))
                     {
-                        FilteredDetectionEventt?.Invoke(this, new FilterStatisticResultArgs() { FilteredData = data });
+                        FilteredDetectionEventt.Invoke(this, new FilterStatisticResultArgs() { FilteredData = data });
                     }
                 }
 
