@@ -12,6 +12,7 @@ using DataBase.Structures;
 using Exceptions;
 using Lib.Buffers;
 using Lib.Ip;
+using Lib.Processes;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Collections.Generic;
@@ -103,6 +104,31 @@ namespace Tests.Core
         static int Left(Contour contour) => contour.ContourPoints.Min(p => p.X);
 
         static List<string> SavedCameras() => new Settings(CoreStatic.SettingsFolder).DeviceSettings.LoadSavedDevices();
+
+        [TestMethod]
+        public void SchedulersTickOnlyOnceStartedAndTheDateObserverStartsItsOwn()
+        {
+            // InteractiveOrganizer's use: no tick before ReStart (automatic mode), none after Stop.
+            int ticks = 0;
+            var scheduler = new EventScheduler(0.1, true);
+            scheduler.ElapsedEvent += (s, e) => Interlocked.Increment(ref ticks);
+            Thread.Sleep(500);
+            Assert.AreEqual(0, ticks);
+            scheduler.ReStart();
+            Assert.IsTrue(WaitFor(() => ticks >= 2));
+            scheduler.Stop();
+            Thread.Sleep(200);
+            int stopped = ticks;
+            Thread.Sleep(400);
+            Assert.AreEqual(stopped, ticks);
+
+            // The observer checks the day once a minute from its construction on.
+            var observer = new DateObserver();
+            typeof(DateObserver).GetField("_currentDay", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(observer, 0);
+            var changed = new ManualResetEventSlim();
+            observer.DateChangedEvent += (s, e) => changed.Set();
+            Assert.IsTrue(changed.Wait(65000), "no DateChangedEvent");
+        }
 
         [TestMethod]
         public void EngineIsRegisteredLoadsItsSettingsBackAndIsRemoved()

@@ -15,6 +15,7 @@ namespace Core.Processes
             _currentDay = DateTime.Now.Day;
             _scheduler = new EventScheduler(60, true);
             _scheduler.ElapsedEvent += OnElapsed;
+            _scheduler.ReStart();
         }
 
         void OnElapsed(object sender, EventArgs e)

@@ -16,7 +16,6 @@ namespace Lib.Messaging {
 
 		public GateScheduler(double openSeconds, bool isRepeat) {
 			_scheduler = new EventScheduler(openSeconds, isRepeat);
-			_scheduler.Stop();
 			_scheduler.ElapsedEvent += OnElapsed;
 		}
 

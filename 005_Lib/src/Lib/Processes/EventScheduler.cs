@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace Lib.Processes {
 	/// <summary>
-	/// Raises ElapsedEvent every interval (isRepeat) or once, counted from construction or from the last ReStart.
+	/// Raises ElapsedEvent every interval (isRepeat) or once, counted from the last ReStart; it does not run before one.
 	/// </summary>
 	public class EventScheduler {
 		private readonly TimeSpan _interval;
@@ -17,7 +17,6 @@ namespace Lib.Processes {
 			_interval = TimeSpan.FromSeconds(intervalSeconds);
 			_isRepeat = isRepeat;
 			_timer = new Timer(OnTimer);
-			ReStart();
 		}
 
 		public void ReStart() {
