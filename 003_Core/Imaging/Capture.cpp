@@ -128,7 +128,8 @@ IMAGING_API cv::Mat *IMAGING_CALL ReadCameraImage(Camera *camera, int *height, i
 
 IMAGING_API cv::Mat *IMAGING_CALL ReadImageFromIndex(Camera *camera, int *height, int *width, int *step, int *channels, double index)
 {
-    if (camera == nullptr)
+    // before the first frame, as past the last one, there is nothing to read
+    if (camera == nullptr || index < 0)
     {
         return nullptr;
     }

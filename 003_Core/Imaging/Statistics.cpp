@@ -5,7 +5,7 @@
 #include <opencv2/core.hpp>
 #include <opencv2/imgproc.hpp>
 
-// True when any of the points lies inside the polygon or on its border.
+// True when the polygon overlaps one of the areas: the points come four by four, the corners of one area each.
 IMAGING_API bool IMAGING_CALL PolygonTest(const cv::Point *polygon, int polygonCount, const cv::Point2d *points, int pointCount)
 {
     if (polygon == nullptr || points == nullptr || polygonCount <= 0)
@@ -13,12 +13,28 @@ IMAGING_API bool IMAGING_CALL PolygonTest(const cv::Point *polygon, int polygonC
         return false;
     }
     std::vector<cv::Point> contour(polygon, polygon + polygonCount);
-    for (int i = 0; i < pointCount; i++)
+    for (int i = 0; i + 4 <= pointCount; i += 4)
     {
-        cv::Point2f point(static_cast<float>(points[i].x), static_cast<float>(points[i].y));
-        if (cv::pointPolygonTest(contour, point, false) >= 0)
+        std::vector<cv::Point2f> corners;
+        for (int k = i; k < i + 4; k++)
         {
-            return true;
+            corners.emplace_back(static_cast<float>(points[k].x), static_cast<float>(points[k].y));
+            // an area corner inside the outline
+            if (cv::pointPolygonTest(contour, corners.back(), false) >= 0)
+            {
+                return true;
+            }
+        }
+        // an outline edge inside the area or crossing it (a point of the outline is an edge of length 0)
+        cv::Rect area = cv::boundingRect(corners);
+        for (int k = 0; k < polygonCount; k++)
+        {
+            cv::Point from = polygon[k];
+            cv::Point to = polygon[(k + 1) % polygonCount];
+            if (cv::clipLine(area, from, to))
+            {
+                return true;
+            }
         }
     }
     return false;

@@ -266,6 +266,28 @@ namespace Tests.Core
         }
 
         [TestMethod]
+        public void ReleasedEngineClosesTheVideoBeingRecorded()
+        {
+            ProcessingEngine engine = CoreStatic.CreateEngine(Guid.NewGuid().ToString("N"), false);
+            engine.Settings.HistoryDbPath.Value = NewFolder();
+            engine.Settings.IsSaveActive.Value = true;
+            var save = Field<VideoSaveProcess>(Field<ProcessingCore>(engine, "_processingCore"), "_videoSaveProcess");
+            var saved = new List<CaptureItem>();
+            save.CaptureItemSavedEvent += (s, e) => { lock (saved) saved.Add(e); };
+            for (int i = 0; i < 3; i++)
+            {
+                save.AddItem(new CaptureItem { Image = Frame(20 + 10 * i), ID = i, CaptureDateTime = DateTime.Now });
+            }
+            Assert.IsTrue(WaitFor(() => { lock (saved) return saved.Count == 3; }));
+
+            CoreStatic.RemoveEngine(engine.DeviceId);
+            var video = new VideoCapture();
+            Assert.IsTrue(video.OpenCameraString(Path.Combine(saved[0].SaveResult.FolderPath, saved[0].SaveResult.DataLocationMain.FileName)));
+            Assert.AreEqual(3, video.GetFrameCount());
+            video.ReleaseCamera();
+        }
+
+        [TestMethod]
         public void HistoryRowsOfADayComeBackWithFolderAndRecordedFrame()
         {
             string root = NewFolder();

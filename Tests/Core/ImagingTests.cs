@@ -2,11 +2,14 @@ using Core.Analysis;
 using Core.Capture;
 using Core.Processes;
 using Core.Storage.Settings;
+using Lib.StringConverters;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace Core.Image
 {
@@ -94,6 +97,8 @@ namespace Core.Image
             Assert.AreEqual(10, capture.GetFrameCount());
             Assert.AreEqual(10.0, capture.GetFps(), 0.01);
 
+            Assert.IsNull(capture.ReadImageFromIndex(10));
+            Assert.IsNull(capture.ReadImageFromIndex(-1));
             using CVImage read = capture.ReadImageFromIndex(7);
             Assert.AreEqual(new Size(Width, Height), read.GetSize());
             using CVImage background = Frame(-1);
@@ -103,6 +108,44 @@ namespace Core.Image
             AssertAround(195, Box(analyzer.Analyze(read, settings)));
             Assert.IsTrue(capture.ReleaseCamera());
             Assert.IsFalse(capture.OpenCameraString(Path.Combine(_folder, "missing.avi")));
+        }
+
+        // Core.Tools.PolygonTest hands each area as its corners BottomLeft, BottomRight, TopLeft, TopRight (two doubles each).
+        [DllImport("Imaging.dll", CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
+        static extern bool PolygonTest(Point[] polygon, int polygonCount, double[] points, int pointCount);
+
+        static bool IsIntersect(Point[] outline, params RectangleF[] areas)
+        {
+            double[] corners = areas.SelectMany(r => new double[] { r.Left, r.Bottom, r.Right, r.Bottom, r.Left, r.Top, r.Right, r.Top }).ToArray();
+            return PolygonTest(outline, outline.Length, corners, corners.Length / 2);
+        }
+
+        [TestMethod]
+        public void AreaFilterKeepsLiveDetectionsThatOverlapAnArea()
+        {
+            // A detection of the square at (100, 100), handed on live as the engine saves it.
+            EngineSettings settings = Settings();
+            var analyzer = new DiffAnalyzer();
+            using CVImage background = Frame(-1);
+            using CVImage frame = Frame(100);
+            analyzer.Analyze(background, settings);
+            var item = new CaptureItem { Result = analyzer.Analyze(frame, settings), SaveResult = new Core.VideoWriter.VideoWriterResults(_folder) };
+            ProcessingEngine engine = Core.CoreInterface.CoreStatic.CreateEngine(Guid.NewGuid().ToString("N"), false);
+            engine.Settings.IsHistoryActive.Value = true;
+            DataBase.Structures.HistoryData detected = null;
+            engine.Live.DifferenceDetectedEvent += (s, e) => detected = e.DetectedHistoryData;
+            var core = typeof(ProcessingEngine).GetField("_processingCore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
+            core.GetType().GetMethod("OnSavedToDbEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(core, new object[] { null, item });
+            Core.CoreInterface.CoreStatic.RemoveEngine(engine.DeviceId);
+            Point[] outline = MetaInfoConverter.StringToMetaInfo(detected.MetaInfoSerialized).Contours.Single().ContourPoints.ToArray();
+
+            Assert.IsTrue(IsIntersect(outline, new RectangleF(0, 0, Width, Height)), "area around the detection");
+            Assert.IsTrue(IsIntersect(outline, new RectangleF(110, 110, 10, 10)), "area inside the detection");
+            Assert.IsTrue(IsIntersect(outline, new RectangleF(0, 115, Width, 10)), "band across the detection");
+            Assert.IsTrue(IsIntersect(outline, new RectangleF(130, 130, 50, 50)), "area over a corner of the detection");
+            Assert.IsFalse(IsIntersect(outline, new RectangleF(10, 10, 60, 60)), "area beside the detection");
+            Assert.IsTrue(IsIntersect(outline, new RectangleF(10, 10, 60, 60), new RectangleF(90, 90, 60, 60)), "second area");
         }
 
         [TestMethod]

@@ -179,6 +179,7 @@ namespace Core.Processes
                     DiffPerc = e.Result.DifferenceInPerc,
                     MainFile = e.SaveResult.DataLocationMain,
                     MetaInfo = e.Result.MetaInfo,
+                    MetaInfoSerialized = Lib.StringConverters.MetaInfoConverter.Metainfo2String(e.Result.MetaInfo),
                     SceneNr = e.SceneNr
                 };
 
@@ -293,6 +294,7 @@ namespace Core.Processes
         public void Release()
         {
             _cameraProcess.Stop();
+            _videoSaveProcess.Release();
             FreeBuffers();
         }
 

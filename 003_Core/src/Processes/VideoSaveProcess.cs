@@ -120,6 +120,15 @@ namespace Core.Processes
             }
         }
 
+        /// <summary>
+        /// Stops saving and closes the file being written, so that it plays back.
+        /// </summary>
+        public void Release()
+        {
+            Stop();
+            _videoWriter.ReleaseVideoWriter();
+        }
+
         protected override void OnCleanupOne()
         {
             _videoWriter.ReleaseVideoWriter();
