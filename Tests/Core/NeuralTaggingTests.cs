@@ -5,6 +5,8 @@ using Core.NeuralControl;
 using Core.NeuralControl.Extensions;
 using Core.NeuralControl.Structures;
 using Core.Processes;
+using Core.Recording;
+using Core.Tagging;
 using Core.VideoWriter;
 using DataBase;
 using DataBase.Structures;
@@ -104,6 +106,27 @@ namespace Tests.Core
             return processor;
         }
 
+        // Detections of the frames recorded on a day of a camera's history, one a frame, with the given contours.
+        static HistoryDataBase Record(string id, DateTime day, (string File, Rectangle Light, Rectangle Shadow)[] frames, Func<int, string> metaInfo)
+        {
+            string folder = Directory.CreateDirectory(DbPathGenerator.GetHistoryDbFolder(_folder, id, day)).FullName;
+            var writer = new VideoWriter();
+            Assert.IsTrue(writer.OpenVideoWriter(Path.Combine(folder, "rec.avi"), writer.Fourcc('D', 'I', 'V', 'X'), 10, Width, Height, true));
+            foreach (var frame in frames)
+            {
+                using CVImage image = new CVImage(frame.File);
+                Assert.IsTrue(writer.WriteFrame(image));
+            }
+            writer.ReleaseVideoWriter();
+            var db = new HistoryDataBase(id);
+            db.CreateIfNotExists(folder);
+            for (int i = 0; i < frames.Length; i++)
+            {
+                db.HistoryTable.InsertIntoHistoryTable(day.AddSeconds(i + 1), 3.0, "rec.avi", i, metaInfo(i), "", false, i + 1);
+            }
+            return db;
+        }
+
         [TestMethod]
         public void CategoriesAddedAndRemovedComeBackAndFeedTheNetwork()
         {
@@ -170,31 +193,61 @@ namespace Tests.Core
         }
 
         [TestMethod]
-        public void TaggerTagsTheContoursOfARecordedDay()
+        public void UserTagsOfAnEarlierDayAreSavedAndSelectedForTraining()
         {
-            Train(new DeepNetwork(), new List<double>()).Stop();
+            // Detections recorded yesterday and today; the user tags their contours as the trainer panel saves a pick.
+            string id = Guid.NewGuid().ToString("N");
+            var frames = Enumerable.Range(0, 4).Select(n => Frame()).ToArray();
+            HistoryDataBase earlier = Record(id, DateTime.Today.AddDays(-1), frames.Take(2).ToArray(), i => MetaInfo(Contour(frames[i].Light), Contour(frames[i].Shadow)));
+            Record(id, DateTime.Today, frames.Skip(2).ToArray(), i => MetaInfo(Contour(frames[2 + i].Light), Contour(frames[2 + i].Shadow)));
+            ProcessingEngine engine = CoreStatic.CreateEngine(id, false);
+            engine.Settings.HistoryDbPath.Value = _folder;
+            var storage = new DataStorage(engine.Settings, new ItemPoolBuffer(2, "MemoryBuffer", true));
+            var updated = new CountdownEvent(frames.Length);
+            engine.History.RequestManager.TagDbEntryUpdatedEvent += (s, e) => updated.Signal();
+            // The statistics request of a training: every day from DateTime.MinValue on (HistoryReaderProcess).
+            foreach (HistoryData row in storage.GetHistoryStatisticsOfDays(DateTime.MinValue, DateTime.Now))
+            {
+                var frame = frames[row.CreationTime.Date == DateTime.Today ? 2 + row.MainFile.Index : row.MainFile.Index];
+                row.DeviceId = id;
+                row.MetaInfoSerialized = MetaInfo(Contour(frame.Light, eTaggers.User, "light"), Contour(frame.Shadow));
+                _modul.UpdateTag(row, eTaggers.User);
+            }
+            Assert.IsTrue(updated.Wait(10000), "tags not saved");
+            CoreStatic.RemoveEngine(id);
 
+            List<Contour> saved = earlier.HistoryTable.SelectFromHistoryTable(DateTime.MinValue, DateTime.Now).SelectMany(n => MetaInfoConverter.StringToMetaInfo(n.MetaInfoSerialized).Contours).ToList();
+            Assert.AreEqual("light", TagsOf(saved[0]));
+            Assert.AreEqual(eTaggers.User, saved[0].Tagger);
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + DbPathGenerator.GetHistoryDbPath(DbPathGenerator.GetHistoryDbFolder(_folder, id, DateTime.Today.AddDays(-1)), id)))
+            {
+                connection.Open();
+                using var command = new System.Data.SQLite.SQLiteCommand("SELECT DISTINCT isUserTagged FROM history", connection);
+                Assert.AreEqual((long)eTaggers.User, Convert.ToInt64(command.ExecuteScalar()));
+            }
+
+            // Training takes the detections of both days for the category the user gave.
+            var statistics = new List<StatisticsPerDevice> { new StatisticsPerDevice(id) { StatisticsData = storage.GetHistoryStatisticsOfDays(DateTime.MinValue, DateTime.Now) } };
+            List<HistoryDataPerCategory> sets = DataOrganizer.GetCategorySets(statistics, _modul.GetCategories());
+            Assert.AreEqual(4, sets.Single(n => n.Category.Name == "light").HistoryDatas.Count);
+            Assert.AreEqual(2, sets.Single(n => n.Category.Name == "light").HistoryDatas.Count(n => n.CreationTime < DateTime.Today));
+            Assert.AreEqual(0, sets.Single(n => n.Category.Name == "shadow").HistoryDatas.Count);
+        }
+
+        [TestMethod]
+        public void TaggerTagsTheContoursOfARecordedDayWithTheCurrentNetwork()
+        {
             // Two detections recorded today, one contour of the second tagged by the user.
             string id = Guid.NewGuid().ToString("N");
-            string folder = Directory.CreateDirectory(DbPathGenerator.GetHistoryDbFolder(_folder, id, DateTime.Today)).FullName;
             var frames = new[] { Frame(), Frame() };
-            var writer = new VideoWriter();
-            Assert.IsTrue(writer.OpenVideoWriter(Path.Combine(folder, "rec.avi"), writer.Fourcc('D', 'I', 'V', 'X'), 10, Width, Height, true));
-            foreach (var frame in frames)
-            {
-                using CVImage image = new CVImage(frame.File);
-                Assert.IsTrue(writer.WriteFrame(image));
-            }
-            writer.ReleaseVideoWriter();
-            var db = new HistoryDataBase(id);
-            db.CreateIfNotExists(folder);
-            db.HistoryTable.InsertIntoHistoryTable(DateTime.Today.AddSeconds(1), 3.0, "rec.avi", 0, MetaInfo(Contour(frames[0].Light), Contour(frames[0].Shadow)), "", false, 1);
-            db.HistoryTable.InsertIntoHistoryTable(DateTime.Today.AddSeconds(2), 3.0, "rec.avi", 1, MetaInfo(Contour(frames[1].Light), Contour(frames[1].Shadow, eTaggers.User, "light")), "", false, 2);
-
+            HistoryDataBase db = Record(id, DateTime.Today, frames, i => i == 0
+                ? MetaInfo(Contour(frames[0].Light), Contour(frames[0].Shadow))
+                : MetaInfo(Contour(frames[1].Light), Contour(frames[1].Shadow, eTaggers.User, "light")));
             ProcessingEngine engine = CoreStatic.CreateEngine(id, false);
             engine.Settings.HistoryDbPath.Value = _folder;
             var done = new ManualResetEventSlim();
-            CoreStatic.Tagger.StatusChanged += (s, e) => { if (!e.IsActive) done.Set(); };
+            EventHandler<TaggingStatusEventArgs> onStatus = (s, e) => { if (!e.IsActive) done.Set(); };
+            CoreStatic.Tagger.StatusChanged += onStatus;
             try
             {
                 CoreStatic.SoftwareSettings.IsTaggingEnabled.Value = true;
@@ -203,8 +256,17 @@ namespace Tests.Core
             {
                 // Enabling calls DataTagger.Start, which goes through the WPF dispatcher (not on Linux).
             }
+
+            // A scan with a category that has no trained weights, then the category goes and the network is trained.
+            _modul.AddNewCategory("unknown");
             CoreStatic.Tagger.Restart();
             Assert.IsTrue(done.Wait(60000), "tagging did not end");
+            _modul.RemoveCategory(_modul.GetCategories().Single(n => n.Name == "unknown"));
+            Train(new DeepNetwork(), new List<double>()).Stop();
+            done.Reset();
+            CoreStatic.Tagger.Restart();
+            Assert.IsTrue(done.Wait(60000), "tagging did not end");
+            CoreStatic.Tagger.StatusChanged -= onStatus;
             CoreStatic.SoftwareSettings.IsTaggingEnabled.Value = false;
             CoreStatic.RemoveEngine(id);
 

@@ -42,9 +42,9 @@ namespace Core.ImagingCore
                 RequestedDataIsReadyEvent(null, e);
         }
 
-        public void UpdateTagEndtry(DateTime datTime, string contours)
+        public void UpdateTagEndtry(DateTime datTime, string contours, Lib.Tagging.eTaggers tagger)
         {
-            _processingCore.UpdateTagEndtry(datTime, contours);
+            _processingCore.UpdateTagEndtry(datTime, contours, tagger);
         }
 
         public void RequestForHistoryData(IRequest requestItem)

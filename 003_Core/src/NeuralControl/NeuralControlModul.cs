@@ -171,7 +171,7 @@ namespace Core.NeuralControl
             {
                 //Falls mehr als eine Engine muss hier eine Synchronisierung eingebaut werden
                 //Im Moment hat eine Engine genau eine Kamera. 
-                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.Today, DateTime.Now, eDataPurpose.ForTraining);
+                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.ForTraining);
             }
         }
 
@@ -188,7 +188,7 @@ namespace Core.NeuralControl
             {
                 //Falls mehr als eine Engine muss hier eine Synchronisierung eingebaut werden
                 //Im Moment hat eine Engine genau eine Kamera. 
-                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.Today, DateTime.Now, eDataPurpose.Analysis);
+                engine.History.RequestManager.RequestForHistoryStatistics(DateTime.MinValue, DateTime.Now, eDataPurpose.Analysis);
             }
 
         }
@@ -238,7 +238,7 @@ namespace Core.NeuralControl
         public void UpdateTag(HistoryData historyData, eTaggers tagger)
         {
             ProcessingEngine engine = CoreInterface.CoreStatic.GetEngine(historyData.DeviceId);
-            engine.History.RequestManager.UpdateTagEndtry(historyData.CreationTime, historyData.MetaInfoSerialized);
+            engine.History.RequestManager.UpdateTagEndtry(historyData.CreationTime, historyData.MetaInfoSerialized, tagger);
         }
 
 

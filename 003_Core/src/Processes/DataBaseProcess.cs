@@ -48,7 +48,7 @@ namespace Core.Processes
             {
                 var tagItem = item as Core.Processes.Structures.UpdateTagDbItem;
 
-                _dataStorage.UpdateTagInfo(tagItem.CaptureDateTime, tagItem.Contours, string.Empty, Lib.Tagging.eTaggers.AI);
+                _dataStorage.UpdateTagInfo(tagItem.CaptureDateTime, tagItem.Contours, string.Empty, tagItem.Tagger);
                 DbEntryUpdatedEvent?.Invoke(this, tagItem.CaptureDateTime);
             }
         }

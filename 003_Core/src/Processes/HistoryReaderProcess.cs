@@ -47,7 +47,7 @@ namespace Core.Processes
                 {
                     StatisticsRequest statRequest = item as StatisticsRequest;
                     
-                    List<HistoryData> statistic = _dataStorage.GetHistoryStatistics(statRequest.CaptureDateTime, statRequest.EndDateTime);
+                    List<HistoryData> statistic = _dataStorage.GetHistoryStatisticsOfDays(statRequest.CaptureDateTime, statRequest.EndDateTime);
 
                     statistic.ForEach(n => n.DeviceId = statRequest.DeviceId);
 

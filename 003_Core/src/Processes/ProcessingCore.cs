@@ -161,9 +161,9 @@ namespace Core.Processes
             _historyReaderProcess.RemoveDataRequests();
         }
 
-        internal void UpdateTagEndtry(DateTime datTime, string contours)
+        internal void UpdateTagEndtry(DateTime datTime, string contours, Lib.Tagging.eTaggers tagger)
         {
-            var tagpdateItem = new UpdateTagDbItem { CaptureDateTime = datTime, Contours = contours };
+            var tagpdateItem = new UpdateTagDbItem { CaptureDateTime = datTime, Contours = contours, Tagger = tagger };
 
             _dataBaseProcess.AddItem(tagpdateItem, false);
         }

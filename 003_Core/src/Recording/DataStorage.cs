@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using Core.Capture;
 using Core.Processes;
 using Core.Storage.Structures;
@@ -46,6 +48,28 @@ namespace Core.Recording
             }
             return new List<HistoryData>();
 
+        }
+
+        /// <summary>
+        /// Method to load metadata of several days: each day of the range that has a database answers its rows.
+        /// </summary>
+        public List<HistoryData> GetHistoryStatisticsOfDays(DateTime startDate, DateTime endDate)
+        {
+            var result = new List<HistoryData>();
+            var deviceFolder = Path.Combine(_settings.HistoryDbPath.Value, _settings.DeviceId.Value);
+
+            if (Directory.Exists(deviceFolder))
+            {
+                foreach (var folder in Directory.GetDirectories(deviceFolder).OrderBy(n => n))
+                {
+                    if (DateTime.TryParseExact(Path.GetFileName(folder), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime day)
+                        && day >= startDate.Date && day < endDate)
+                    {
+                        result.AddRange(GetHistoryStatistics(day < startDate ? startDate : day, endDate));
+                    }
+                }
+            }
+            return result;
         }
 
         /// <summary>

@@ -31,6 +31,7 @@ using MainView.Controls.Uptime;
 using MainView.Controls.PolyInfoDisplay;
 using MainView.Controls.RightDashboard;
 using MainView.Controls.NeuralControl;
+using MainView.Controls.Display;
 
 namespace MainView.MainWindow
 {
@@ -54,6 +55,7 @@ namespace MainView.MainWindow
         public ContentPanels ContentPanels { get; set; }
         public FrameHostVM FrameHostVM { get; set; }
         public MessageVM MessageVM { get; set; }
+        public NeuralTrainerVM NeuralTrainerViewModel { get; set; }
         #endregion
 
         #region Ctor
@@ -141,7 +143,23 @@ namespace MainView.MainWindow
             if (MenuViewModel.SelectedOption == MenuSelections.History)
             {
                 BtOrientation = e ? Orientation.Vertical : Orientation.Horizontal;
+                DispatcherService.Invoke(() => ShowNeuralTrainer(e));
             }
+        }
+
+        /// <summary>
+        /// The trainer panel shows for the detection that History shows full screen.
+        /// </summary>
+        private void ShowNeuralTrainer(bool isFullScreen)
+        {
+            var display = Ctrl3DViewModel.Framework?.DataContext as ImageDisplayViewModel;
+            var historyData = isFullScreen ? display?.GetHistoryData() : null;
+            if (historyData != null)
+            {
+                NeuralTrainerViewModel.SelectedHistoryData = historyData;
+                NeuralTrainerViewModel.MainImage = display.ImageSource;
+            }
+            NeuralTrainerViewModel.CtlVisibility = historyData != null ? Visibility.Visible : Visibility.Collapsed;
         }
 
         #endregion
@@ -216,7 +234,8 @@ namespace MainView.MainWindow
         {
             AnalysisBackgroundViewModel = new AnalysisBackgroundVM();
             this.ContentPanels.AnalysisViewCP.Content = ConnectViewModel(new AnalysisBackgroundView(), AnalysisBackgroundViewModel);
-            this.ContentPanels.NeuralViewCP.Content = ConnectViewModel(new NeuralTrainerView(), new NeuralTrainerVM());
+            NeuralTrainerViewModel = new NeuralTrainerVM();
+            this.ContentPanels.NeuralViewCP.Content = ConnectViewModel(new NeuralTrainerView(), NeuralTrainerViewModel);
         }
 
         public void InitPolyInfoPanel()

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace Core.Analyzer.DeepNet
 {
@@ -34,10 +35,16 @@ namespace Core.Analyzer.DeepNet
         private float[] _hiddenBias;
         private float[][] _outputWeights;
         private float[] _outputBias;
+        // Counts the loads and trainings of all networks: one loaded before the last of them is out of date.
+        private static int _changeCount;
+        private int _loadedChange = -1;
         #endregion
 
         #region public
-        public bool IsLoaded { get; private set; }
+        /// <summary>
+        /// Loaded, and no network was trained nor loaded with other categories since.
+        /// </summary>
+        public bool IsLoaded => _loadedChange == _changeCount;
 
         /// <summary>
         /// Tag categories in the order of the Predict output.
@@ -55,7 +62,7 @@ namespace Core.Analyzer.DeepNet
             Categories = annTags.GetAll().OrderBy(n => n.CategoryIndex).Select(n => n.Name).ToList();
             _weightsFile = Path.Combine(CoreStatic.SettingsFolder, WeightsFileName);
             LoadWeights();
-            IsLoaded = true;
+            _loadedChange = Interlocked.Increment(ref _changeCount);
         }
 
         public void UnLoadNetwork()
@@ -64,7 +71,7 @@ namespace Core.Analyzer.DeepNet
             _hiddenBias = null;
             _outputWeights = null;
             _outputBias = null;
-            IsLoaded = false;
+            _loadedChange = -1;
         }
 
         public List<string> GetCategories()
@@ -147,6 +154,7 @@ namespace Core.Analyzer.DeepNet
             }
 
             SaveWeights();
+            _loadedChange = Interlocked.Increment(ref _changeCount);
             return error;
         }
 

@@ -202,6 +202,11 @@ namespace MainView.Controls.Display
             return _requestedData?.Request?.HistoryInfo.SceneNr;
         }
 
+        public HistoryData? GetHistoryData()
+        {
+            return _requestedData?.Request?.HistoryInfo;
+        }
+
         private void OnFullscreenChanged(bool isFullscreen)
         {
             if (_requestedData == null) return;

@@ -88,6 +88,15 @@ namespace MainView.Controls.NeuralControl
                 return;
             }
 
+            // The chosen contour gets the category as the user's tag, saved to the detection's history row.
+            var metaInfo = MetaInfoConverter.StringToMetaInfo(SelectedHistoryData.MetaInfoSerialized);
+            var contour = metaInfo.Contours[selectedRoiIndex];
+            contour.Tags = new List<Lib.Tagging.Tag> { new Lib.Tagging.Tag { ID = value.Name, Name = value.Name, Confidence = 100 } };
+            contour.Tagger = Lib.Tagging.eTaggers.User;
+            contour.Updated = DateTime.Now;
+            SelectedHistoryData.MetaInfoSerialized = MetaInfoConverter.Metainfo2String(metaInfo);
+            _neuralControlModel.UpdateTag(SelectedHistoryData, Lib.Tagging.eTaggers.User);
+
             if (_taggedRois.Any(n => n.RoiIndex == selectedRoiIndex))
             {
                 TaggedRoi tr = _taggedRois.First(n => n.RoiIndex == selectedRoiIndex);
