@@ -190,6 +190,28 @@ namespace Tests.Core
             List<HistoryDataPerCategory> sets = DataOrganizer.GetCategorySets(statistics, _modul.GetCategories());
             Assert.AreEqual(1, sets.Single(n => n.Category.Name == "light").HistoryDatas.Count);
             Assert.AreEqual(0, sets.Single(n => n.Category.Name == "shadow").HistoryDatas.Count);
+
+            // A batch of one, trained by NeuralControlModul's processors: its error is raised as NetworkTrainingIsReady.
+            // (The history read that would answer the request takes WPF types, so the test hands the detection on.)
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var controlProcessor = (NeuralControlProcessor)typeof(NeuralControlModul).GetField("_neuralControlProcessor", flags).GetValue(_modul);
+            var neuralProcessor = (NeuralProcessor)typeof(NeuralControlModul).GetField("_neuralProcessor", flags).GetValue(_modul);
+            double trained = double.NaN;
+            TrainOneIsReadyEventArgs raised = null;
+            var trainedReady = new AutoResetEvent(false);
+            neuralProcessor.TrainOneIsReady += (s, e) => { trained = e.Delta; trainedReady.Set(); };
+            _modul.NetworkTrainingIsReady += (s, e) => { raised = e; trainedReady.Set(); };
+            analyzed.HistoryData.DeviceId = CoreStatic.CreateEngine(Guid.NewGuid().ToString("N"), false).DeviceId;
+            statistics[0].IsReady = true;
+            var batch = new TrainNetwork { MaxIterations = 1, BatchSize = 1, StatisticsForDevices = statistics };
+            typeof(TrainNetwork).GetProperty("Categories").SetValue(batch, _modul.GetCategories());
+            neuralProcessor.AddItem(new TrainOneItem { Image = new CVImage(frame.File), Data = analyzed.HistoryData, TrainCategoryIndex = light, CategoryCount = network.Categories.Count });
+            Assert.IsTrue(trainedReady.WaitOne(10000), "no TrainOneIsReady");
+            controlProcessor.AddItem(batch);
+            Assert.IsTrue(trainedReady.WaitOne(10000), "no NetworkTrainingIsReady");
+            CoreStatic.RemoveEngine(analyzed.HistoryData.DeviceId);
+            Assert.IsTrue(trained > 0, "error " + trained);
+            Assert.AreEqual(trained, raised.Delta);
         }
 
         [TestMethod]

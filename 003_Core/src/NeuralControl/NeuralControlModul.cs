@@ -264,6 +264,7 @@ namespace Core.NeuralControl
         private void OnOneBatchTrainedEvent(object sender, Core.NeuralControl.Structures.TrainOneBatchEventArgs e)
         {
             Console.WriteLine("Delta: " + e.Delta);
+            NetworkTrainingIsReady?.Invoke(this, new TrainOneIsReadyEventArgs() { Delta = e.Delta });
         }
     }
 }

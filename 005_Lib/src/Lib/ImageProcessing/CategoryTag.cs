@@ -1,6 +1,6 @@
 namespace Lib.ImageProcessing {
 	/// <summary>A category of the neural network, with a description or a probability.</summary>
-	public class CategoryTag {
+	public class CategoryTag : Lib.SystemComponentModel.InotifyBase {
 		public CategoryTag(int categoryIndex, string name, string description) {
 			CategoryIndex = categoryIndex;
 			Name = name;
@@ -16,6 +16,13 @@ namespace Lib.ImageProcessing {
 		public int CategoryIndex { get; set; }
 		public string Name { get; set; }
 		public string Description { get; set; }
-		public float Probability { get; set; }
+		float _probability;
+		public float Probability {
+			get { return _probability; }
+			set {
+				_probability = value;
+				NotifyPropertyChanged();
+			}
+		}
 	}
 }

@@ -32,6 +32,7 @@ namespace MainView.Controls.NeuralControl
             StopCommand = new RelayCommand(Stop);
 
             _neuralControlModel = new NeuralControlModul();
+            _neuralControlModel.NetworkTrainingIsReady += OnNetworkTrainingIsReady;
 
             foreach (var item in _neuralControlModel.GetCategories())
             {
@@ -96,6 +97,7 @@ namespace MainView.Controls.NeuralControl
             contour.Updated = DateTime.Now;
             SelectedHistoryData.MetaInfoSerialized = MetaInfoConverter.Metainfo2String(metaInfo);
             _neuralControlModel.UpdateTag(SelectedHistoryData, Lib.Tagging.eTaggers.User);
+            value = new CategoryTag(value.CategoryIndex, value.Name, 100);
 
             if (_taggedRois.Any(n => n.RoiIndex == selectedRoiIndex))
             {
@@ -148,6 +150,7 @@ namespace MainView.Controls.NeuralControl
             var mi = MetaInfoConverter.StringToMetaInfo(value.MetaInfoSerialized);
 
             Rectangles.Clear();
+            _taggedRois.Clear();
             foreach (var item in mi.Contours)
             {
                 System.Drawing.Rectangle? rect = Core.Wrapper.Statistics.GetBoundingRect(item.ContourPoints.ToArray());
@@ -249,6 +252,11 @@ namespace MainView.Controls.NeuralControl
                 _trainQuality = value;
                 NotifyPropertyChanged("TrainQuality");
             }
+        }
+
+        private void OnNetworkTrainingIsReady(object sender, Core.NeuralControl.Structures.TrainOneIsReadyEventArgs e)
+        {
+            TrainQuality = e.Delta;
         }
 
         #region Commands
