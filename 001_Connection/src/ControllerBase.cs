@@ -21,7 +21,7 @@ namespace Connection
         protected RemoteConnection _remoteConnection;
         private RemoteSettings _settings;
 
-        public Exception Error { get; }
+        public Exception Error { get; private set; }
 
         public eLoadStatus LoadState { get; set; }
 
@@ -80,6 +80,7 @@ namespace Connection
             bool success = false;
             if (LoadState != eLoadStatus.Loading)
             {
+                Error = null;
                 try
                 {
                     UpdateStatus(eLoadStatus.Loading, null);
@@ -89,8 +90,9 @@ namespace Connection
                     success = true;
                     UpdateStatus(eLoadStatus.Loaded, null);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Error = e;
                     success = false; 
                     UpdateStatus(eLoadStatus.ProblemLoading, null);
                     

@@ -32,7 +32,7 @@ namespace Connection
         {
             if(_discoveryClient != null)
             {
-                _discoveryClient.CancelAsync(new object());
+                _discoveryClient.CancelAsync(null);
             }
         }
 

@@ -14,6 +14,7 @@ namespace Connection
         RemoteConnection _connection;
         QueueProcessor _queueProcessor;
         List<Profile> _profiles;
+        readonly object _lockObj = new object();
 
         public event EventHandler<LoadEventArgs> LoadStatusChangedEvent;
 
@@ -46,9 +47,12 @@ namespace Connection
 
             if (client != null)
             {
-                if (Profiles == null)
+                lock (_lockObj)
                 {
-                    Profiles = client.GetProfiles().ToList();
+                    if (Profiles == null)
+                    {
+                        Profiles = client.GetProfiles().ToList();
+                    }
                 }
 
                 if (Profiles.Count() > index)
@@ -104,9 +108,12 @@ namespace Connection
                 MediaClient client = _connection.GetMediaClient();
                 if (client != null)
                 {
-                    if (Profiles == null)
+                    lock (_lockObj)
                     {
-                        Profiles = client.GetProfiles().ToList();
+                        if (Profiles == null)
+                        {
+                            Profiles = client.GetProfiles().ToList();
+                        }
                     }
                 }
                 UpdateStatus(eLoadStatus.Loaded, id);

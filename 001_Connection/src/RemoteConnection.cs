@@ -82,10 +82,13 @@ namespace Connection
 
 
                 var deviceClient = new DevicemgmtWSDL.Devicemgmt.DeviceClient(customBinding, address);
+                deviceClient.ClientCredentials.HttpDigest.ClientCredential.UserName = _settings.UserName.Value;
+                deviceClient.ClientCredentials.HttpDigest.ClientCredential.Password = _settings.Password.Value;
 
                 CapabilityCategory[] categories = new CapabilityCategory[1];
 
                 Capabilities caps = deviceClient.GetCapabilities(categories);
+                deviceClient.Close();
                
                
                 var probeClient = new Media2Client(customBinding, address);
@@ -95,6 +98,7 @@ namespace Connection
 
               
                 var profiles = probeClient.GetProfiles(null, null);
+                probeClient.Close();
 
 
                 _media2Client = new Media2Client(customBinding, address);
@@ -102,6 +106,8 @@ namespace Connection
 
                 _media2Client.ClientCredentials.UserName.UserName = _settings.UserName.Value;
                 _media2Client.ClientCredentials.UserName.Password = _settings.Password.Value;
+                _media2Client.ClientCredentials.HttpDigest.ClientCredential.UserName = _settings.UserName.Value;
+                _media2Client.ClientCredentials.HttpDigest.ClientCredential.Password = _settings.Password.Value;
 
             }
             return _media2Client;

@@ -11,8 +11,9 @@ namespace Connection
         {
             var devices = new List<ManagementBaseObject>();
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * From Win32_PnPEntity");
-            foreach (ManagementObject device in searcher.Get())
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * From Win32_PnPEntity");
+            using ManagementObjectCollection found = searcher.Get();
+            foreach (ManagementObject device in found)
             {
                          if (Convert.ToString(device["Caption"]).Contains("cam"))
                         {

@@ -68,6 +68,12 @@ namespace Tests.Connection
             Assert.AreEqual("StandInCam", found[0].Name);
             Assert.AreEqual("127.0.0.1", found[0].IpAddress);
             Assert.AreEqual(_camera.OnvifPort.ToString(), found[0].OnvifPort);
+
+            // a search stopped by the user ends at once, not after its 20 s
+            completed.Reset();
+            discovery.DiscoverDevices();
+            discovery.StopSearch();
+            Assert.IsTrue(completed.Wait(TimeSpan.FromSeconds(5)));
         }
 
         [TestMethod]
@@ -197,6 +203,7 @@ namespace Tests.Connection
             _camera.Password = _settings.Password.Value = "secret";
             Assert.AreEqual("MainStream", _engine.Live.RemoteConnection.ProfileControl.GetProfile(0).Name);
             Assert.IsTrue(_engine.Live.VideoSourceControl.Load(0));
+            Assert.IsNotNull(_engine.Live.RemoteConnection.ProfileControl.GetProfile2(1));
 
             _settings.Password.Value = "wrong";
             var connection = new RemoteConnection(_settings, null);

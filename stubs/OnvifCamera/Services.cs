@@ -1,4 +1,5 @@
-// Stand-in for an ONVIF IP camera: the SOAP operations it answers (Media ver10, Imaging ver20, PTZ ver20).
+// Stand-in for an ONVIF IP camera: the SOAP operations it answers (Media ver10, Imaging ver20, PTZ ver20,
+// Device ver10 GetCapabilities and Media ver20 GetProfiles).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -15,6 +16,8 @@ namespace OnvifCamera
         public static readonly XNamespace Timg = "http://www.onvif.org/ver20/imaging/wsdl";
         public static readonly XNamespace Tptz = "http://www.onvif.org/ver20/ptz/wsdl";
         public static readonly XNamespace Ter = "http://www.onvif.org/ver10/error";
+        public static readonly XNamespace Tds = "http://www.onvif.org/ver10/device/wsdl";
+        public static readonly XNamespace Tr2 = "http://www.onvif.org/ver20/media/wsdl";
 
         const string PanTiltVelocitySpace = "http://www.onvif.org/ver10/tptz/PanTiltSpaces/VelocityGenericSpace";
         const string ZoomVelocitySpace = "http://www.onvif.org/ver10/tptz/ZoomSpaces/VelocityGenericSpace";
@@ -64,6 +67,16 @@ namespace OnvifCamera
                         case "SetConfiguration": return SetPtzConfiguration(Child(call, "PTZConfiguration"));
                         case "ContinuousMove": return ContinuousMove(Text(call, "ProfileToken"), Child(call, "Velocity"), Text(call, "Timeout"));
                     }
+                }
+                else if (service == Tds.NamespaceName && operation == "GetCapabilities")
+                {
+                    return new XElement(Tds + "GetCapabilitiesResponse", new XElement(Tds + "Capabilities",
+                        new XElement(Tt + "Media", new XElement(Tt + "XAddr", "http://127.0.0.1:" + OnvifPort + "/"))));
+                }
+                else if (service == Tr2.NamespaceName && operation == "GetProfiles")
+                {
+                    return new XElement(Tr2 + "GetProfilesResponse", Profiles.Select(p => new XElement(Tr2 + "Profiles",
+                        new XAttribute("token", p.Token), new XElement(Tr2 + "Name", p.Name))));
                 }
             }
             throw new SoapFault("ActionNotSupported", null, "The stand-in camera does not answer " + call.Name);

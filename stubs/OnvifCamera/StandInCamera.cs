@@ -1,5 +1,5 @@
 // Stand-in for an ONVIF IP camera (network video transmitter): SOAP 1.2 over HTTP on 127.0.0.1 answering the ONVIF
-// Media, Imaging and PTZ operations the program calls, from the state it keeps; optional HTTP Digest authentication;
+// Media (ver10, ver20), Imaging, PTZ and Device operations the program calls, from the state it keeps; optional HTTP Digest authentication;
 // a WS-Discovery responder on a UDP port of 127.0.0.1 and an RTSP server whose test pattern comes from ffmpeg.
 using System;
 using System.Collections.Generic;

@@ -71,12 +71,13 @@ namespace Connection.Extensions
                 return "not mac found";
             }
 
-            var p = new System.Diagnostics.Process()
+            using var p = new System.Diagnostics.Process()
             {
                 StartInfo = { FileName = "arp", Arguments = "-a " + lParsedAddress.ToString(), UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true }
             };
             p.Start();
             string[] o = p.StandardOutput.ReadToEnd().Split('-');
+            p.WaitForExit();
 
             if (o.Length >= 9)
             {
