@@ -31,7 +31,7 @@ namespace DataBase
         {
             string query = "CREATE TABLE devices (name VARCHAR(40), user VARCHAR(40), password VARCHAR(40), onvifPort VARCHAR(400), rtsp VARCHAR(400) )";
 
-            SQLiteCommand command = new SQLiteCommand(query, _dbConnection);
+            using SQLiteCommand command = new SQLiteCommand(query, _dbConnection);
             command.ExecuteNonQuery();
         }
 
@@ -39,7 +39,7 @@ namespace DataBase
         {
             string query = "INSERT INTO devices (name, user, password, onvifPort, rtsp) values (@name, @user, @password, @onvifPort, @rtsp);";
 
-            SQLiteCommand command = new SQLiteCommand(query, _dbConnection);
+            using SQLiteCommand command = new SQLiteCommand(query, _dbConnection);
             command.Parameters.AddWithValue("@name", deviceName ?? string.Empty);
             command.Parameters.AddWithValue("@user", userName ?? string.Empty);
             command.Parameters.AddWithValue("@password", passw ?? string.Empty);
@@ -51,20 +51,20 @@ namespace DataBase
         
         public void ExecuteCmd(string str)
         {
-            SQLiteCommand command = new SQLiteCommand(str, _dbConnection);
+            using SQLiteCommand command = new SQLiteCommand(str, _dbConnection);
 
             command.ExecuteNonQuery();
         }
 
         public void Begin()
         {
-            SQLiteCommand command = new SQLiteCommand("begin", _dbConnection);
+            using SQLiteCommand command = new SQLiteCommand("begin", _dbConnection);
             command.ExecuteNonQuery();
         }
 
         public void End()
         {
-            SQLiteCommand command = new SQLiteCommand("end", _dbConnection);
+            using SQLiteCommand command = new SQLiteCommand("end", _dbConnection);
             command.ExecuteNonQuery();
         }
 

@@ -98,6 +98,10 @@ namespace Tests.DataBase
             List<HistoryData> training = history.HistoryTable.SelectTrainingData(day, day.AddSeconds(2));
             Assert.AreEqual(day.AddSeconds(2), training.Single().CreationTime);
             Assert.AreEqual(0, history.HistoryTable.SelectTrainingData(day, day.AddSeconds(1)).Count);
+
+            // a row whose tags were never written is still read with the others
+            history.HistoryTable.InputCommand("INSERT INTO history (dateTime, diffPerc, fileName, frameIndex, contours, isUserTagged, sceneNr) values ('2024-03-05 10:00:03.000', 1, 'scene.avi', 3, '{}', 0, 7);");
+            Assert.AreEqual(4, history.HistoryTable.SelectFromHistoryTable(day, day.AddSeconds(3)).Count);
         }
     }
 }

@@ -93,7 +93,8 @@ namespace DataBase.SoftwareDataBase.Tables
                     LogLevel = reader.GetString(2),
                     Msg = reader.GetString(3),
                     Source = reader.GetString(4),
-                    Trace = reader.GetString(5)
+                    Trace = reader.GetString(5),
+                    Tag = reader.GetString(6)
                 };
 
                 ret.Add(data);
