@@ -117,6 +117,8 @@ namespace Lib.Buffers {
 					}
 					if(BufferIsFullEvent != null)
 						BufferIsFullEvent(null, (new System.EventArgs()));
+					if(!_isAutoDispose)
+						return false;
 				}
 				items.Add(item);
 				if(ItemAddedEvent != null)
