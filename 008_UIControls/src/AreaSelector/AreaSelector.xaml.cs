@@ -149,7 +149,7 @@ namespace UIControls.AreaSelector
             {
                 return;
             }
-            SelectedAreas.Add(new SelectedRect { Rectangle = rect });
+            SelectedAreas?.Add(new SelectedRect { Rectangle = rect });
         }
 
         private void AreaCanvas_MouseRightButtonDown(object sender, MouseButtonEventArgs e)

@@ -55,6 +55,7 @@ namespace UIControls.FrameworkHost
             {
                 item.Frameworks.CollectionChanged -= item.CollectionChanged;
                 item.Frameworks.CollectionChanged += item.CollectionChanged;
+                item.CollectionChanged(item.Frameworks, null);
             }
         }
 

@@ -22,7 +22,7 @@ namespace UIControls.ProgressBars
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var _p = d as ConnectedProgressBar;
-            _p.textLabel.Content = e.NewValue.ToString();
+            _p.textLabel.Content = e.NewValue?.ToString();
         }
 
         public string TextVal

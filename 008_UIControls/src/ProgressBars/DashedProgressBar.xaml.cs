@@ -34,7 +34,7 @@ namespace UIControls.ProgressBars
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var _p = d as DashedProgressBar;
-            _p.textLabel.Content = e.NewValue.ToString();
+            _p.textLabel.Content = e.NewValue?.ToString();
         }
 
         public double ValInPerc

@@ -22,7 +22,7 @@ namespace UIControls.ProgressBars
         {
             var _p = d as RadialProgressbar;
             if (_p != null)
-                _p.textLabel.Content = e.NewValue.ToString();
+                _p.textLabel.Content = e.NewValue?.ToString();
         }
 
         public string TextVal

@@ -23,7 +23,7 @@ namespace UIControls.Sliders
         }
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as CircularSlider).textLabel.Content = e.NewValue.ToString();
+            (d as CircularSlider).textLabel.Content = e.NewValue?.ToString();
         }
         public string Label
         {
@@ -65,7 +65,7 @@ namespace UIControls.Sliders
         private void UserControl_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             double value = e.Delta / 500d;
-            Value += value;
+            Value = Math.Max(0, Math.Min(100, Value + value));
         }
         private void CalcValue(Point pt1)
         {

@@ -24,7 +24,7 @@ namespace UIControls.Sliders
 
         public static readonly DependencyProperty MinProperty = DependencyProperty.Register(
             nameof(Min), typeof(int),
-            typeof(RangeSliderH), new FrameworkPropertyMetadata(0));
+            typeof(RangeSliderH), new FrameworkPropertyMetadata(0, OnSelectedChanged));
 
         public int Min
         {
@@ -34,7 +34,7 @@ namespace UIControls.Sliders
 
         public static readonly DependencyProperty MaxProperty = DependencyProperty.Register(
             nameof(Max), typeof(int),
-            typeof(RangeSliderH), new FrameworkPropertyMetadata(0));
+            typeof(RangeSliderH), new FrameworkPropertyMetadata(0, OnSelectedChanged));
 
         public int Max
         {

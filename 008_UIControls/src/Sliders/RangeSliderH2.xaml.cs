@@ -23,7 +23,7 @@ namespace UIControls.Sliders
 
         public static readonly DependencyProperty MinProperty = DependencyProperty.Register(
             nameof(Min), typeof(int),
-            typeof(RangeSliderH2), new FrameworkPropertyMetadata(0));
+            typeof(RangeSliderH2), new FrameworkPropertyMetadata(0, OnSelectedChanged));
 
         public int Min
         {
@@ -33,7 +33,7 @@ namespace UIControls.Sliders
 
         public static readonly DependencyProperty MaxProperty = DependencyProperty.Register(
             nameof(Max), typeof(int),
-            typeof(RangeSliderH2), new FrameworkPropertyMetadata(100));
+            typeof(RangeSliderH2), new FrameworkPropertyMetadata(100, OnSelectedChanged));
 
         public int Max
         {

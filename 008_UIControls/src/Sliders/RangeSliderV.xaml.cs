@@ -23,7 +23,7 @@ namespace UIControls.Sliders
 
         public static readonly DependencyProperty MinProperty = DependencyProperty.Register(
             nameof(Min), typeof(int),
-            typeof(RangeSliderV), new FrameworkPropertyMetadata(0));
+            typeof(RangeSliderV), new FrameworkPropertyMetadata(0, OnSelectedChanged));
 
         public int Min
         {
@@ -33,7 +33,7 @@ namespace UIControls.Sliders
 
         public static readonly DependencyProperty MaxProperty = DependencyProperty.Register(
             nameof(Max), typeof(int),
-            typeof(RangeSliderV), new FrameworkPropertyMetadata(0));
+            typeof(RangeSliderV), new FrameworkPropertyMetadata(0, OnSelectedChanged));
 
         public int Max
         {
@@ -134,7 +134,7 @@ namespace UIControls.Sliders
 
         private void UserControl_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            Value += (int)(e.Delta/100d);
+            Value = Math.Max(Min, Math.Min(Max, Value + (int)(e.Delta/100d)));
         }
 
         private void UserControl_MouseEnter(object sender, MouseEventArgs e)
