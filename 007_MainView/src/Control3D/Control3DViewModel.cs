@@ -386,6 +386,8 @@ namespace MainView.Control3D
                 };
 
                 group3D.Children.Add(rotation);
+                group3D.Children.Add(item.ChildControlVM.Transformation3D);
+                item.ChildControlVM.Transformation3D = group3D;
                 rotation.BeginAnimation(RotateTransform3D.RotationProperty, aAnimation);
             }
 

@@ -437,6 +437,10 @@ namespace MainView.Controls
                 var param = item as DisplayScrollItem;
                 Scroll(param);
             }
+            else if (item is ClickItem clickItem)
+            {
+                _selectedVM = clickItem.Displays.FirstOrDefault(n => n.ChildControlVM.ContentViewModel.IsFullscreen)?.ChildControlVM;
+            }
         }
 
         private void Scroll(DisplayScrollItem scrollItem)

@@ -64,7 +64,7 @@ namespace MainView.Positioning
 
             double stepX = (xPos - currX) / stepCount;
 
-            for (int i = 0; i < stepCount; i++)
+            for (int i = 1; i <= stepCount; i++)
             {
                 DispatcherService.Invoke(() =>
                 {
@@ -96,7 +96,7 @@ namespace MainView.Positioning
             double stepZ = (targetPos.Z - currZ) / stepCount;
 
 
-            for (int i = 0; i < stepCount; i++)
+            for (int i = 1; i <= stepCount; i++)
             {
                 Point3D newPos = new Point3D(currX + i * stepX, currY + i * stepY, currZ + i * stepZ);
 
@@ -120,7 +120,7 @@ namespace MainView.Positioning
             double stepX = (targetX - currentX) / stepCount;
 
             // Iterate over the number of steps
-            for (int i = 0; i < stepCount; i++)
+            for (int i = 1; i <= stepCount; i++)
             {
                 // Apply the transformation to each viewModel
                 foreach (var viewModel in viewModels)
@@ -251,7 +251,7 @@ namespace MainView.Positioning
             double stepY = (targetY - currentY) / stepCount;
 
             // Iterate over the number of steps
-            for (int i = 0; i < stepCount; i++)
+            for (int i = 1; i <= stepCount; i++)
             {
                 // Apply the transformation to each viewModel
                 foreach (var viewModel in viewModels)
@@ -285,7 +285,7 @@ namespace MainView.Positioning
             double stepZ = (targetZ - currZ) / stepCount;
 
             // Iterate over the number of steps
-            for (int i = 0; i < stepCount; i++)
+            for (int i = 1; i <= stepCount; i++)
             {
                 // Apply the transformation to each viewModel
                 foreach (var viewModel in viewModels)
@@ -397,7 +397,7 @@ namespace MainView.Positioning
             double totalHeight = distance * count;
 
             // Calculate the starting Y position
-            double startY = (centerPoint.Y - totalHeight) / 2;
+            double startY = centerPoint.Y - (totalHeight - distance) / 2;
 
             for (int i = 0; i < count; i++)
             {

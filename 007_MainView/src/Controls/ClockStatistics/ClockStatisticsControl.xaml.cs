@@ -180,7 +180,12 @@ namespace MainView.Controls.ClockStatistics
         {
             ObservableCollection<HistoryData> newHist = new ObservableCollection<HistoryData>();
 
-            if (e.NewItems != null)
+            if (e.Action != NotifyCollectionChangedAction.Add)
+            {
+                dvh.Clear();
+                newHist = (ObservableCollection<HistoryData>)sender;
+            }
+            else if (e.NewItems != null)
             {
                 foreach (HistoryData hist in e.NewItems)
                 {
@@ -188,6 +193,7 @@ namespace MainView.Controls.ClockStatistics
                 }
             }
 
+            DataLabel.Text = ((ObservableCollection<HistoryData>)sender).Count.ToString();
             SortAndDraw(this, newHist);
         }
 

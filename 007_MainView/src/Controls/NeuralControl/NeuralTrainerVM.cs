@@ -147,7 +147,7 @@ namespace MainView.Controls.NeuralControl
 
         private void OnSelectedDataChanged(DataBase.Structures.HistoryData value)
         {
-            var mi = MetaInfoConverter.StringToMetaInfo(value.MetaInfoSerialized);
+            var mi = MetaInfoConverter.StringToMetaInfo(value?.MetaInfoSerialized);
 
             Rectangles.Clear();
             _taggedRois.Clear();

@@ -18,6 +18,7 @@ namespace MainView.Controls.VideoDisplay
         public VideoDisplayView()
         {
             InitializeComponent();
+            _type = typeof(VideoDisplayView);
         }
 
         public VideoDisplayView(int width, int height)

@@ -203,6 +203,7 @@ namespace MainView.Controls.Display.VideoPlayer
 
                     long index = requestedData.Request!.HistoryInfo.MainFile.Index;
 
+                    _videoPlayer.ImageIsReady -= OnImageIsReady;
                     _videoPlayer.ImageIsReady += OnImageIsReady;
                     _videoPlayer.Init(pathName, index);
                     GetSceneStaistics();

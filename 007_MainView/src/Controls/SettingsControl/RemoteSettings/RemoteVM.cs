@@ -121,7 +121,7 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
 
         public void Save()
         {
-            if (_selectedEngine != null && _profileControl.ConfigLoadStatus == eLoadStatus.Success)
+            if (_selectedEngine != null && _profileControl?.ConfigLoadStatus == eLoadStatus.Success)
                 Upload(null);
         }
         public bool Save(UpdateParams updateParams)
@@ -184,7 +184,7 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
 
         void UpdateControl()
         {
-            LoaderVM.UpdateControl(_profileControl.ConfigLoadStatus, _profileControl.Error);
+            LoaderVM.UpdateControl(_profileControl?.ConfigLoadStatus ?? eLoadStatus.Idle, _profileControl?.Error);
             DispatcherService.Invoke(() =>
             {
                 SettingItems.Clear();
