@@ -313,7 +313,7 @@ namespace MainView.Control3D
 
         public Identifier3DControl GetChildIdentifier(string ContentId)
         {
-            var model = ViewPort3DAndViewModels.FirstOrDefault(n => n.ChildControlVM.ContentViewModel.ContentId == ContentId);
+            var model = ViewPort3DAndViewModels.FirstOrDefault(n => n.ChildControlVM.ContentViewModel?.ContentId == ContentId);
             if (model == null) { return null; }
             return model.ChildControlVM.Identifier;
         }
@@ -355,6 +355,7 @@ namespace MainView.Control3D
             foreach (var item in ViewPort3DAndViewModels)
             {
                 if (item is null) { continue; }
+                if (item.ChildControlVM.Identifier.Type.ToString() != type) { continue; }
                 Transform3DGroup group3D = new Transform3DGroup();
                 var item3DMatrix = item.ChildControlVM.Transformation3D.Value;
                 Point3D newPos = Transformations.RotatePoint3D(new Point3D(item3DMatrix.OffsetX, item3DMatrix.OffsetY, item3DMatrix.OffsetZ), new Point3D(0, 0, -6), grade);

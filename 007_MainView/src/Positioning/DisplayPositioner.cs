@@ -455,7 +455,7 @@ namespace MainView.Positioning
 
             DispatcherService.Invoke(() =>
             {
-                ordered = viewModels.FirstOrDefault(n => n.ChildControlVM.ContentViewModel.ContentId == deviceId);
+                ordered = viewModels.FirstOrDefault(n => n.ChildControlVM.ContentViewModel?.ContentId == deviceId);
             });
             return ordered;
         }

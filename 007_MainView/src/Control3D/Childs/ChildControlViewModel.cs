@@ -64,7 +64,7 @@ namespace MainView.Control3D.Childs
         public ICommand MouseDoubleClick { get; set; }
         public void MouseDoubleClickCommand(object parameters)
         {
-            _isSelected = !_isSelected;
+            IsSelected = !IsSelected;
             IsClicked = true;
         }
 

@@ -342,6 +342,7 @@ namespace MainView.Controls.Display
                 this.SourcePosition = null;
                 Info = string.Empty;
 
+                PlayerVM.ImageIsReady -= OnPlayerImageIsReady;
                 PlayerVM.Dispose();
                 IsProcessing = false;
             }

@@ -84,7 +84,7 @@ namespace MainView.Controls.NeuralControl
 
         void SetTag(CategoryTag value, int selectedRoiIndex)
         {
-            if (SelectedHistoryData == null)
+            if (SelectedHistoryData == null || selectedRoiIndex < 0)
             {
                 return;
             }
@@ -275,7 +275,7 @@ namespace MainView.Controls.NeuralControl
             }
             catch(Exception ex)
             {
-                Console.WriteLine(ex);
+                Exceptions.ErrorHandler.Handle(ex, true);
             }
         }
 
@@ -291,7 +291,7 @@ namespace MainView.Controls.NeuralControl
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex);
+                Exceptions.ErrorHandler.Handle(ex, true);
             }
         }
         public ICommand AnalyzeCommand { get; set; }

@@ -36,6 +36,7 @@ namespace MainView.Controls.Display.VideoPlayer
         {
             _currentIndex = index;
             _videoCapture.OpenCameraString(fileName);
+            _msSecPerFrame = (int)((1d / _videoCapture.GetFps()) * 1000);
             RequestOneAsync(index);
         }
 

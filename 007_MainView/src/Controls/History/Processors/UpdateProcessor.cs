@@ -99,7 +99,7 @@ namespace MainView.Controls.History.Processors
             {
                 DetectionEventArgs args = updateItem.RequestedItem as DetectionEventArgs;
                 HistoryData data = args.DetectedHistoryData;
-                if (updateItem.Filter.TagId == null)
+                if (ContentFilter(new List<HistoryData> { data }, updateItem.Filter).Count > 0)
                 {
                     if (DataFilter.IsIntersected(MetaInfoConverter.StringToMetaInfo(data.MetaInfoSerialized).Contours, updateItem.Filter.SelectedAreas))
                     {

@@ -122,14 +122,20 @@ namespace MainView.Controls.SettingsControl.MainSettingsPanel
         {
 
             DispatcherService.Invoke(() => IsProcessing = true);
-            foreach (SettingsGroup settingsGroup in MenuSelections)
+            try
             {
-                if (settingsGroup.ViewModel != null)
+                foreach (SettingsGroup settingsGroup in MenuSelections)
                 {
-                    settingsGroup.ViewModel.Save();
+                    if (settingsGroup.ViewModel != null)
+                    {
+                        settingsGroup.ViewModel.Save();
+                    }
                 }
             }
-            DispatcherService.Invoke(() => IsProcessing = false);
+            finally
+            {
+                DispatcherService.Invoke(() => IsProcessing = false);
+            }
             return true;
         }
 

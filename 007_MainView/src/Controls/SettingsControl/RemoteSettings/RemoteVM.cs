@@ -138,10 +138,10 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
                 }
                 catch (System.Exception ex)
                 {
-                    UploadMessage = ex.Message;
+                    UploadMessage = UploadMessage == null ? ex.Message : UploadMessage + Environment.NewLine + ex.Message;
                 }
             }
-            return true;
+            return UploadMessage == null;
         }
         
         public void Load(int profileIdx)
