@@ -397,7 +397,7 @@ namespace MainView.Positioning
             double totalHeight = distance * count;
 
             // Calculate the starting Y position
-            double startY = centerPoint.Y - (totalHeight - distance) / 2;
+            double startY = centerPoint.Y - totalHeight / 2;
 
             for (int i = 0; i < count; i++)
             {
