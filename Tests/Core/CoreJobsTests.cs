@@ -6,6 +6,7 @@ using Core.Image;
 using Core.Processes;
 using Core.Processes.Structures;
 using Core.Recording;
+using Core.Storage.Structures;
 using Core.VideoWriter;
 using DataBase;
 using DataBase.Structures;
@@ -209,6 +210,8 @@ namespace Tests.Core
                 Assert.IsTrue(WaitFor(() => { lock (analyzed) return analyzed.Count == i + 1; }));
             }
             analyzer.Stop();
+            // The tagging process listens to the same camera buffer.
+            Activator.CreateInstance(typeof(AnalyzerProcess).Assembly.GetType("Core.Processes.TaggingProcess"), buffer, new DataStorage(engine.Settings, new ItemPoolBuffer(3, "MemoryBuffer", true)), engine.Settings);
 
             Assert.IsFalse(analyzed[0].Result.IsDifferenceDetected);
             foreach (CaptureItem item in analyzed.Skip(1))
@@ -318,6 +321,11 @@ namespace Tests.Core
                 analyzer.Analyze(background, engine.Settings);
             }
             Assert.AreEqual(xs[3], Left(analyzer.Analyze(frame, engine.Settings).MetaInfo.Contours.Single()), 5);
+
+            // Disposed as an item, a data set of the row releases its frame (it has no background frame).
+            StoredImageDatas set = storage.GetFromFile(row, eDataPurpose.Display);
+            ((IDisposable)new RequestedDataSets { ImageDatas = new List<StoredImageDatas> { set } }).Dispose();
+            Assert.IsFalse(set.MainFile.UnmanagedImage.IsImageExists());
         }
     }
 }

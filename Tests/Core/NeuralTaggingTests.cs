@@ -209,6 +209,11 @@ namespace Tests.Core
             Assert.IsTrue(trainedReady.WaitOne(10000), "no TrainOneIsReady");
             controlProcessor.AddItem(batch);
             Assert.IsTrue(trainedReady.WaitOne(10000), "no NetworkTrainingIsReady");
+            // Stopped while it waits for the detection, the training reports no batch.
+            controlProcessor.AddItem(batch);
+            Thread.Sleep(500);
+            _modul.StopTrain();
+            Assert.IsFalse(trainedReady.WaitOne(1000), "batch reported after the stop");
             CoreStatic.RemoveEngine(analyzed.HistoryData.DeviceId);
             Assert.IsTrue(trained > 0, "error " + trained);
             Assert.AreEqual(trained, raised.Delta);

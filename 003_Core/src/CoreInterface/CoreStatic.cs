@@ -62,6 +62,7 @@ namespace Core.CoreInterface
                 EngineCollectionChanged?.Invoke(null, new EngineCollectionChnagedArgs( engine, true )); 
                 return engine;
             }
+            engine.Release();
             return null;
         }
 
@@ -150,6 +151,8 @@ namespace Core.CoreInterface
                 foreach ( string id in Settings.DeviceSettings.LoadSavedDevices() )
                 {
                     var engine = CreateEngine(id, true);
+                    if (engine == null)
+                        continue;
                     if (engine.Settings.IsAutostart.Value)
                     {
                         engine.Live.StartAsync();

@@ -79,9 +79,9 @@ namespace Core.NeuralControl
                 {
                     double aggregatedDelta = 0.0;
                     double count = 0.0;
-                    for (int n = 0; n < item.BatchSize; n++)
+                    for (int n = 0; n < item.BatchSize && !_isStopped; n++)
                     {
-                        foreach (HistoryDataPerCategory historyDataPerCategory in categorySets)
+                        foreach (HistoryDataPerCategory historyDataPerCategory in categorySets.TakeWhile(c => !_isStopped))
                         {
                             //Just train the network if there are data.
                             if (historyDataPerCategory.HistoryDatas.Count > 0)
@@ -112,6 +112,8 @@ namespace Core.NeuralControl
                             }
                         }                        
                     }
+                    if (_isStopped || count == 0)
+                        break;
                     double aggregatedDeltaOfOneBatch = aggregatedDelta / count;
                     if (OneBatchTrainedEvent != null)
                     {

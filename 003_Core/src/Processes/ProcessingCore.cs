@@ -76,17 +76,18 @@ namespace Core.Processes
             catch (Exception e)
             {
                 Console.Write(e);
+                throw;
             }
         }
         ~ProcessingCore()
         {
-            _analyzerProcess.ImageAnalisysReady -= AnalysisReady;
-            _videoSaveProcess.CaptureItemSavedEvent -= CaptureItemSaved;
-            _videoSaveProcess.FileCompletedEvent -= OnFileCompletedEvent;
-            _historyReaderProcess.DataIsReadyEvent -= OnRequestedDataIsReady;
-            _historyReaderProcess.StatisticsIsReadyEvent -= OnRequestedStatisticsIsReady;
-            _dataBaseProcess.CaptureItemSavedToDbEvent -= OnSavedToDbEvent;
-            _displayProcess.ReadyToDisplay -= OnReadyToDisplay;
+            _analyzerProcess?.ImageAnalisysReady -= AnalysisReady;
+            _videoSaveProcess?.CaptureItemSavedEvent -= CaptureItemSaved;
+            _videoSaveProcess?.FileCompletedEvent -= OnFileCompletedEvent;
+            _historyReaderProcess?.DataIsReadyEvent -= OnRequestedDataIsReady;
+            _historyReaderProcess?.StatisticsIsReadyEvent -= OnRequestedStatisticsIsReady;
+            _dataBaseProcess?.CaptureItemSavedToDbEvent -= OnSavedToDbEvent;
+            _displayProcess?.ReadyToDisplay -= OnReadyToDisplay;
         }
 
         public List<HistoryData> GetMetadatas(DateTime day)
@@ -230,6 +231,10 @@ namespace Core.Processes
                 {
                     captureItem.Dispose();
                 }
+            }
+            else
+            {
+                captureItem.Dispose();
             }
         }
 

@@ -12,9 +12,10 @@ namespace Core.Processes
         EngineSettings _settings;
         DataStorage _dataStorage;
 
-        public TaggingProcess(DataStorage dataStorage, EngineSettings settings) : base(10, false)
+        public TaggingProcess(ItemBuffer cameraBuffer, DataStorage dataStorage, EngineSettings settings) : base(10, false)
         {
             _name = "TAGPROCESS";
+            _cameraBuffer = cameraBuffer;
             _cameraBuffer.ItemAddedEvent += ImageAddedToBuffer;
             _dataStorage = dataStorage;
             _settings = settings;

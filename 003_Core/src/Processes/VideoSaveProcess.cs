@@ -118,6 +118,10 @@ namespace Core.Processes
                     throw new Exception("Video Save Processor: Could not save data!");
                 }
             }
+            else
+            {
+                item.Dispose();
+            }
         }
 
         /// <summary>

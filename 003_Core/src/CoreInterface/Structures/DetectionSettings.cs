@@ -46,10 +46,10 @@ namespace Core.CoreInterface.Structures
         }
 
 
-        public double ThresholdPerc { get => _thresholdPerc; set { if( _thresholdPerc != value ) _thresholdPerc = value; NotifyPropertyChanged(); } }
-        public double MinDifferencePerc { get => _minDifferencePerc; set { if( _minDifferencePerc != value ) _minDifferencePerc = value; NotifyPropertyChanged(); } }
-        public bool IsDetectionActive { get => _isDetectionActive; set { if( _isDetectionActive != value ) _isDetectionActive = value;  NotifyPropertyChanged(); } }
+        public double ThresholdPerc { get => _thresholdPerc; set { if( _thresholdPerc != value ) { _thresholdPerc = value; NotifyPropertyChanged(); } } }
+        public double MinDifferencePerc { get => _minDifferencePerc; set { if( _minDifferencePerc != value ) { _minDifferencePerc = value; NotifyPropertyChanged(); } } }
+        public bool IsDetectionActive { get => _isDetectionActive; set { if( _isDetectionActive != value ) { _isDetectionActive = value;  NotifyPropertyChanged(); } } }
 
-        public bool IsFaceDetectionEnabled { get => _isFaceDetectionEnabled; set { if (_isFaceDetectionEnabled != value) _isFaceDetectionEnabled = value; NotifyPropertyChanged(); } }
+        public bool IsFaceDetectionEnabled { get => _isFaceDetectionEnabled; set { if (_isFaceDetectionEnabled != value) { _isFaceDetectionEnabled = value; NotifyPropertyChanged(); } } }
     }
 }

@@ -13,7 +13,7 @@ namespace Core.Processes.Structures
         public BitmapImage BitmapImage { get; set; }
         public int CategoryIndex { get; set; }
         public bool IsProcessing { get; set; }
-        public new void Dispose()
+        public override void Dispose()
         {
             if (Image != null)
             {

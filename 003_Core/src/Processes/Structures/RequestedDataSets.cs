@@ -9,12 +9,12 @@ namespace Core.Processes.Structures
     {
         public HistoryData HistoryInfo { get; set; }
         public List<StoredImageDatas> ImageDatas { get; set; }
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (var set in ImageDatas)
             {
-                set.BackgFile.UnmanagedImage.Dispose();
-                set.MainFile.UnmanagedImage.Dispose();
+                set.BackgFile.UnmanagedImage?.Dispose();
+                set.MainFile.UnmanagedImage?.Dispose();
             }
         }
     }

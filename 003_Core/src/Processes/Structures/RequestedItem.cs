@@ -12,7 +12,7 @@ namespace Core.Processes.Structures
 
         public String DeviceId { get; set; }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
         }
     }
