@@ -42,7 +42,7 @@ namespace Connection
             throw new NotImplementedException();
         }
 
-        public virtual bool Save(int i)
+        public virtual bool Save(int index)
         {
              throw new NotImplementedException();
         }

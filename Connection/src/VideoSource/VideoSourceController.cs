@@ -15,19 +15,19 @@ namespace Connection.VideoSource
         ImagingOptions20 _imgOptions;
         ImagingSettings20 _imgSettings;
 
-        FocusMove ifm = new FocusMove();
-        RelativeFocus irf = new RelativeFocus();
+        FocusMove _focusMoveIn = new FocusMove();
+        RelativeFocus _relativeFocusIn = new RelativeFocus();
 
-        FocusMove dfm = new FocusMove();
-        RelativeFocus drf = new RelativeFocus();
+        FocusMove _focusMoveOut = new FocusMove();
+        RelativeFocus _relativeFocusOut = new RelativeFocus();
 
         public VideoSourceController(RemoteConnection remoteConnection, RemoteSettings settings, QueueProcessor processor) : base(remoteConnection, settings, processor)
         {
-            irf.Distance = 0.1f;
-            ifm.Relative = irf;
+            _relativeFocusIn.Distance = 0.1f;
+            _focusMoveIn.Relative = _relativeFocusIn;
 
-            drf.Distance = -0.1f;
-            dfm.Relative = drf;
+            _relativeFocusOut.Distance = -0.1f;
+            _focusMoveOut.Relative = _relativeFocusOut;
         }
         public override List<SettingsDeffinition> GetDefinitions()
         {
@@ -50,7 +50,7 @@ namespace Connection.VideoSource
             ImgOptions = _imgClient.GetOptions(_profile.VideoSourceConfiguration.SourceToken);
         }
 
-        public override bool Save(int i)
+        public override bool Save(int index)
         {
             try
             {
@@ -70,12 +70,12 @@ namespace Connection.VideoSource
        void MoveIrisIn()
         {
 
-            _imgClient.Move(_profile.VideoSourceConfiguration.SourceToken, ifm);
+            _imgClient.Move(_profile.VideoSourceConfiguration.SourceToken, _focusMoveIn);
         }
 
         void MoveIrisOut()
         {
-            _imgClient.Move(_profile.VideoSourceConfiguration.SourceToken, dfm);
+            _imgClient.Move(_profile.VideoSourceConfiguration.SourceToken, _focusMoveOut);
         }       
 
         public ImagingOptions20 ImgOptions
