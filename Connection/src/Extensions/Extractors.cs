@@ -76,12 +76,12 @@ namespace Connection.Extensions
                 StartInfo = { FileName = "arp", Arguments = "-a " + lParsedAddress.ToString(), UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true }
             };
             p.Start();
-            string[] o = p.StandardOutput.ReadToEnd().Split('-');
+            string[] outputParts = p.StandardOutput.ReadToEnd().Split('-');
             p.WaitForExit();
 
-            if (o.Length >= 9)
+            if (outputParts.Length >= 9)
             {
-                lResult = (o[3].Substring(Math.Max(0, o[3].Length - 2)) + ":" + o[4] + ":" + o[5] + ":" + o[6] + ":" + o[7] + ":" + o[8].Substring(0, 2)).ToUpper();
+                lResult = (outputParts[3].Substring(Math.Max(0, outputParts[3].Length - 2)) + ":" + outputParts[4] + ":" + outputParts[5] + ":" + outputParts[6] + ":" + outputParts[7] + ":" + outputParts[8].Substring(0, 2)).ToUpper();
             }
             else
             {
