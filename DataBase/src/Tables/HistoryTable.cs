@@ -98,8 +98,8 @@ namespace DataBase.Tables
                 MetaInfoSerialized = reader.GetString(4),
             };
 
-            string temp = reader.IsDBNull(5) ? null : reader.GetString(5);
-            int temp2 = reader.GetInt32(6);
+            string tags = reader.IsDBNull(5) ? null : reader.GetString(5);
+            int isUserTagged = reader.GetInt32(6);
             data.SceneNr = reader.GetInt64(7);
             return data;
         }
