@@ -71,7 +71,7 @@ namespace DataBaseBase
                 connection.Close();
             }
 
-            return (T)System.Convert.ChangeType(item, typeof(T));
+            return item;
         }
 
 

@@ -36,7 +36,7 @@ namespace DataBase.SoftwareDataBase.Tables
                 CreateParameter("@message", entry.Msg),
                 CreateParameter("@source", entry.Source),
                 CreateParameter("@trace", entry.Trace),
-                CreateParameter("@tag", Convert.ToString(entry.Tag)));
+                CreateParameter("@tag", entry.Tag));
         }
 
         public List<LogEntry> SelectDate(DateTime startDate, DateTime endDate)
