@@ -34,9 +34,7 @@ namespace DataBase.SoftwareDataBase.Tables
         {
             string query = @"SELECT value FROM " + QuoteTableName(deviceId) + " WHERE key = @key;";
 
-            string value = OutPutCommand(query, GetValueReader, CreateParameter("@key", key));
-
-            return value;
+            return OutPutCommand(query, GetValueReader, CreateParameter("@key", key));
         }
  
         public string GetValueReader(DbDataReader reader)

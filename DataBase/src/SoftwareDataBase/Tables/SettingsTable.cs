@@ -33,9 +33,7 @@ namespace DataBase.SoftwareDataBase.Tables
         {
             string query = @"SELECT value FROM Settings WHERE key = @key;";
 
-            string value = OutPutCommand(query, GetValueReader, CreateParameter("@key", key));
-
-            return value;
+            return OutPutCommand(query, GetValueReader, CreateParameter("@key", key));
         }
 
         public void Delete(string key)
