@@ -49,9 +49,9 @@ namespace DataBase
         }
 
         
-        public void ExecuteCmd(string str)
+        public void ExecuteCmd(string query)
         {
-            using SQLiteCommand command = new SQLiteCommand(str, _dbConnection);
+            using SQLiteCommand command = new SQLiteCommand(query, _dbConnection);
 
             command.ExecuteNonQuery();
         }
