@@ -16,9 +16,9 @@ namespace Core.ImagingCore
         public RequestManager RequestManager { get; set; }
         public event EventHandler<Int64> FileCompletedEvent;
 
-        public History(Core.Processes.ProcessingCore _processingCore)
+        public History(Core.Processes.ProcessingCore processingCore)
         {
-            this._processingCore = _processingCore;
+            this._processingCore = processingCore;
             _processingCore.FileCompletedEvent += OnFileCompletedEvent;
             this.RequestManager = new RequestManager(_processingCore);
         }

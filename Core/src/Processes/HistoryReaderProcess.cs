@@ -87,7 +87,7 @@ namespace Core.Processes
                         }
                     }
 
-                    var item1 = new RequestedData
+                    var requestedData = new RequestedData
                     {
                         Request = itemRequest,
                         BitmapImage = datas != null ? datas.MainFile.ImageToDisplay : null,
@@ -98,7 +98,7 @@ namespace Core.Processes
                         DeviceId = itemRequest.DeviceId,
                         CategoryIndex = itemRequest.CategoryIndex
                     };
-                    DataIsReadyEvent(this, item1);
+                    DataIsReadyEvent(this, requestedData);
                 }
             }
             catch (Exception ex)

@@ -217,7 +217,7 @@ namespace Core.Tagging
             for (int i = 0; i < scanDatas.Count; i++)
             {
                 HistoryData historyData = scanDatas[i].Data;
-                DataStorage _dataStorage = scanDatas[i].Storage;
+                DataStorage dataStorage = scanDatas[i].Storage;
 
                 var filePath = Path.Combine(historyData.FolderPath, historyData.MainFile.FileName);
                 _videoCapture.OpenCameraString(filePath);
@@ -264,7 +264,7 @@ namespace Core.Tagging
                                 }
 
                                 var metaInfoS = MetaInfoConverter.Metainfo2String(metaInfo);
-                                _dataStorage.UpdateTagInfo(historyData.CreationTime, metaInfoS, string.Empty, eTaggers.AI);
+                                dataStorage.UpdateTagInfo(historyData.CreationTime, metaInfoS, string.Empty, eTaggers.AI);
                             }
                         }
                     }
