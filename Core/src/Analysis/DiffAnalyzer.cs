@@ -79,7 +79,7 @@ namespace Core.Analysis
 
             AnalysisResult result = new AnalysisResult();
             int diffContourCount = 0;
-            DetectionResults analysisResult = new DetectionResults();
+            DetectionResults detectionResults = new DetectionResults();
 
             result.IsErrorWhileAnalysis = AnalyzeImage(_instance, image.MatPtr,
                 setting.MinDifferencePerc.Value, setting.ThresholdPerc.Value,
@@ -87,7 +87,7 @@ namespace Core.Analysis
 
             int[] contourSizes = new int[diffContourCount];
 
-            GetResults(_instance, ref analysisResult, contourSizes, diffContourCount);
+            GetResults(_instance, ref detectionResults, contourSizes, diffContourCount);
 
             List<Contour> contours = GetContours(contourSizes);
 
@@ -95,9 +95,9 @@ namespace Core.Analysis
             {
                 result.MetaInfo.Contours = contours;
             }
-            result.IsDifferenceDetected = analysisResult.IsDiffDetected;
-            result.IsFaceDetected = analysisResult.IsFaceDetected;
-            result.DifferenceInPerc = analysisResult.DiffInPercent;
+            result.IsDifferenceDetected = detectionResults.IsDiffDetected;
+            result.IsFaceDetected = detectionResults.IsFaceDetected;
+            result.DifferenceInPerc = detectionResults.DiffInPercent;
 
             return result;
         }

@@ -34,11 +34,11 @@ namespace Core.CoreInterface
 
         static CoreStatic()
         {
-            string settingsFile = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ), "Orbital Works", "OW Surveillance");
-            SettingsFolder = settingsFile;
-            Settings = new Structures.Settings(settingsFile);
+            string settingsFolder = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ), "Orbital Works", "OW Surveillance");
+            SettingsFolder = settingsFolder;
+            Settings = new Structures.Settings(settingsFolder);
             SoftwareSettings = new Core.Settings.SoftwareSettings(new Storage.Settings.SoftwareDbStorage(Settings.SoftwareSettings));
-            Logging.Init(Settings.DeviceSettings.GetLogStorage(), settingsFile);
+            Logging.Init(Settings.DeviceSettings.GetLogStorage(), settingsFolder);
             Tagger = new DataTagger();
             EnginesAreReadyEvent += OnEnginesAreReady;
         }

@@ -55,7 +55,7 @@ namespace Core.ImagingCore
             _processingCore = processingCore;
             _processor = new QueueProcessor(3, false);
             _processingCore.IsReadyToDisplay += OnReadyToDisplay;
-            _processingCore.CameraExceptionThrowed += LoggingThrowed;
+            _processingCore.CameraExceptionThrowed += OnCameraExceptionThrowed;
             _processingCore.DifferenceDetectedEvent += OnDifferenceDetected;
             _processingCore.SetRemoteSettings(RemoteSettings);
             RemoteConnection = new RemoteConnection(RemoteSettings,_processor);
@@ -66,7 +66,7 @@ namespace Core.ImagingCore
 
         ~Live()
         {
-            _processingCore.CameraExceptionThrowed -= LoggingThrowed;
+            _processingCore.CameraExceptionThrowed -= OnCameraExceptionThrowed;
             _processingCore.DifferenceDetectedEvent -= OnDifferenceDetected;
         }
 
@@ -154,7 +154,7 @@ namespace Core.ImagingCore
                 ImageIsReady(sender, e);
         }
 
-        void LoggingThrowed(object sender, CaptureErrorArgs e)
+        void OnCameraExceptionThrowed(object sender, CaptureErrorArgs e)
         {
             if (CameraExceptionThrowed != null)
                 CameraExceptionThrowed(this, e);

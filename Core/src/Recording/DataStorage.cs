@@ -80,7 +80,7 @@ namespace Core.Recording
             return _historyDB.HistoryTable.SelectTrainingData(startDate, endDate);
         }
 
-        public StoredImageDatas GetStoredData(ref HistoryData historyData, eDataPurpose fileSource, DateTime creationTime)
+        public StoredImageDatas GetStoredData(ref HistoryData historyData, eDataPurpose dataPurpose, DateTime creationTime)
         {
             StoredImageDatas result = new StoredImageDatas();
 
@@ -99,12 +99,12 @@ namespace Core.Recording
                     if (frameCompare != null && frameCompare.CaptureDateTime < historyData.CreationTime)
                     {
                         // The last data are still in buffer;
-                        result = GetFromMemoryBuffer(historyData, fileSource);
+                        result = GetFromMemoryBuffer(historyData, dataPurpose);
                     }
                     else
                     {
                         // Load the data from files
-                        result = GetFromFile(historyData, fileSource);
+                        result = GetFromFile(historyData, dataPurpose);
                     }
                 }
             }
@@ -115,7 +115,7 @@ namespace Core.Recording
         /// <summary>
         /// Method to load images from files.
         /// </summary>
-        public Core.Storage.Structures.StoredImageDatas GetFromFile(HistoryData historyData, eDataPurpose fileSource)
+        public Core.Storage.Structures.StoredImageDatas GetFromFile(HistoryData historyData, eDataPurpose dataPurpose)
         {
             Core.Storage.Structures.StoredImageDatas result = new Core.Storage.Structures.StoredImageDatas();
             try
@@ -143,7 +143,7 @@ namespace Core.Recording
         /// <summary>
         /// method to obtain data from buffer.
         /// </summary>
-        public Core.Storage.Structures.StoredImageDatas GetFromMemoryBuffer(HistoryData historyData, eDataPurpose fileSource)
+        public Core.Storage.Structures.StoredImageDatas GetFromMemoryBuffer(HistoryData historyData, eDataPurpose dataPurpose)
         {
             Core.Storage.Structures.StoredImageDatas result = null;
 
