@@ -168,6 +168,6 @@ namespace Core.ImagingCore
         private EngineSettings _engineSettings;
 
         private void OnCaptureStatusChanged(object sender, SettingsChangedArgs<Processes.Structures.eCaptureStatus> captureStatus) =>
-            _startTime = (captureStatus.NewValue == Processes.Structures.eCaptureStatus.Connected) ? new DateTime?(DateTime.Now) : null;
+            _startTime = (captureStatus.NewValue == Processes.Structures.eCaptureStatus.Connected) ? DateTime.Now : null;
     }
 }

@@ -123,7 +123,7 @@ namespace Core.NeuralControl
         {
             if (e != null)
             {
-                RequestedStatistics req = (e as RequestedStatistics);
+                RequestedStatistics req = e;
                 if (req.DataPurpose == eDataPurpose.ForTraining)
                 {
                     TrainStatisticsReady(req);

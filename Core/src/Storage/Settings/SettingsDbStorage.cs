@@ -30,7 +30,7 @@ namespace Core.Storage.Settings
                 return defaultValue;
 
             if(typeof(T).IsEnum == true)
-                return (T)Enum.Parse(typeof(T), (string)resultS);
+                return (T)Enum.Parse(typeof(T), resultS);
 
             return (T)Convert.ChangeType(resultS, typeof(T)); ;
         }
@@ -72,7 +72,7 @@ namespace Core.Storage.Settings
                 return defaultValue;
 
             if(typeof(T).IsEnum == true)
-                return (T)Enum.Parse(typeof(T), (string)resultS);
+                return (T)Enum.Parse(typeof(T), resultS);
 
             return (T)Convert.ChangeType(resultS, typeof(T));
         }
