@@ -38,7 +38,7 @@ namespace Core.Processes
         public event EventHandler<Capture.CaptureItem> IsReadyToDisplay;
         public event EventHandler<DateTime> TagDbEntryUpdatedEvent;
         public event EventHandler<long> FileCompletedEvent;
-        public Connection.RemoteSettings _remoteSettings { get; set; }
+        public Connection.RemoteSettings RemoteSettings { get; set; }
         public string DeviceId { get { return _settings.DeviceId.Value; } }
         public double CurrentDiffPerc { get; private set; }
 
@@ -111,7 +111,7 @@ namespace Core.Processes
 
         public void SetRemoteSettings(Connection.RemoteSettings remoteSettings)
         {
-            _remoteSettings = remoteSettings;
+            RemoteSettings = remoteSettings;
             _cameraProcess.SetRemoteSettings(remoteSettings);
             _videoSaveProcess.SetRemoteSettings(remoteSettings);
         }
