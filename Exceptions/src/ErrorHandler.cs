@@ -12,7 +12,7 @@ namespace Exceptions
             Logging.Log(ex);
             if (ExceptionRaisedEvent == null || !isShow)
                 return;
-            ExceptionRaisedEvent.Invoke((object) null, ex);
+            ExceptionRaisedEvent.Invoke(null, ex);
         }
     }
 }
