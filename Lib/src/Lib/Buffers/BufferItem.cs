@@ -35,7 +35,7 @@ namespace Lib.Buffers {
 		}
 
 		public Boolean AddToEnd(Item item, bool isDeleteOthers = false) {
-			Boolean bret = false;
+			Boolean isAdded = false;
 			lock(lockObject) {
 				if(isDeleteOthers)
 					DisposeAll();
@@ -46,12 +46,12 @@ namespace Lib.Buffers {
 						BufferIsFullEvent(null, (new System.EventArgs()));
 				} else {
 					items.Enqueue(item);
-					bret = true;
+					isAdded = true;
 					if(ItemAddedEvent != null)
 						ItemAddedEvent(null, (new ItemAddedArgs()));
 				}
 			}
-			return bret;
+			return isAdded;
 		}
 
 		public Item GetFirst() {
