@@ -17,7 +17,7 @@ namespace Lib.SettingsTools {
 	}
 
 	public interface ISettingsDbStorage {
-		void Save<T>(Keys key, T o);
+		void Save<T>(Keys key, T value);
 		T Load<T>(Keys dbKey, T def);
 		void CreateDb();
 	}
