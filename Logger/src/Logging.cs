@@ -104,7 +104,7 @@ namespace Logger
                     if (logEventItem.EventType == eLogEventType.Information || 
                         logEventItem.EventType == eLogEventType.Exception)
                     {
-                        NewLogEvent(this, ((LogEventItem)item).InputEntry);
+                        NewLogEvent(this, logEventItem.InputEntry);
                     }
                 };
             }
