@@ -88,7 +88,7 @@ namespace MainView.Controls.Display.VideoPlayer
             {
                 while (true)
                 {
-                    CVImage? cVImage = null;
+                    CVImage? image = null;
                     try
                     {
                         if (_isSingle)
@@ -100,14 +100,14 @@ namespace MainView.Controls.Display.VideoPlayer
                         {
                             break;
                         }
-                        cVImage = _videoCapture.ReadImageFromIndex((double)_currentIndex);
+                        image = _videoCapture.ReadImageFromIndex((double)_currentIndex);
 
                         Thread.Sleep(_msSecPerFrame); // needed because imageprocessing is much faster
 
-                        if (cVImage != null && cVImage.IsImageExists() && ImageIsReady != null)
+                        if (image != null && image.IsImageExists() && ImageIsReady != null)
                         {
                          
-                            ImageIsReady.Invoke(this, new ImageEventArgs() { Image = cVImage, Index = _currentIndex });
+                            ImageIsReady.Invoke(this, new ImageEventArgs() { Image = image, Index = _currentIndex });
                             _currentIndex += _step;
                         }
                         else
