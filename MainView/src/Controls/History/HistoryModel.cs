@@ -173,11 +173,11 @@ namespace MainView.Controls.History
             foreach(HistoryData data in _filteredHistoryStatistics)
             {
                 double difference = (data.CreationTime.TimeOfDay - time.TimeOfDay).TotalSeconds;
-                double more = difference * difference;
-                if (more < min)
+                double squared = difference * difference;
+                if (squared < min)
                 {
                     position = i;
-                    min = more;
+                    min = squared;
                 }
                  i++;
             }
