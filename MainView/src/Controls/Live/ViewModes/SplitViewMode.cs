@@ -54,9 +54,9 @@ namespace MainView.Controls.Live.ViewModes
         private void SetSelection(String deviceId)
         {
             DispatcherService.Invoke(() => {
-                foreach (FrameworkElement frameUid in _frameHostVM.Frames)
+                foreach (FrameworkElement frame in _frameHostVM.Frames)
                 {
-                    var vidioDisplayVm = frameUid.DataContext as VideoDisplayViewModel;
+                    var vidioDisplayVm = frame.DataContext as VideoDisplayViewModel;
                     if (vidioDisplayVm != null)
                     {
                         vidioDisplayVm.IsSelected = deviceId == vidioDisplayVm.ContentId;
