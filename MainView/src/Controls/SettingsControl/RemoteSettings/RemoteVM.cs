@@ -315,8 +315,8 @@ namespace MainView.Controls.SettingsControl.RemoteSettings
             {
                 if (typeof(IController).IsAssignableFrom(propertyInfo.PropertyType))
                 {
-                    IController getValue = propertyInfo.GetValue(liveMode, null) as IController;
-                    retVal.Add(getValue);
+                    IController controller = propertyInfo.GetValue(liveMode, null) as IController;
+                    retVal.Add(controller);
                 }
             }
             return retVal;

@@ -29,7 +29,7 @@ namespace MainView.Controls.SettingsControl.Search
 
             FoundDevices = new ObservableCollection<FoundDevice>();
             _discovery = new Discovery();
-            _discovery.DeviceFoundEvent += DeviceFoundEvent;
+            _discovery.DeviceFoundEvent += OnDeviceFound;
             _discovery.SearchCompletedEvent += OnSearchCompleted;
         }
 
@@ -39,7 +39,7 @@ namespace MainView.Controls.SettingsControl.Search
             IsNothingFound = !FoundDevices.Any();
         }
 
-        private void DeviceFoundEvent(object sender, DiscoveryEventArgs e)
+        private void OnDeviceFound(object sender, DiscoveryEventArgs e)
         {
             var engine = GetIfExists(e.IpAddress);
             string name = engine != null ? engine.Live.RemoteSettings.DeviceName.Value : e.Name;
