@@ -36,7 +36,7 @@ namespace MainView.Controls.Live
         public LiveVM(DevicesVM devicesViewModel, Control3DViewModel ctrl3DViewModel, FrameHostVM frameHostVM)
         {
             RemoteVM = new RemoteVM(false);
-            _model = new LiveModel(ctrl3DViewModel, frameHostVM, MultiSelectedIdx ==0);
+            _model = new LiveModel(ctrl3DViewModel, frameHostVM, MultiSelectedIdx ==(int)eMultiModes.ShowAll);
             _model.ModeChangedEvent += OnModeChanged;
             _ctrl3DViewModel = ctrl3DViewModel;
             _frameHostVM = frameHostVM;
@@ -107,7 +107,7 @@ namespace MainView.Controls.Live
 
         private void OnMultiModeChanged(int value)
         {
-            _model.ShowAll(value == 0);
+            _model.ShowAll(value == (int)eMultiModes.ShowAll);
         }
 
         private void OnModeSelected(eLiveMode value)
