@@ -100,7 +100,7 @@ namespace MainView.Controls.Display.VideoPlayer
                         {
                             break;
                         }
-                        image = _videoCapture.ReadImageFromIndex((double)_currentIndex);
+                        image = _videoCapture.ReadImageFromIndex(_currentIndex);
 
                         Thread.Sleep(_msSecPerFrame); // needed because imageprocessing is much faster
 
@@ -117,14 +117,14 @@ namespace MainView.Controls.Display.VideoPlayer
                     }
                     catch (Exception ex)
                     {
-                        Logging.Log(ex, (string?)null, "Read frame error");
+                        Logging.Log(ex, null, "Read frame error");
                     }
                 }
               
             }
             catch (Exception ex)
             {
-                Logging.Log(ex, (string?)null, "Release error");
+                Logging.Log(ex, null, "Release error");
             }
  
         }
