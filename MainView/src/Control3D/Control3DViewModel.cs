@@ -155,9 +155,9 @@ namespace MainView.Control3D
                         FrontViewEnabled = false;
                         foreach (var item in ViewPort3DAndViewModels)
                         {
-                            var vibility = item.ChildControlVM;
-                            vibility.IsClicked = false;
-                            vibility.ContentViewModel.IsFullscreen = false;
+                            var childControlVM = item.ChildControlVM;
+                            childControlVM.IsClicked = false;
+                            childControlVM.ContentViewModel.IsFullscreen = false;
                         }
                     }
 
@@ -195,8 +195,8 @@ namespace MainView.Control3D
                     {
                         foreach (var item in ViewPort3DAndViewModels)
                         {
-                            var item1 = item.ChildControlVM;
-                            if (item1.IsClicked && (item.Viewport2Dv3D.Visual as ChildControlView).ContentUserCtrl.Content is ImageDisplayView)
+                            var childControlVM = item.ChildControlVM;
+                            if (childControlVM.IsClicked && (item.Viewport2Dv3D.Visual as ChildControlView).ContentUserCtrl.Content is ImageDisplayView)
                             {
                                 SetFullScreen(item);
                                 return;
@@ -217,9 +217,9 @@ namespace MainView.Control3D
         {
             DispatcherService.Invoke(() =>
             {
-                var vibility = display.ChildControlVM;
-                vibility.IsClicked = false;
-                vibility.ContentViewModel.IsFullscreen = true;
+                var childControlVM = display.ChildControlVM;
+                childControlVM.IsClicked = false;
+                childControlVM.ContentViewModel.IsFullscreen = true;
                 _currentChildControl = display.Viewport2Dv3D.Visual as ChildControlView;
                 UserControl framework = _currentChildControl.ContentUserCtrl.Content as UserControl;
                 _currentChildControl.SetContent(null);

@@ -74,12 +74,12 @@ namespace MainView.Control3D.Childs
         {
             if (Mouse.LeftButton == MouseButtonState.Pressed)
             {
-                ChildControlViewModel vibility = this.DataContext as ChildControlViewModel;
-                if (vibility != null)
+                ChildControlViewModel childModel = this.DataContext as ChildControlViewModel;
+                if (childModel != null)
                 {
-                    if(vibility.Identifier.Type == Structures.eDisplayTypes.Display)
+                    if(childModel.Identifier.Type == Structures.eDisplayTypes.Display)
                     {
-                        if (vibility != null)
+                        if (childModel != null)
                         {
                             Point drag_Point = _mouseDownPoint;
 
@@ -90,7 +90,7 @@ namespace MainView.Control3D.Childs
                             double yOffset = (drag_Point.Y - pointToWindow.Y) * 0.001;
 
 
-                            vibility.MoveControlXY(xOffset, yOffset, 0);
+                            childModel.MoveControlXY(xOffset, yOffset, 0);
                         }
                     }
                    
@@ -122,12 +122,12 @@ namespace MainView.Control3D.Childs
 
         private void child_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            ChildControlViewModel vibility = this.DataContext as ChildControlViewModel;
-            if (vibility != null)
+            ChildControlViewModel childModel = this.DataContext as ChildControlViewModel;
+            if (childModel != null)
             {
-                if (vibility.Identifier.Type == Structures.eDisplayTypes.Display)
+                if (childModel.Identifier.Type == Structures.eDisplayTypes.Display)
                 {
-                    vibility.MoveControlXY(0, 0, e.Delta / 200d);
+                    childModel.MoveControlXY(0, 0, e.Delta / 200d);
                 }
             }
         }
