@@ -451,13 +451,13 @@ namespace MainView.Positioning
 
         public static ViewPort3DAndViewModel GetDisplay(List<ViewPort3DAndViewModel> viewModels, string deviceId)
         {
-            ViewPort3DAndViewModel ordered = null;
+            ViewPort3DAndViewModel display = null;
 
             DispatcherService.Invoke(() =>
             {
-                ordered = viewModels.FirstOrDefault(n => n.ChildControlVM.ContentViewModel?.ContentId == deviceId);
+                display = viewModels.FirstOrDefault(n => n.ChildControlVM.ContentViewModel?.ContentId == deviceId);
             });
-            return ordered;
+            return display;
         }
     }
 }

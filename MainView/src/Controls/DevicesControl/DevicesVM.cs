@@ -53,11 +53,11 @@ namespace MainView.Controls.DevicesControl
 
             foreach (var engine in CoreStatic.GetAllEngines())
             {
-                var s = engine.Live.GetUptime();
+                var uptime = engine.Live.GetUptime();
                 if (engine.Settings.CaptureStatus.Value == eCaptureStatus.Connected
-                    && s.HasValue)
+                    && uptime.HasValue)
                 {
-                    engine.Settings.InfoStatus.Value = s.Value.ToString("dd\\.hh\\:mm\\:ss");
+                    engine.Settings.InfoStatus.Value = uptime.Value.ToString("dd\\.hh\\:mm\\:ss");
                 }
                 else if (engine.Settings.CaptureStatus.Value == eCaptureStatus.Connecting)
                 {

@@ -11,7 +11,7 @@ namespace MainView.MainWindow.Panels
         private ContentPresenter _menuCP = new ContentPresenter();
         private ContentPresenter _deviceManagerCP = new ContentPresenter();
         private ContentPresenter _rightViewCP = new ContentPresenter();
-        private ContentPresenter _leftViewCP = new ContentPresenter();
+        private ContentPresenter _backViewCP = new ContentPresenter();
         private ContentPresenter _rightDashCP = new ContentPresenter();
         private ContentPresenter _middleViewCP = new ContentPresenter();
         private ContentPresenter _devicesViewCP = new ContentPresenter();
@@ -61,10 +61,10 @@ namespace MainView.MainWindow.Panels
 
         public ContentPresenter BackViewCP
         {
-            get=>_leftViewCP;
+            get=>_backViewCP;
             set
             {
-                _leftViewCP= value;
+                _backViewCP= value;
                 NotifyPropertyChanged();
             }
         }
