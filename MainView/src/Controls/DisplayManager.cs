@@ -329,7 +329,7 @@ namespace MainView.Controls
             {
                 display.ChildControlVM.Transformation3D = new TranslateTransform3D(115, 50, -50);
 
-                ((IDisposable)display.ChildControlVM.ContentViewModel).Dispose();
+                display.ChildControlVM.ContentViewModel.Dispose();
             }
         }
     }

@@ -26,8 +26,7 @@ namespace MainView.Controls.Performance.SubPanels
         public void Update()
         {
             var upDatetime = DateTime.Now - _startDate;
-            string text = upDatetime.ToString(@"ddd\.hh\:mm\:ss");
-            UpTime = text.Replace(":"," : ").Replace("."," . ");
+            UpTime = upDatetime.ToString(@"ddd\.hh\:mm\:ss").Replace(":"," : ").Replace("."," . ");
         }
     }
 }

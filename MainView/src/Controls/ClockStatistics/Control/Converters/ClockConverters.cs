@@ -23,7 +23,7 @@ namespace MainView.Controls.ClockStatistics.Control.Converters
             int timeSeconds = second + (minute * 60) + (hour * (60 * 60));
 
             double hoursDivisor = 12 * 60 * 60;
-            double currentAngle = 360.0 * (double)timeSeconds / hoursDivisor; //To get current angle
+            double currentAngle = 360.0 * timeSeconds / hoursDivisor; //To get current angle
 
             double rad = 0.017453292519943295 * (currentAngle - 90);
             return rad;
