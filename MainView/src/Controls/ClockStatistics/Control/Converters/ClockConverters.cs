@@ -25,7 +25,7 @@ namespace MainView.Controls.ClockStatistics.Control.Converters
             double hoursDivisor = 12 * 60 * 60;
             double currentAngle = 360.0 * timeSeconds / hoursDivisor; //To get current angle
 
-            double rad = 0.017453292519943295 * (currentAngle - 90);
+            double rad = Math.PI / 180 * (currentAngle - 90);
             return rad;
         }
 
