@@ -5,7 +5,7 @@ namespace MainView.Properties
 {
     /// <summary>
     /// The program's resources. zzip is the sound the automatic live mode plays when it brings a camera to the
-    /// front; the original sound is not in the tree, so it is a short silent WAV (placeholder).
+    /// front; it is a short silent WAV (placeholder).
     /// </summary>
     internal static class Resources
     {
