@@ -38,46 +38,46 @@ namespace UIControls.Sliders
         private static void ValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) => (sender as CircularSlider).DrawControl((double)e.NewValue);
         private void DrawControl(double value)
         {
-            double width_circle = (CircleGrid.ActualWidth - InnerEllipse.StrokeThickness) / 2;
+            double radius = (CircleGrid.ActualWidth - InnerEllipse.StrokeThickness) / 2;
 
-            if (width_circle > 0)
+            if (radius > 0)
             {
-                double num1 = value > 100 ? 100 : value;
-                double ANGLE = num1 * 360 / 100.0;
+                double percent = value > 100 ? 100 : value;
+                double angle = percent * 360 / 100.0;
                 Point origin = new Point(CircleGrid.ActualWidth / 2.0, CircleGrid.ActualHeight / 2.0);
-                RotateTransform rotateTransform = new RotateTransform(ANGLE >= 360.0 ? 359.0 : ANGLE, origin.X, origin.Y);
+                RotateTransform rotateTransform = new RotateTransform(angle >= 360.0 ? 359.0 : angle, origin.X, origin.Y);
 
-                System.Windows.Media.Matrix value_0 = rotateTransform.Value;
+                System.Windows.Media.Matrix matrix = rotateTransform.Value;
 
-                Point point_0 = new Point(CircleGrid.ActualWidth - InnerEllipse.StrokeThickness / 2.0, CircleGrid.ActualHeight / 2.0);
+                Point startPoint = new Point(CircleGrid.ActualWidth - InnerEllipse.StrokeThickness / 2.0, CircleGrid.ActualHeight / 2.0);
 
-                Point point_1 = Point.Multiply(point_0, value_0);
+                Point endPoint = Point.Multiply(startPoint, matrix);
 
-                label1.Content = $"{num1.ToString("#.0")} %";
+                label1.Content = $"{percent.ToString("#.0")} %";
                 segmentPathInner.StrokeThickness = InnerEllipse.StrokeThickness;
-                pathFigure.StartPoint = point_0;
-                arcSegment.IsLargeArc = num1 > 50;
-                arcSegment.Point = point_1;
-                arcSegment.Size = new Size(width_circle, width_circle);
+                pathFigure.StartPoint = startPoint;
+                arcSegment.IsLargeArc = percent > 50;
+                arcSegment.Point = endPoint;
+                arcSegment.Size = new Size(radius, radius);
 
             }
         }
         private void UserControl_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            double value = e.Delta / 500d;
-            Value = Math.Max(0, Math.Min(100, Value + value));
+            double step = e.Delta / 500d;
+            Value = Math.Max(0, Math.Min(100, Value + step));
         }
-        private void CalcValue(Point pt1)
+        private void CalcValue(Point clickPos)
         {
             Point cp = new Point(CircleGrid.ActualWidth / 2, CircleGrid.ActualHeight / 2);
 
-            double dXBääääääÄÄÄÄÄÄ = cp.X - pt1.X;
-            double dYBääääääÄÄÄÄÄÄ = cp.Y - pt1.Y;
+            double dx = cp.X - clickPos.X;
+            double dy = cp.Y - clickPos.Y;
             //https://stackoverflow.com/questions/4601307/atan-not-returning-the-correct-angle-for-certain-values
             //https://docs.microsoft.com/en-us/dotnet/api/system.math.atan2?view=net-6.0
             //https://docs.microsoft.com/en-us/dotnet/api/system.math.acos?view=net-6.0
             //https://math.stackexchange.com/questions/1021888/how-to-calculate-value-2-based-on-the-angle-between-value-1-and-value-3
-            double angleRadians = Math.Atan2(dYBääääääÄÄÄÄÄÄ, dXBääääääÄÄÄÄÄÄ);
+            double angleRadians = Math.Atan2(dy, dx);
             double degrees1 = angleRadians * 180 / Math.PI;
             double angleDegrees = degrees1 + 180;
             double percent = angleDegrees * 100 / 360d;
