@@ -44,18 +44,18 @@ namespace UIControls.FrameworkHost
 
         private static void SourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            FrameworkHost2D item = d as FrameworkHost2D;
+            FrameworkHost2D host = d as FrameworkHost2D;
             ObservableCollection<FrameworkElement> oldFrameworks = e.OldValue as ObservableCollection<FrameworkElement>;
             if (oldFrameworks != null)
             {
-                oldFrameworks.CollectionChanged -= item.CollectionChanged;
+                oldFrameworks.CollectionChanged -= host.CollectionChanged;
             }
 
-            if (item.Frameworks != null)
+            if (host.Frameworks != null)
             {
-                item.Frameworks.CollectionChanged -= item.CollectionChanged;
-                item.Frameworks.CollectionChanged += item.CollectionChanged;
-                item.CollectionChanged(item.Frameworks, null);
+                host.Frameworks.CollectionChanged -= host.CollectionChanged;
+                host.Frameworks.CollectionChanged += host.CollectionChanged;
+                host.CollectionChanged(host.Frameworks, null);
             }
         }
 

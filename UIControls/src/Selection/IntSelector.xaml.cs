@@ -52,14 +52,14 @@ namespace UIControls.Selection
 
         private void Decrease_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var idx = Value - _increment;
-            if (idx > 0 && idx != Value) { Value = idx; }
+            var newValue = Value - _increment;
+            if (newValue > 0 && newValue != Value) { Value = newValue; }
         }
 
         private void Increase_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var idx = Value + _increment;
-            if (idx > 0 && idx != Value) { Value = idx; }
+            var newValue = Value + _increment;
+            if (newValue > 0 && newValue != Value) { Value = newValue; }
         }
 
         private void Border_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)

@@ -32,12 +32,12 @@ namespace UIControls.VisualHost
             _drawingContext.Close();
             _children.Add(visual);
         }
-        public void DrawCircle(Point center, double radius, double thickness, SolidColorBrush brushes, bool isFilled = false)
+        public void DrawCircle(Point center, double radius, double thickness, SolidColorBrush brush, bool isFilled = false)
         {
             DrawingVisual visual = new DrawingVisual();
             _drawingContext = visual.RenderOpen();
-            Pen myPen = new Pen(brushes, thickness);
-            System.Windows.Media.Brush filled = isFilled ? brushes : null;
+            Pen myPen = new Pen(brush, thickness);
+            System.Windows.Media.Brush filled = isFilled ? brush : null;
             _drawingContext.DrawEllipse(filled, myPen, center, radius, radius);
             _drawingContext.Close();
             _children.Add(visual);
@@ -59,8 +59,8 @@ namespace UIControls.VisualHost
             DrawingVisual visual = new DrawingVisual();
             _drawingContext = visual.RenderOpen();
 
-            var brushes = System.Windows.Media.Brushes.White;
-            Pen myPen = new Pen(brushes, width);
+            var brush = System.Windows.Media.Brushes.White;
+            Pen myPen = new Pen(brush, width);
             StreamGeometry streamGeometry = new StreamGeometry();
             using (StreamGeometryContext context = streamGeometry.Open())
             {
@@ -71,7 +71,7 @@ namespace UIControls.VisualHost
                 }
             }
             streamGeometry.Freeze();
-            _drawingContext.DrawGeometry(brushes, myPen, streamGeometry);
+            _drawingContext.DrawGeometry(brush, myPen, streamGeometry);
             _drawingContext.Close();
             _children.Add(visual);
         }
@@ -79,8 +79,8 @@ namespace UIControls.VisualHost
         {
             DrawingVisual visual = new DrawingVisual();
             _drawingContext = visual.RenderOpen();
-            var brushes = System.Windows.Media.Brushes.Cyan;
-            Pen myPen = new Pen(brushes, width);
+            var brush = System.Windows.Media.Brushes.Cyan;
+            Pen myPen = new Pen(brush, width);
             StreamGeometry streamGeometry = new StreamGeometry();
             using (StreamGeometryContext context = streamGeometry.Open())
             {
@@ -99,7 +99,7 @@ namespace UIControls.VisualHost
                 }
             }
             streamGeometry.Freeze();
-            _drawingContext.DrawGeometry(brushes, myPen, streamGeometry);
+            _drawingContext.DrawGeometry(brush, myPen, streamGeometry);
             _drawingContext.Close();
             _children.Add(visual);
         }
