@@ -21,8 +21,7 @@ namespace UIControls.ProgressBars
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var _p = d as VerticalProgressBar;
-            string edit = e.NewValue?.ToString();
-            _p.textLabel.Text = edit;
+            _p.textLabel.Text = e.NewValue?.ToString();
         }
 
         public string TextVal

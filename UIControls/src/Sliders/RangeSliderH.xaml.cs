@@ -121,8 +121,7 @@ namespace UIControls.Sliders
             }
             else
             {
-                var pos = clickPosX;
-                PercTextGrid.Margin = new Thickness(pos, 0, 8, 0);
+                PercTextGrid.Margin = new Thickness(clickPosX, 0, 8, 0);
                 PercText.Foreground = Brushes.White;
             }
         }
