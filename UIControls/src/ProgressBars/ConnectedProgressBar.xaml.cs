@@ -21,8 +21,8 @@ namespace UIControls.ProgressBars
         //Event handler for Dependency Property change.
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var _p = d as ConnectedProgressBar;
-            _p.textLabel.Content = e.NewValue?.ToString();
+            var progressBar = d as ConnectedProgressBar;
+            progressBar.textLabel.Content = e.NewValue?.ToString();
         }
 
         public string TextVal
@@ -51,9 +51,9 @@ namespace UIControls.ProgressBars
 
         private static void PercentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            double _percent = (double)e.NewValue;
-            double per = (_percent < 0.1) ? 0.1 : _percent;
-            per = ( _percent > 99.9) ? 99.9 : per;
+            double percent = (double)e.NewValue;
+            double per = (percent < 0.1) ? 0.1 : percent;
+            per = ( percent > 99.9) ? 99.9 : per;
             double ang = per * 360.0 / 100;
 
             Point center = new Point(50, 50);
@@ -62,11 +62,11 @@ namespace UIControls.ProgressBars
 
             
             
-            Point _point = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
+            Point endPoint = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
   
             pie.label1.Content = per.ToString("F0") + " %";
             pie.arcSegment.IsLargeArc = per > 50;
-            pie.arcSegment.Point = _point;
+            pie.arcSegment.Point = endPoint;
 
         }
     }

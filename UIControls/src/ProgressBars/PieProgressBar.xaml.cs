@@ -19,8 +19,8 @@ namespace UIControls.ProgressBars
 
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var _p = d as PieProgressBar;
-            _p.textLabel.Content = e.NewValue?.ToString();
+            var progressBar = d as PieProgressBar;
+            progressBar.textLabel.Content = e.NewValue?.ToString();
         }
 
         public string TextVal
@@ -43,20 +43,20 @@ namespace UIControls.ProgressBars
 
         private static void PercentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            double _percent = (double)e.NewValue;
-            double per = (_percent < 0.1) ? 0.1 : _percent;
-            per = (_percent > 99.9) ? 99.9 : per;
+            double percent = (double)e.NewValue;
+            double per = (percent < 0.1) ? 0.1 : percent;
+            per = (percent > 99.9) ? 99.9 : per;
             double ang = per * 360.0 / 100;
 
             Point center = new Point(50, 50);
             var mtrx = new RotateTransform(ang, center.X, center.Y).Value;
             var pie = sender as PieProgressBar;
 
-            Point _point = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
+            Point endPoint = Point.Multiply(new Point(pie.pathFigure.StartPoint.X, pie.pathFigure.StartPoint.Y), mtrx);
 
             pie.label1.Content = per.ToString("F0") + " %";
             pie.arcSegment.IsLargeArc = per > 50;
-            pie.arcSegment.Point = _point;
+            pie.arcSegment.Point = endPoint;
 
         }
     }

@@ -20,8 +20,8 @@ namespace UIControls.ProgressBars
         //Event handler for Dependency Property change.
         private static void TextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var _p = d as VerticalProgressBar;
-            _p.textLabel.Text = e.NewValue?.ToString();
+            var progressBar = d as VerticalProgressBar;
+            progressBar.textLabel.Text = e.NewValue?.ToString();
         }
 
         public string TextVal
@@ -44,10 +44,10 @@ namespace UIControls.ProgressBars
 
         private static void PercentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            VerticalProgressBar _verticalProgress = sender as VerticalProgressBar;
+            VerticalProgressBar progressBar = sender as VerticalProgressBar;
              double val = (double)e.NewValue;
-            _verticalProgress.label1.Text = val.ToString("F0") + " %";
-            _verticalProgress.lineSegment.Point = new Point(0, -2 * val);
+            progressBar.label1.Text = val.ToString("F0") + " %";
+            progressBar.lineSegment.Point = new Point(0, -2 * val);
         }
     }
 }
